@@ -1,0 +1,17 @@
+using dalnefen.Toolkit14;
+
+namespace WhisperUI
+{
+    public class GemmaAIChatPageViewModel:ViewModelBase
+    {
+        readonly ICustomEvent customEvent;
+        public INavigation Navigation { get; }
+        
+        public GemmaAIChatPageViewModel(INavigation navigation, ICustomEvent customEvent)
+        {
+            Navigation = navigation;
+            this.customEvent = customEvent;
+            UseLocalDispather = true;
+        }
+    }
+}

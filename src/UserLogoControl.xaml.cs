@@ -1,0 +1,41 @@
+using bosxixi.Toolkit14;
+using Humanizer;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
+namespace WhisperUI
+{
+    public sealed partial class LogoLeftTopControl : UserControl
+    {
+        public SimpleCommand BackCommand;
+
+        public LogoLeftTopControl()
+        {
+            this.InitializeComponent();
+            if (AppGlobalSettings.IsSkiaMacOSApp)
+            {
+                appNameText.Margin = new Thickness(0, 0, 0, 0);
+            }
+            this.BackCommand = new SimpleCommand((_) =>
+            {
+                AppGlobalSettings.RuntimeIsAIPhotoVideoUpscalerApp = null;
+                AppGlobalSettings.RuntimeIsMegaZoomApp = null;
+                MainWindow.NavigateRootCallback?.Invoke(typeof(AppSelectionPage));
+            });
+            MainWindow.NavigateRootChanged += (a, b) =>
+            {
+                if (AppGlobalSettings.IsAIPhotoVideoUpscalerAppForced)
+                {
+                    if (a is AppSelectionPage)
+                    {
+                        backbutton.Visibility = Visibility.Collapsed;
+                    }
+                    else
+                    {
+                        backbutton.Visibility = Visibility.Visible;
+                    }
+                }
+            };
+        }
+    }
+}
