@@ -1,8 +1,8 @@
-using dalnefen.InspiredMVVM;
-using dalnefen.Platform;
-using dalnefen.Settings;
-using dalnefen.Threading;
-using dalnefen.Toolkit14;
+using bosxixi.InspiredMVVM;
+using bosxixi.Platform;
+using bosxixi.Settings;
+using bosxixi.Threading;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml;
 using SharpX.Library;
 using System.IO;

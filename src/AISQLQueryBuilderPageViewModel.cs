@@ -8,7 +8,7 @@
  * and the progress fields. Connection profiles are kept as a JSON file in local app data, while
  * their passwords go to the Windows PasswordVault, keyed by profile name.
  */
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml.Media;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ using Windows.Storage.Pickers;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Media.Imaging;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 
 namespace WhisperUI;
 

@@ -8,7 +8,7 @@
  * button.
  */
 using Apps.ChatGPT.Services;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Dispatching;
 using System;
 using System.Collections.Generic;

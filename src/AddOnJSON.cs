@@ -9,7 +9,7 @@ using system_net_http = System.Net.Http;
 
 using System.Runtime.InteropServices.WindowsRuntime;
 using Microsoft.UI.Xaml;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 // ReSharper disable once RedundantUsingDirective
 using Windows.Services.Store;
 

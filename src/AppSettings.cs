@@ -1,6 +1,6 @@
 namespace WhisperUI
 {
-    public class AppSettings : dalnefen.Toolkit14.IAppSettings
+    public class AppSettings : bosxixi.Toolkit14.IAppSettings
     {
         public string UserID { get => AppGlobalSettings.UserID; set => AppGlobalSettings.UserID = value; }
         public int ProfileID { get => AppGlobalSettings.ProfileID; set => AppGlobalSettings.ProfileID = value; }

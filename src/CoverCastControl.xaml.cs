@@ -1,5 +1,5 @@
-using dalnefen.Toolkit14;
-using dalnefen.ScorpioPlayer.Core.IMDb;
+using bosxixi.Toolkit14;
+using bosxixi.ScorpioPlayer.Core.IMDb;
 using CommunityToolkit.Extensions;
 using ComputeSharp.WinUI;
 using DRAMFileVault.Contracts;

@@ -1,8 +1,8 @@
 #region Using Directives
 
-using dalnefen.ScorpioPlayer.Core.Email;
-using dalnefen.ScorpioPlayer.Core.NewPlayback;
-using dalnefen.Toolkit14;
+using bosxixi.ScorpioPlayer.Core.Email;
+using bosxixi.ScorpioPlayer.Core.NewPlayback;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;

@@ -1,4 +1,4 @@
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using DRAMFileVault;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
@@ -18,7 +18,7 @@ using WhisperUI;
 
 namespace WhisperUI
 {
-    public class DRAMFileVaultPageViewModel : dalnefen.Toolkit14.ViewModelBase
+    public class DRAMFileVaultPageViewModel : bosxixi.Toolkit14.ViewModelBase
     {
         // vault capacity: 4 GiB (fixed)
         private const long DefaultCapacity = 4294967296L;
@@ -31,7 +31,7 @@ namespace WhisperUI
 
         private bool _driveStatsLoopRunning;
 
-        private string _statusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_VaultNotStarted");
+        private string _statusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_VaultNotStarted");
         public string StatusText
         {
             get => _statusText;
@@ -87,7 +87,7 @@ namespace WhisperUI
         // size is locked while mounted
         public bool IsSizePickerEnabled => !_isDriveMounted;
 
-        private string _driveStatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_NotMounted");
+        private string _driveStatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_NotMounted");
         public string DriveStatusText
         {
             get => _driveStatusText;
@@ -143,11 +143,11 @@ namespace WhisperUI
             {
                 _vaultReady = true;
                 IsVaultRunning = true;
-                StatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_VaultRunning");
+                StatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_VaultRunning");
                 RefreshFromDll();
             }
             else
-                StatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_VaultStartFailed"), RamVaultInterop.LastError());
+                StatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_VaultStartFailed"), RamVaultInterop.LastError());
         }
 
         public void ShutdownVault()
@@ -168,7 +168,7 @@ namespace WhisperUI
             {
                 Entries.Clear();
                 HasEntries = false;
-                StatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_VaultDestroyed");
+                StatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_VaultDestroyed");
                 UsedPercent = 0;
                 CapacityText = "";
             });
@@ -194,7 +194,7 @@ namespace WhisperUI
             IsMountBusy = true;
 
             long size = DriveSizes[Math.Clamp(SelectedDriveSizeIndex, 0, DriveSizes.Length - 1)];
-            DriveStatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_Mounting"), VaultEntryItem.FormatBytes(size));
+            DriveStatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_Mounting"), VaultEntryItem.FormatBytes(size));
 
             // starting the disk and mounting it are slow and block; run them off the UI thread.
             await Task.Run(() =>
@@ -203,7 +203,7 @@ namespace WhisperUI
                 if (rc != 0 && rc != -7) // -7 == already running (idempotent)
                 {
                     var err = RamDiskInterop.LastError();
-                    IOC.RunAtUI(() => { DriveStatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_StartFailed"), err); IsMountBusy = false; });
+                    IOC.RunAtUI(() => { DriveStatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_StartFailed"), err); IsMountBusy = false; });
                     return;
                 }
 
@@ -213,7 +213,7 @@ namespace WhisperUI
                 {
                     var err = RamDiskInterop.LastError();
                     RamDiskInterop.ramdisk_stop();
-                    IOC.RunAtUI(() => { DriveStatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_MountFailed"), err); IsMountBusy = false; });
+                    IOC.RunAtUI(() => { DriveStatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_MountFailed"), err); IsMountBusy = false; });
                     return;
                 }
 
@@ -222,7 +222,7 @@ namespace WhisperUI
                 {
                     IsDriveMounted = true;
                     IsMountBusy = false;
-                    DriveStatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_MountedAs"), letter, VaultEntryItem.FormatBytes(size));
+                    DriveStatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_MountedAs"), letter, VaultEntryItem.FormatBytes(size));
                 });
                 StartDriveStatsLoop();
             });
@@ -232,7 +232,7 @@ namespace WhisperUI
         {
             if (!IsDriveMounted || IsMountBusy) return;
             IsMountBusy = true;
-            DriveStatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_Unmounting");
+            DriveStatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_Unmounting");
 
             await Task.Run(() =>
             {
@@ -243,7 +243,7 @@ namespace WhisperUI
                 {
                     IsDriveMounted = false;
                     IsMountBusy = false;
-                    DriveStatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_UnmountedWiped");
+                    DriveStatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_UnmountedWiped");
                     DriveStatsText = "";
                 });
             });
@@ -268,7 +268,7 @@ namespace WhisperUI
                         long rb = root.GetProperty("read_bytes").GetInt64();
                         long wb = root.GetProperty("write_bytes").GetInt64();
                         var statsStr = string.Format(
-                            dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_DriveStats"),
+                            bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_DriveStats"),
                             VaultEntryItem.FormatBytes(used), VaultEntryItem.FormatBytes(cap),
                             VaultEntryItem.FormatBytes(rb), VaultEntryItem.FormatBytes(wb));
                         IOC.RunAtUI(() => DriveStatsText = statsStr);
@@ -292,7 +292,7 @@ namespace WhisperUI
                 RefreshFromDll();
                 return id;
             }
-            IOC.RunAtUI(() => StatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_AddFailed"), RamVaultInterop.LastError()));
+            IOC.RunAtUI(() => StatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_AddFailed"), RamVaultInterop.LastError()));
             return id;
         }
 
@@ -300,8 +300,8 @@ namespace WhisperUI
         {
             int rc = RamVaultInterop.ramvault_get(id, dstPath);
             IOC.RunAtUI(() => StatusText = rc == 0
-                ? string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_ExportedTo"), dstPath)
-                : string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_ExportFailed"), RamVaultInterop.LastError()));
+                ? string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_ExportedTo"), dstPath)
+                : string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_ExportFailed"), RamVaultInterop.LastError()));
             return rc;
         }
 
@@ -313,14 +313,14 @@ namespace WhisperUI
                 RefreshFromDll();
                 return;
             }
-            IOC.RunAtUI(() => StatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_RemoveFailed"), RamVaultInterop.LastError()));
+            IOC.RunAtUI(() => StatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_RemoveFailed"), RamVaultInterop.LastError()));
         }
 
         public void WipeAll()
         {
             if (!_vaultReady) return;
             int n = RamVaultInterop.ramvault_wipe();
-            IOC.RunAtUI(() => StatusText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_WipedFiles"), n));
+            IOC.RunAtUI(() => StatusText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_WipedFiles"), n));
             RefreshFromDll();
         }
 
@@ -392,11 +392,11 @@ namespace WhisperUI
                 foreach (var i in items.OrderBy(i => i.Id))
                     Entries.Add(i);
                 HasEntries = Entries.Count > 0;
-                CapacityText = string.Format(dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_CapacityText"),
+                CapacityText = string.Format(bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_CapacityText"),
                     VaultEntryItem.FormatBytes(used), VaultEntryItem.FormatBytes(capacity), count);
                 UsedPercent = capacity > 0 ? (double)used / (double)capacity * 100 : 0;
                 if (_vaultReady)
-                    StatusText = dalnefen.Toolkit14.Extension.Translate("DRAMFileVault_VaultRunning");
+                    StatusText = bosxixi.Toolkit14.Extension.Translate("DRAMFileVault_VaultRunning");
             });
         }
 
@@ -413,7 +413,7 @@ namespace WhisperUI
         // same connection.
         private void TryStartDebugTcpServer()
         {
-            if (!dalnefen.Toolkit14.AppGlobalSettings.IsDebuggerTcpEnabled) return;
+            if (!AppGlobalSettings.IsDebuggerTcpEnabled) return;
             try
             {
                 _debugTcpServer = new DebugTcpServer(

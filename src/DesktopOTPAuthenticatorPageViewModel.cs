@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using DORTAREL.Toolkit.Std;
 
 namespace WhisperUI

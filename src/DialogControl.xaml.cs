@@ -99,7 +99,7 @@ namespace WhisperUI
         {
             try
             {
-                var settings = IOC.Container.GetInstance<dalnefen.Toolkit14.IAppSettings>();
+                var settings = IOC.Container.GetInstance<bosxixi.Toolkit14.IAppSettings>();
                 var theDeviceCode = DeviceCode?.ToUpper();
                 if ((await GlobalApp.Finder.GetValuesAsync($"SMF_Devices_{theDeviceCode}", false)).IsEmptyItems())
                 {

@@ -1,7 +1,7 @@
-using dalnefen.Platform.Environment;
-using dalnefen.Platform.Security;
-using dalnefen.Platform.System;
-using dalnefen.Toolkit14;
+using bosxixi.Platform.Environment;
+using bosxixi.Platform.Security;
+using bosxixi.Platform.System;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;

@@ -1,9 +1,9 @@
-using dalnefen.Toolkit;
-using dalnefen.Toolkit.HttpExtension;
-using dalnefen.Toolkit.Script;
+using bosxixi.Toolkit;
+using bosxixi.Toolkit.HttpExtension;
+using bosxixi.Toolkit.Script;
 using Windows.Storage;
 using Windows.Storage.Pickers;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using CliWrap;
 using Humanizer;
 using Microsoft.UI.Dispatching;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Threading;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using MoviesFinder;
 using SystemExtension = System.SystemExtension;
 using Windows.UI.Notifications;

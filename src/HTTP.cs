@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AngleSharp.Media.Dom;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using HtmlAgilityPack;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Graphics.Canvas;

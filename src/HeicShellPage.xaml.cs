@@ -1,7 +1,7 @@
 using ParallaxGalleryControl;
 using System;
 using System.Threading.Tasks;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Windows.ApplicationModel.Core;
 using System.ComponentModel;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -26,7 +26,7 @@ public sealed partial class HeicShellPage : Microsoft.UI.Xaml.Controls.Page
             downloadConrol.Visibility = Microsoft.UI.Xaml.Visibility.Collapsed;
         }
 
-        dalnefen.Toolkit14.UIMessageCenter.Action = (c) =>
+        bosxixi.Toolkit14.UIMessageCenter.Action = (c) =>
         {
 
         };

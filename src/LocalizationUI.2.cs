@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using bosxixi.Toolkit14;
-using bosxixi.Toolkit14.SetttingsGroup;
+using static bosxixi.Toolkit14.SetttingsGroup;
 
 namespace WhisperUI
 {

@@ -1,5 +1,5 @@
-using dalnefen.Toolkit14;
-using SetttingsGroup = dalnefen.Toolkit14.SetttingsGroup;
+using bosxixi.Toolkit14;
+using SetttingsGroup = bosxixi.Toolkit14.SetttingsGroup;
 
 namespace WhisperUI
 {

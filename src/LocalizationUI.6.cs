@@ -1,11 +1,12 @@
 using System.Reflection;
-using dalnefen.Toolkit14;
-using dalnefen.Toolkit14.SetttingsGroup;
+using bosxixi.Toolkit14;
+using static bosxixi.Toolkit14.SetttingsGroup;
 namespace WhisperUI;
 
 public static partial class LocalizationUI
 {
     private static readonly object _cacheLock = new object();
+    private static Translatable[]? _cachedTranslatables;
 
     public static ITranslatable PrivacyPhotoCleaner_HeroSubtitle => new Translatable
     {

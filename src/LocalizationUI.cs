@@ -1,5 +1,5 @@
 using bosxixi.Toolkit14;
-using bosxixi.Toolkit14.SetttingsGroup;
+using static bosxixi.Toolkit14.SetttingsGroup;
 
 namespace WhisperUI;
 

@@ -1,4 +1,4 @@
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using CommunityToolkit.WinUI.UI.Controls;
 using HtmlAgilityPack;
 using Humanizer;

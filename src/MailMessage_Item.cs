@@ -1,7 +1,7 @@
 using System;
 
 namespace WhisperUI;
-public class MailMessage_Item : dalnefen.Toolkit14.ViewModelBase
+public class MailMessage_Item : bosxixi.Toolkit14.ViewModelBase
 {
     public string Subject { get; set; }
     public string From { get; set; }

@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Microsoft.UI.Xaml;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml.Media;
 
 using Windows.Security.Credentials;

@@ -16,7 +16,7 @@ namespace WhisperUI
 	/// Settings (PT_* keys) are persisted in ApplicationData.LocalSettings.
 	/// </summary>
 	[Singleton]
-	public class PersonalTunnelPageViewModel : dalnefen.Toolkit14.ViewModelBase
+	public class PersonalTunnelPageViewModel : bosxixi.Toolkit14.ViewModelBase
 	{
 		// ------------------------------------------------------------------
 		#region Observable state

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml.Navigation;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 
 namespace WhisperUI
 {

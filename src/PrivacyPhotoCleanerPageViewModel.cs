@@ -18,7 +18,7 @@ namespace WhisperUI
     /// <summary>
     /// Privacy Photo Cleaner 页面的"文件条目"模型。每个导入的图片都会对应一个此对象。
     /// </summary>
-    public class PrivacyPhotoItem : dalnefen.Toolkit14.ViewModelBase
+    public class PrivacyPhotoItem : bosxixi.Toolkit14.ViewModelBase
     {
         private string _fileName;
         private string _riskSummary;
@@ -39,7 +39,7 @@ namespace WhisperUI
     }
 
     [Singleton]
-    public class PrivacyPhotoCleanerPageViewModel : dalnefen.Toolkit14.ViewModelBase
+    public class PrivacyPhotoCleanerPageViewModel : bosxixi.Toolkit14.ViewModelBase
     {
         public Func<XamlRoot> GetXamlRootCallback;
 

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using WhisperUI.Apps.WhisperUI;
 using static SMA.NC;
 namespace WhisperUI;

@@ -4,12 +4,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
-using dalnefen.ScorpioPlayer.Core;
+using bosxixi.ScorpioPlayer.Core;
 
 namespace WhisperUI
 {
     [Singleton]
-    public class SpeedDownloadManagerPageViewModel : dalnefen.Toolkit14.ViewModelBase
+    public class SpeedDownloadManagerPageViewModel : bosxixi.Toolkit14.ViewModelBase
     {
         private DispatcherTimer? _statsTimer;
         private readonly object _engineLock = new();
@@ -35,7 +35,7 @@ namespace WhisperUI
         {
             try
             {
-                if (dalnefen.ScorpioPlayer.Core.AppGlobalSettings.IsDebuggerTcpEnabled)
+                if (AppGlobalSettings.IsDebuggerTcpEnabled)
                 {
                     _debugTcpServer = new DebugTcpServer(
                         19222,

@@ -11,7 +11,7 @@ using Windows.Storage.Streams;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Markup;
 using Newtonsoft.Json;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 
 namespace WhisperUI;
 

@@ -1,4 +1,4 @@
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using ParallaxGalleryControl;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;

@@ -7,7 +7,7 @@
  */
 using bosxixi.Toolkit14;
 
-using bosxixi.Toolkit14.SetttingsGroup;
+using static bosxixi.Toolkit14.SetttingsGroup;
 
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

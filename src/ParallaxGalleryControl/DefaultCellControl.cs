@@ -1,4 +1,4 @@
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Plugin.InAppBilling;
 using System;
 using System.ComponentModel;
@@ -15,8 +15,8 @@ namespace ParallaxGalleryControl
     public sealed partial class DefaultCellControl : global::Microsoft.UI.Xaml.Controls.UserControl, global::System.INotifyPropertyChangedSystem, global::System.ComponentModel.INotifyPropertyChanged, ICellUserControl
     {
         public CellViewModel VM;
-        public dalnefen.Toolkit14.SetttingsGroup.Item CellItem { get { return VM._item; } }
-        public DefaultCellControl(dalnefen.Toolkit14.SetttingsGroup.Item item, bool useButton)
+        public bosxixi.Toolkit14.SetttingsGroup.Item CellItem { get { return VM._item; } }
+        public DefaultCellControl(bosxixi.Toolkit14.SetttingsGroup.Item item, bool useButton)
         {
             VM = new CellViewModel();
             VM._item = item;

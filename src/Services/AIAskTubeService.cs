@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using WhisperUI.Services;
 
 namespace WhisperUI.Services

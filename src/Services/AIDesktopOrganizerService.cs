@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Newtonsoft.Json;
 using WhisperUI.Services;
 

@@ -6,7 +6,7 @@
  * fetch fails, callers get a built-in list of codes, but no names, so OCR prompts fall back to the
  * generic wording.
  */
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using System.Text.Json;
 
 namespace WhisperUI.Services;

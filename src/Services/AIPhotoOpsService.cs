@@ -8,7 +8,7 @@
  * appends to the shared conversation log, and the one HttpClient and its authorization header are
  * reused across calls.
  */
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml.Media.Imaging;
 using System;
 using System.Collections.Concurrent;

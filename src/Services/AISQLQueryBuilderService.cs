@@ -7,7 +7,7 @@
  * never writes to that history. Both record inputs and errors on an operation started from the
  * custom event and rethrow any failure.
  */
-using dalnefen.Toolkit14;
+using bosxixi.Toolkit14;
 using WhisperUI.Services.DatabaseProviders;
 
 namespace WhisperUI.Services;

@@ -1,0 +1,25 @@
+using Microsoft.UI.Xaml;
+
+namespace WhisperUI;
+
+public partial class App : Application
+{
+    /// <summary>The program's main window.</summary>
+    public static Window? MainWindow { get; set; }
+
+    /// <summary>False while the program closes its main window itself.</summary>
+    public static bool HandleClosedEvents { get; set; } = true;
+
+    public App()
+    {
+        this.InitializeComponent();
+    }
+
+    protected override void OnLaunched(LaunchActivatedEventArgs args)
+    {
+        AppGlobalSettings.IsUno5App = true;
+        MainWindow = new Window { Content = new Microsoft.UI.Xaml.Controls.Frame() };
+        ((Microsoft.UI.Xaml.Controls.Frame)MainWindow.Content).Navigate(typeof(HelloWorldPage));
+        MainWindow.Activate();
+    }
+}

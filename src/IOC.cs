@@ -1,0 +1,39 @@
+using SimpleInjector;
+
+namespace WhisperUI;
+
+/// <summary>
+/// The program's container. Interfaces map to the program's implementations here; a concrete
+/// type is made on first use, once for the whole program when it is marked [Singleton].
+/// </summary>
+public static class IOC
+{
+    public static SimpleInjector.Container Container { get; } = CreateContainer();
+
+    static SimpleInjector.Container CreateContainer()
+    {
+        var container = new SimpleInjector.Container();
+        container.Options.ResolveUnregisteredConcreteTypes = true;
+        container.Options.EnableAutoVerification = false;
+        container.Options.SuppressLifestyleMismatchVerification = true;
+        container.ResolveUnregisteredType += (_, e) =>
+        {
+            var type = e.UnregisteredServiceType;
+            if (!type.IsAbstract && type.IsDefined(typeof(SingletonAttribute), false))
+                e.Register(Lifestyle.Singleton.CreateRegistration(type, container));
+        };
+        container.RegisterSingleton(() => new SettingsAccessor());
+        container.RegisterSingleton<ICustomEvent, CustomEvent>();
+        container.RegisterSingleton<IDispatcherAccessor, DispatcherAccessor>();
+        container.RegisterSingleton<ThemeColorViewModel>();
+        return container;
+    }
+
+    /// <summary>Runs the action on the UI thread: at once when already there or when no UI runs.</summary>
+    public static void RunAtUI(Action action)
+    {
+        var dispatcher = Container.GetInstance<IDispatcherAccessor>().Dispatcher;
+        if (dispatcher == null || dispatcher.HasThreadAccess) action();
+        else dispatcher.TryEnqueue(() => action());
+    }
+}

@@ -1,0 +1,12 @@
+using Uno.UI.Hosting;
+
+namespace WhisperUI;
+
+public static class Program
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        UnoPlatformHostBuilder.Create().App(() => new App()).UseX11().Build().Run();
+    }
+}
