@@ -1,0 +1,161 @@
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+public class OtpAuthenticatorTests
+{
+    // RFC 4226 / RFC 6238 test secrets, Base32-encoded.
+    const string Sha1Secret = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ"; // "12345678901234567890"
+    const string Sha256Secret = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZA"; // 32 bytes
+    const string Sha512Secret = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNA"; // 64 bytes
+
+    static readonly object StoreLock = new();
+
+    static OtpAuthenticatorTests()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "whisperui-otp-" + Environment.ProcessId);
+        Directory.CreateDirectory(data);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+    }
+
+    static string StorageFile => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "otp-accounts.json");
+
+    [Fact]
+    public void AddedAccountShowsTheTotpCodeOfTheCurrentStepAndIsStoredForTheNextStart()
+    {
+        lock (StoreLock)
+        {
+            File.Delete(StorageFile);
+            var vm = new DesktopOTPAuthenticatorPageViewModel();
+            Assert.False(vm.HasAccounts);
+
+            vm.AddAccount("ACME", "alice@example.com", Sha1Secret, 8, 30, "SHA1");
+
+            var added = Assert.Single(vm.Accounts);
+            long step;
+            do
+            {
+                step = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30;
+                added.GenerateCode();
+            } while (step != DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
+            var sameStepAsHotp = new OTPAccountItem { Secret = Sha1Secret, Digits = 8, OtpType = "hotp", Counter = step };
+            sameStepAsHotp.GenerateCode();
+            Assert.Equal(sameStepAsHotp.CurrentCode, added.CurrentCode);
+            Assert.True(vm.HasAccounts);
+
+            var reloaded = new DesktopOTPAuthenticatorPageViewModel();
+            var stored = Assert.Single(reloaded.Accounts);
+            Assert.Equal(("ACME", "alice@example.com", Sha1Secret, 8), (stored.Issuer, stored.AccountName, stored.Secret, stored.Digits));
+
+            // RFC 6238 vector: T = 59 s is time step 1.
+            stored.OtpType = "hotp";
+            stored.Counter = 1;
+            stored.GenerateCode();
+            Assert.Equal("94287082", stored.CurrentCode);
+            Assert.Equal("9428 7082", stored.FormattedCode);
+
+            stored.DeleteCommand.Execute(null);
+            Assert.Empty(reloaded.Accounts);
+            Assert.Empty(new DesktopOTPAuthenticatorPageViewModel().Accounts);
+        }
+    }
+
+    [Theory]
+    [InlineData(0, "755224")]
+    [InlineData(1, "287082")]
+    [InlineData(2, "359152")]
+    [InlineData(3, "969429")]
+    [InlineData(4, "338314")]
+    [InlineData(5, "254676")]
+    [InlineData(6, "287922")]
+    [InlineData(7, "162583")]
+    [InlineData(8, "399871")]
+    [InlineData(9, "520489")]
+    public void HotpCodeFollowsTheCounter(long counter, string expected)
+    {
+        var item = new OTPAccountItem { Secret = Sha1Secret, OtpType = "hotp", Counter = counter };
+        item.GenerateCode();
+        Assert.Equal(expected, item.CurrentCode);
+    }
+
+    [Theory]
+    [InlineData(Sha256Secret, "SHA256", 1L, "46119246")]
+    [InlineData(Sha512Secret, "SHA512", 1L, "90693936")]
+    [InlineData(Sha1Secret, "sha1", 37037036L, "07081804")]
+    public void Rfc6238VectorsForEachAlgorithm(string secret, string algorithm, long step, string expected)
+    {
+        var item = new OTPAccountItem { Secret = secret, Digits = 8, Algorithm = algorithm, OtpType = "hotp", Counter = step };
+        item.GenerateCode();
+        Assert.Equal(expected, item.CurrentCode);
+    }
+
+    [Fact]
+    public void SecretWithoutBase32LettersGivesAnErrorCode()
+    {
+        var item = new OTPAccountItem { Secret = "0189!" };
+        item.GenerateCode();
+        Assert.Equal("ERROR", item.CurrentCode);
+    }
+
+    [Fact]
+    public void OtpAuthUriGivesIssuerAccountAndParameters()
+    {
+        var a = DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri(
+            "otpauth://hotp/ACME%20Co:john@example.com?secret=JBSWY3DPEHPK3PXP&issuer=Other&digits=8&counter=42&algorithm=sha256");
+        Assert.Equal(("ACME Co", "john@example.com", "JBSWY3DPEHPK3PXP"), (a.Issuer, a.AccountName, a.Secret));
+        Assert.Equal(("hotp", 8, 30, "SHA256", 42L), (a.OtpType, a.Digits, a.Period, a.Algorithm, a.Counter));
+
+        var noPrefix = DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri("otpauth://totp/bob?secret=ABC&issuer=Site&period=60");
+        Assert.Equal(("Site", "bob", 60), (noPrefix.Issuer, noPrefix.AccountName, noPrefix.Period));
+        Assert.Equal("bob", DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri("otpauth://totp/bob?secret=ABC").Issuer);
+    }
+
+    [Theory]
+    [InlineData("not a uri")]
+    [InlineData("https://totp/alice?secret=ABC")]
+    public void TextThatIsNotAnOtpAuthUriIsRejected(string text)
+    {
+        Assert.Null(DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri(text));
+    }
+
+    [Fact]
+    public void BadOrMissingNumbersFallBackToSixDigitsAndThirtySeconds()
+    {
+        var a = DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri("otpauth://totp/x?secret=ABC&digits=eight&period=-5");
+        Assert.Equal((6, 30, "SHA1"), (a.Digits, a.Period, a.Algorithm));
+    }
+
+    [Fact]
+    public void ExportedUriParsesBackToTheSameAccount()
+    {
+        var original = new OTPAccountItem
+        {
+            Issuer = "My Bank", AccountName = "me@x.org", Secret = "JBSW Y3DP", Digits = 8,
+            Period = 60, Algorithm = "SHA512", OtpType = "hotp", Counter = 7
+        };
+        var uri = DesktopOTPAuthenticatorPageViewModel.BuildOtpAuthUri(original);
+        var back = DesktopOTPAuthenticatorPageViewModel.ParseOtpAuthUri(uri);
+        Assert.Equal(("My Bank", "me@x.org", "JBSWY3DP", 8, 60, "SHA512", "hotp", 7L),
+            (back.Issuer, back.AccountName, back.Secret, back.Digits, back.Period, back.Algorithm, back.OtpType, back.Counter));
+    }
+
+    [Fact]
+    public void SearchShowsMatchingAccountsAndClearingItShowsAllAgain()
+    {
+        lock (StoreLock)
+        {
+            File.Delete(StorageFile);
+            var vm = new DesktopOTPAuthenticatorPageViewModel();
+            vm.AddAccount("GitHub", "dev", Sha1Secret);
+            vm.AddAccount("Google", "mail", Sha1Secret);
+            vm.AddAccount("Bank", "github-user", Sha1Secret);
+
+            vm.SearchText = "git";
+            Assert.Equal(new[] { "GitHub", "Bank" }, vm.Accounts.Select(a => a.Issuer));
+            vm.SearchText = "";
+            Assert.Equal(3, vm.Accounts.Count);
+            File.Delete(StorageFile);
+        }
+    }
+}
