@@ -1,6 +1,43 @@
+using bosxixi.Toolkit14;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace WhisperUI.Tests;
+
+static class VaultOtpDiskEnvironment
+{
+    /// <summary>Keeps the files the jobs write under LocalApplicationData in a folder of the test run.</summary>
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "whisperui-localdata-" + Environment.ProcessId);
+        Directory.CreateDirectory(data);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+    }
+
+    internal static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "whisperui-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    internal static void WriteFile(string path, int size)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, new byte[size]);
+    }
+
+    internal static void WaitUntil(Func<bool> done, int seconds = 20)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            if (DateTime.UtcNow > end) throw new TimeoutException();
+            Thread.Sleep(20);
+        }
+    }
+}
 
 public class OtpAuthenticatorTests
 {
@@ -10,13 +47,6 @@ public class OtpAuthenticatorTests
     const string Sha512Secret = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQGEZDGNA"; // 64 bytes
 
     static readonly object StoreLock = new();
-
-    static OtpAuthenticatorTests()
-    {
-        var data = Path.Combine(Path.GetTempPath(), "whisperui-otp-" + Environment.ProcessId);
-        Directory.CreateDirectory(data);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-    }
 
     static string StorageFile => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "otp-accounts.json");
@@ -157,5 +187,103 @@ public class OtpAuthenticatorTests
             Assert.Equal(3, vm.Accounts.Count);
             File.Delete(StorageFile);
         }
+    }
+}
+
+public class FastDiskAnalyzerTests
+{
+    static string MakeTree()
+    {
+        var root = VaultOtpDiskEnvironment.NewFolder();
+        VaultOtpDiskEnvironment.WriteFile(Path.Combine(root, "big.bin"), 100_000);
+        for (int i = 0; i < 24; i++)
+            VaultOtpDiskEnvironment.WriteFile(Path.Combine(root, "docs", $"note{i:D2}.txt"), 1000 + i * 10);
+        VaultOtpDiskEnvironment.WriteFile(Path.Combine(root, "docs", "sub", "x.log"), 5000);
+        return root;
+    }
+
+    static void Scan(FastDiskAnalyzerPageViewModel vm, string path)
+    {
+        vm.SelectedDrive = new DriveInfoItem { RootPath = path, DisplayName = path };
+        vm.ScanCommand.Execute(null);
+        VaultOtpDiskEnvironment.WaitUntil(() => !vm.IsScanning);
+    }
+
+    [Fact]
+    public void ScanOfAFolderGivesItsSizeTreeTopFilesAndTotalsByExtension()
+    {
+        var root = MakeTree();
+        var vm = new FastDiskAnalyzerPageViewModel();
+
+        Scan(vm, root);
+
+        Assert.Equal(string.Format("FastDiskAnalyzer_ScanComplete".Translate(), root), vm.StatusText);
+        Assert.Equal(string.Format("FastDiskAnalyzer_FilesAndFolders".Translate(), "26", "2"), vm.TotalFilesDisplay);
+
+        Assert.Equal(new[] { ("big.bin", 100_000L, false), ("docs", 31_760L, true) },
+            vm.FolderItems.Select(f => (f.Name, f.Size, f.IsDirectory)));
+        Assert.Equal(Path.Combine(root, "docs"), vm.FolderItems[1].FullPath);
+        Assert.Equal(100_000 / 131_760.0 * 100, vm.FolderItems[0].Percentage, 6);
+
+        Assert.Equal(20, vm.TopFiles.Count);
+        Assert.Equal((Path.Combine(root, "big.bin"), "big.bin", 100_000L), (vm.TopFiles[0].FullPath, vm.TopFiles[0].FileName, vm.TopFiles[0].Size));
+        Assert.Equal(("x.log", 5000L), (vm.TopFiles[1].FileName, vm.TopFiles[1].Size));
+        Assert.Equal(Enumerable.Range(0, 18).Select(i => 1230L - i * 10), vm.TopFiles.Skip(2).Select(t => t.Size));
+
+        Assert.Equal(new[] { (".bin", 100_000L, 1), (".txt", 26_760L, 24), (".log", 5000L, 1) },
+            vm.FileTypeStats.Select(s => (s.Category, s.TotalSize, s.FileCount)));
+        Assert.Equal(100.0, vm.FileTypeStats.Sum(s => s.Percent), 6);
+
+        vm.SelectedFolderItem = vm.FolderItems[1];
+        vm.OnItemDoubleTapped(null!, null!);
+        Assert.Equal(25, vm.FolderItems.Count);
+        Assert.Equal(("sub", 5000L, 1), (vm.FolderItems[0].Name, vm.FolderItems[0].Size, vm.FolderItems[0].FileCount));
+        vm.NavigateUpCommand.Execute(null);
+        Assert.Equal("big.bin", vm.FolderItems[0].Name);
+    }
+
+    [Fact]
+    public void SortToggleListsSmallestFirst()
+    {
+        var vm = new FastDiskAnalyzerPageViewModel();
+        Scan(vm, MakeTree());
+        vm.SortBySizeCommand.Execute(null);
+        Assert.Equal(new[] { "docs", "big.bin" }, vm.FolderItems.Select(f => f.Name));
+    }
+
+    [Fact]
+    public void ScanOfAMissingFolderFailsToStart()
+    {
+        var vm = new FastDiskAnalyzerPageViewModel();
+        Scan(vm, Path.Combine(VaultOtpDiskEnvironment.NewFolder(), "missing"));
+        Assert.Equal("FastDiskAnalyzer_FailedToStart".Translate(), vm.StatusText);
+        Assert.Empty(vm.FolderItems);
+    }
+
+    [Fact]
+    public void ScanWithoutDriveOrFolderAsksForOne()
+    {
+        var vm = new FastDiskAnalyzerPageViewModel { SelectedDrive = null };
+        vm.ScanCommand.Execute(null);
+        Assert.Equal("FastDiskAnalyzer_PleaseSelect".Translate(), vm.StatusText);
+    }
+
+    [Fact]
+    public void CancelledScanReportsCancelledAndShowsNoResult()
+    {
+        var root = VaultOtpDiskEnvironment.NewFolder();
+        for (int d = 0; d < 40; d++)
+            for (int f = 0; f < 100; f++)
+                VaultOtpDiskEnvironment.WriteFile(Path.Combine(root, $"d{d}", $"f{f}.dat"), 1);
+        var vm = new FastDiskAnalyzerPageViewModel();
+        vm.SelectedDrive = new DriveInfoItem { RootPath = root };
+
+        vm.ScanCommand.Execute(null);
+        vm.CancelScanCommand.Execute(null);
+        VaultOtpDiskEnvironment.WaitUntil(() => !vm.IsScanning);
+
+        Assert.Equal("FastDiskAnalyzer_Cancelled".Translate(), vm.StatusText);
+        Assert.Empty(vm.FolderItems);
+        Assert.Empty(vm.TopFiles);
     }
 }
