@@ -1,5 +1,4 @@
 using bosxixi.Toolkit14;
-using DRAMFileVault;
 using Microsoft.UI.Xaml;
 using Newtonsoft.Json;
 using System;
@@ -12,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
-using ComputeSharp;
 using WhisperUI;
 
 
@@ -418,12 +416,12 @@ namespace WhisperUI
             {
                 _debugTcpServer = new DebugTcpServer(
                     port: 19222,
-                    commandExecuteCallback: (msg) =>
+                    sendMessage: (msg) =>
                     {
                         Task.Run(() => HandleDebugCommand(msg));
                         return 0;
                     },
-                    commandQueryCallback: () => 0
+                    isBusy: () => 0
                 );
                 _debugTcpServer.Start();
                 // no startup event broadcast — this server is a pure command

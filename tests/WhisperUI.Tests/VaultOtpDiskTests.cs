@@ -287,3 +287,93 @@ public class FastDiskAnalyzerTests
         Assert.Empty(vm.TopFiles);
     }
 }
+
+public class DramFileVaultTests
+{
+    [Fact]
+    public void FilesPutInTheVaultAreListedExportedRemovedAndWiped()
+    {
+        var dir = VaultOtpDiskEnvironment.NewFolder();
+        var a = Path.Combine(dir, "a.txt");
+        var b = Path.Combine(dir, "b.bin");
+        File.WriteAllText(a, "secret notes");
+        File.WriteAllBytes(b, Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray());
+        var vm = new DRAMFileVaultPageViewModel();
+        vm.StartVault();
+        try
+        {
+            Assert.True(vm.IsVaultRunning);
+            Assert.True(vm.AddFile(a) > 0);
+            Assert.True(vm.AddFile(b) > 0);
+
+            Assert.Equal(new[] { ("a.txt", 12L), ("b.bin", 3000L) }, vm.Entries.Select(e => (e.Name, e.Size)));
+            Assert.True(vm.HasEntries);
+            Assert.Equal(string.Format("DRAMFileVault_CapacityText".Translate(), "2.94 KB", "4.00 GB", 2), vm.CapacityText);
+            Assert.Equal(3012 / 4294967296.0 * 100, vm.UsedPercent, 9);
+
+            var exported = Path.Combine(dir, "out.bin");
+            Assert.Equal(0, vm.ExportEntry(vm.Entries[1].Id, exported));
+            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(exported));
+
+            vm.RemoveCommand.Execute(vm.Entries[0]);
+            Assert.Equal("b.bin", Assert.Single(vm.Entries).Name);
+
+            vm.AddFile(a);
+            vm.WipeAllCommand.Execute(null);
+            Assert.Empty(vm.Entries);
+            Assert.False(vm.HasEntries);
+            Assert.Equal(0, vm.UsedPercent);
+        }
+        finally { vm.ShutdownVault(); }
+        Assert.False(vm.IsVaultRunning);
+    }
+
+    [Fact]
+    public void AddingAMissingFileStartsTheVaultAndReportsTheError()
+    {
+        var vm = new DRAMFileVaultPageViewModel();
+        try
+        {
+            var id = vm.AddFile(Path.Combine(VaultOtpDiskEnvironment.NewFolder(), "missing.txt"));
+            Assert.True(id < 0);
+            Assert.True(vm.IsVaultRunning);
+            Assert.StartsWith("Add failed: ", vm.StatusText);
+            Assert.Contains("missing.txt", vm.StatusText);
+            Assert.Empty(vm.Entries);
+        }
+        finally { vm.ShutdownVault(); }
+    }
+
+    [Fact]
+    public void ExportOfAnUnknownEntryFails()
+    {
+        var vm = new DRAMFileVaultPageViewModel();
+        vm.StartVault();
+        try
+        {
+            Assert.NotEqual(0, vm.ExportEntry(9999, Path.Combine(VaultOtpDiskEnvironment.NewFolder(), "x")));
+            Assert.StartsWith(string.Format("DRAMFileVault_ExportFailed".Translate(), ""), vm.StatusText);
+        }
+        finally { vm.ShutdownVault(); }
+    }
+
+    [Fact]
+    public void MountedRamDiskReportsUsedAndCapacityAndUnmountWipesIt()
+    {
+        var vm = new DRAMFileVaultPageViewModel { SelectedDriveSizeIndex = 0 };
+        vm.MountDriveAsync().GetAwaiter().GetResult();
+        Assert.True(vm.IsDriveMounted, vm.DriveStatusText);
+        Assert.False(vm.IsSizePickerEnabled);
+        var folder = "/dev/shm/ixrevik-ramdisk-R";
+        try
+        {
+            Assert.Equal(string.Format("DRAMFileVault_MountedAs".Translate(), 'R', "1.00 GB"), vm.DriveStatusText);
+            File.WriteAllBytes(Path.Combine(folder, "data.bin"), new byte[1 << 20]);
+            VaultOtpDiskEnvironment.WaitUntil(() => vm.DriveStatsText.StartsWith("1.00 MB / 1.00 GB"));
+        }
+        finally { vm.UnmountDriveAsync().GetAwaiter().GetResult(); }
+        Assert.False(vm.IsDriveMounted);
+        Assert.Equal("DRAMFileVault_UnmountedWiped".Translate(), vm.DriveStatusText);
+        Assert.False(File.Exists(Path.Combine(folder, "data.bin")));
+    }
+}
