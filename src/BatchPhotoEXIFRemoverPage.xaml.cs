@@ -2,7 +2,6 @@ using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
-using SCORPIOXINC.Toolkit.Std;
 
 namespace WhisperUI
 {

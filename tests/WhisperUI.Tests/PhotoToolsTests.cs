@@ -1,0 +1,154 @@
+using Newtonsoft.Json.Linq;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Metadata.Profiles.Exif;
+using SixLabors.ImageSharp.PixelFormats;
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+/// <summary>Photos with camera and location metadata, made for one test in a folder of its own.</summary>
+static class TestPhotos
+{
+    public static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "photo-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>Writes a JPEG (or PNG by extension) with Make/Model/DateTime and, when asked, a GPS position.</summary>
+    public static string Write(string dir, string name, bool camera = true, bool gps = true, int width = 64, int height = 48)
+    {
+        var path = Path.Combine(dir, name);
+        using var image = new Image<Rgba32>(width, height, new Rgba32(200, 80, 40));
+        if (camera || gps)
+        {
+            var exif = new ExifProfile();
+            if (camera)
+            {
+                exif.SetValue(ExifTag.Make, "Canon");
+                exif.SetValue(ExifTag.Model, "EOS 5D");
+                exif.SetValue(ExifTag.DateTime, "2024:05:01 10:20:30");
+            }
+            if (gps)
+            {
+                exif.SetValue(ExifTag.GPSLatitudeRef, "N");
+                exif.SetValue(ExifTag.GPSLatitude, new[] { new Rational(48, 1), new Rational(51, 1), new Rational(30, 1) });
+                exif.SetValue(ExifTag.GPSLongitudeRef, "E");
+                exif.SetValue(ExifTag.GPSLongitude, new[] { new Rational(2, 1), new Rational(17, 1), new Rational(40, 1) });
+            }
+            image.Metadata.ExifProfile = exif;
+        }
+        image.Save(path);
+        return path;
+    }
+
+    public static JObject Read(string path) => JObject.Parse(ExifInterop.ReadJson(path));
+
+    public static void WaitFor(Func<bool> condition)
+    {
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) throw new TimeoutException();
+            Thread.Sleep(20);
+        }
+    }
+}
+
+public class BatchPhotoEXIFRemoverTests
+{
+    static BatchPhotoEXIFRemoverPageViewModel NewViewModel() => new(new bosxixi.Toolkit14.NavigationService());
+
+    static void CleanAll(BatchPhotoEXIFRemoverPageViewModel vm)
+    {
+        vm.CleanAllCommand.Execute(null);
+        TestPhotos.WaitFor(() => !vm.IsBusy);
+    }
+
+    [Fact]
+    public void PhotoWithGpsIsListedWithItsCameraAndCleanedIntoACopyWithoutGps()
+    {
+        var dir = TestPhotos.NewFolder();
+        var photo = TestPhotos.Write(dir, "holiday.jpg");
+        var vm = NewViewModel();
+
+        vm.AddPhotoPath(photo);
+        var item = Assert.Single(vm.Photos);
+        TestPhotos.WaitFor(() => item.MetadataSummary != "...");
+        Assert.Equal("Canon EOS 5D  ·  2024:05:01 10:20:30  ·  GPS location found", item.MetadataSummary);
+        Assert.True(item.HasGps);
+
+        vm.StripMode = 1;
+        CleanAll(vm);
+
+        var copy = Path.Combine(dir, "holiday_clean.jpg");
+        var after = TestPhotos.Read(copy);
+        Assert.Null(after["gps"]);
+        Assert.Equal(0, ExifInterop.exif_has_gps(copy));
+        Assert.Equal("Canon", (string)after["make"]);
+        Assert.Equal(1, ExifInterop.exif_has_gps(photo));
+        Assert.Equal("\uE73E", item.StatusGlyph);
+        Assert.Equal("Done — 1 cleaned, 0 had no metadata, 0 failed. Saved as *_clean", vm.StatusText);
+    }
+
+    [Theory]
+    [InlineData(0, false, false)]
+    [InlineData(1, true, false)]
+    [InlineData(2, false, false)]
+    public void ModeDecidesWhatStays(int mode, bool makeStays, bool gpsStays)
+    {
+        var dir = TestPhotos.NewFolder();
+        var photo = TestPhotos.Write(dir, "a.png");
+        var vm = NewViewModel();
+        vm.AddPhotoPath(photo);
+        vm.StripMode = mode;
+        CleanAll(vm);
+
+        var after = TestPhotos.Read(Path.Combine(dir, "a_clean.png"));
+        Assert.Equal(makeStays, after["make"] != null);
+        Assert.Equal(gpsStays, after["gps"] != null);
+        if (mode == 0) Assert.Equal("{}", ExifInterop.ReadJson(Path.Combine(dir, "a_clean.png")));
+    }
+
+    [Fact]
+    public void InPlaceReplacesTheOriginalAndRefreshesItsCard()
+    {
+        var dir = TestPhotos.NewFolder();
+        var photo = TestPhotos.Write(dir, "b.jpg");
+        var vm = NewViewModel();
+        vm.AddPhotoPath(photo);
+        var item = vm.Photos[0];
+        TestPhotos.WaitFor(() => item.HasGps);
+        vm.ModifyInPlace = true;
+        vm.StripMode = 0;
+        CleanAll(vm);
+
+        Assert.Equal(new[] { "b.jpg" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+        Assert.Equal("{}", ExifInterop.ReadJson(photo));
+        Assert.False(item.HasGps);
+        Assert.Equal("No metadata found", item.MetadataSummary);
+    }
+
+    [Fact]
+    public void PhotoWithoutMetadataCountsAsSkippedAndUnsupportedFilesAreNotListed()
+    {
+        var dir = TestPhotos.NewFolder();
+        var bare = TestPhotos.Write(dir, "bare.jpg", camera: false, gps: false);
+        var text = Path.Combine(dir, "notes.jpg");
+        File.WriteAllText(text, "not a photo");
+        var vm = NewViewModel();
+
+        vm.AddPhotoPath(text);
+        vm.AddPhotoPath(Path.Combine(dir, "missing.jpg"));
+        vm.AddPhotoPath(bare);
+        vm.AddPhotoPath(bare);
+        var item = Assert.Single(vm.Photos);
+        TestPhotos.WaitFor(() => item.MetadataSummary != "...");
+        Assert.Equal("No metadata found", item.MetadataSummary);
+
+        CleanAll(vm);
+        Assert.Equal("\uE946", item.StatusGlyph);
+        Assert.Equal("Done — 0 cleaned, 1 had no metadata, 0 failed. Saved as *_clean", vm.StatusText);
+    }
+}
