@@ -1,9 +1,7 @@
 using System.ComponentModel;
 using System.Threading.Tasks;
-using CliWrap;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using TagLib.Flac;
 using Task = System.Threading.Tasks.Task;
 
 namespace WhisperUI;

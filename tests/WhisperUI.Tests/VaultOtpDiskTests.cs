@@ -377,3 +377,60 @@ public class DramFileVaultTests
         Assert.False(File.Exists(Path.Combine(folder, "data.bin")));
     }
 }
+
+public class FastDiskBenchmarkTests
+{
+    [Fact]
+    public void BenchmarkOfAFolderFillsReadAndWriteSpeedsOfAllFourTests()
+    {
+        var root = VaultOtpDiskEnvironment.NewFolder();
+        var vm = new FastDiskBenchmarkPageViewModel
+        {
+            SelectedDrive = new BenchDriveItem { RootPath = root },
+            SelectedSizeIndex = 0,
+        };
+
+        vm.StartCommand.Execute(null);
+        Assert.True(vm.IsRunning);
+        VaultOtpDiskEnvironment.WaitUntil(() => !vm.IsRunning, 180);
+
+        Assert.Equal("FastDiskBenchmark_Complete".Translate(), vm.StatusText);
+        Assert.Equal(100, vm.ProgressPercent);
+        Assert.Equal(new[] { "SEQ1M Q8T1", "SEQ1M Q1T1", "RND4K Q32T1", "RND4K Q1T1" },
+            vm.ResultRows.Select(r => r.TestName + " " + r.TestDetail));
+        foreach (var row in vm.ResultRows)
+        {
+            Assert.True(double.Parse(row.ReadMbps) > 0, row.TestName + row.TestDetail);
+            Assert.True(double.Parse(row.WriteMbps) > 0, row.TestName + row.TestDetail);
+            Assert.Matches(@"^\d+ IOPS$", row.ReadSub);
+            Assert.Matches(@"^\d+ IOPS$", row.WriteSub);
+        }
+        Assert.Empty(Directory.GetFiles(Path.Combine(root, "sxdiskbench")));
+    }
+
+    [Fact]
+    public void StoppedBenchmarkReportsCancelledAndLeavesNoSpeeds()
+    {
+        var vm = new FastDiskBenchmarkPageViewModel
+        {
+            SelectedDrive = new BenchDriveItem { RootPath = VaultOtpDiskEnvironment.NewFolder() },
+            SelectedSizeIndex = 0,
+        };
+
+        vm.StartCommand.Execute(null);
+        vm.StopCommand.Execute(null);
+        VaultOtpDiskEnvironment.WaitUntil(() => !vm.IsRunning, 60);
+
+        Assert.Equal("FastDiskBenchmark_Cancelled".Translate(), vm.StatusText);
+        Assert.All(vm.ResultRows, r => Assert.Equal(("—", "—"), (r.ReadMbps, r.WriteMbps)));
+    }
+
+    [Fact]
+    public void BenchmarkWithoutTargetAsksForOne()
+    {
+        var vm = new FastDiskBenchmarkPageViewModel { SelectedDrive = null };
+        vm.StartCommand.Execute(null);
+        Assert.False(vm.IsRunning);
+        Assert.Equal("FastDiskBenchmark_NoTarget".Translate(), vm.StatusText);
+    }
+}
