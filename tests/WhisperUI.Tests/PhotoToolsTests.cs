@@ -152,3 +152,90 @@ public class BatchPhotoEXIFRemoverTests
         Assert.Equal("Done — 0 cleaned, 1 had no metadata, 0 failed. Saved as *_clean", vm.StatusText);
     }
 }
+
+public class PrivacyPhotoCleanerTests
+{
+    static PrivacyPhotoCleanerPageViewModel NewViewModel() => new(new bosxixi.Toolkit14.NavigationService());
+
+    static void Scan(PrivacyPhotoCleanerPageViewModel vm, params string[] paths)
+    {
+        foreach (var p in paths) vm.AddPhotoPath(p);
+        TestPhotos.WaitFor(() => vm.Photos.All(p => p.RiskSummary != "..."));
+    }
+
+    static void Clean(PrivacyPhotoCleanerPageViewModel vm)
+    {
+        vm.CleanShareCommand.Execute(null);
+        TestPhotos.WaitFor(() => !vm.IsBusy);
+    }
+
+    [Fact]
+    public void PhotosAreScoredAndCleanedCopiesWrittenToTheCleanedFolder()
+    {
+        var dir = TestPhotos.NewFolder();
+        var located = TestPhotos.Write(dir, "located.jpg");
+        var device = TestPhotos.Write(dir, "device.png", gps: false);
+        var bare = TestPhotos.Write(dir, "bare.jpg", camera: false, gps: false);
+        var vm = NewViewModel();
+
+        Scan(vm, located, device, bare);
+        Assert.Equal((1, 1, 1), (vm.GpsCount, vm.DeviceCount, vm.CleanCount));
+        Assert.Equal("1 photo(s) reveal your exact location", vm.RiskHeadline);
+        Assert.Equal(new[] { "HIGH RISK", "MEDIUM", "SAFE" }, vm.Photos.Select(p => p.RiskLabel));
+        Assert.Equal("Reveals GPS location  ·  Device: Canon EOS 5D  ·  2024:05:01 10:20:30", vm.Photos[0].RiskSummary);
+
+        vm.AnonymizeNames = false;
+        Clean(vm);
+
+        var cleaned = Path.Combine(dir, "Cleaned");
+        Assert.Equal(new[] { "bare.jpg", "device.png", "located.jpg" },
+            Directory.GetFiles(cleaned).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        foreach (var f in Directory.GetFiles(cleaned)) Assert.Equal("{}", ExifInterop.ReadJson(f));
+        Assert.Equal(1, ExifInterop.exif_has_gps(located));
+        Assert.Equal("Saved to Cleaned folder as located.jpg", vm.Photos[0].RiskSummary);
+        Assert.All(vm.Photos, p => Assert.Equal("CLEANED", p.RiskLabel));
+        Assert.Equal("Done — 3 share-safe cop(ies) created in the Cleaned folder, 0 failed", vm.StatusText);
+    }
+
+    [Fact]
+    public void CopiesGetAnonymousNamesOrANumberWhenTheNameIsTaken()
+    {
+        var dir = TestPhotos.NewFolder();
+        var photo = TestPhotos.Write(dir, "me.jpg");
+        var vm = NewViewModel();
+        Scan(vm, photo);
+
+        Clean(vm);
+        var anonymous = Assert.Single(Directory.GetFiles(Path.Combine(dir, "Cleaned")));
+        Assert.Matches("^photo_[0-9a-f]{8}\\.jpg$", Path.GetFileName(anonymous));
+
+        vm.AnonymizeNames = false;
+        Clean(vm);
+        Clean(vm);
+        Assert.True(File.Exists(Path.Combine(dir, "Cleaned", "me.jpg")));
+        Assert.True(File.Exists(Path.Combine(dir, "Cleaned", "me_1.jpg")));
+    }
+
+    [Fact]
+    public void HeadlineFollowsTheWorstRiskAndUnsupportedFilesAreNotListed()
+    {
+        var dir = TestPhotos.NewFolder();
+        var notPhoto = Path.Combine(dir, "x.png");
+        File.WriteAllText(notPhoto, "text");
+        var vm = NewViewModel();
+
+        Scan(vm, notPhoto);
+        Assert.Empty(vm.Photos);
+
+        Scan(vm, TestPhotos.Write(dir, "device.jpg", gps: false));
+        Assert.Equal("1 photo(s) reveal device details", vm.RiskHeadline);
+
+        vm.ClearCommand.Execute(null);
+        Scan(vm, TestPhotos.Write(dir, "bare.png", camera: false, gps: false));
+        Assert.Equal("All photos look safe to share", vm.RiskHeadline);
+
+        vm.ClearCommand.Execute(null);
+        Assert.Equal("Your photos may reveal more than you think", vm.RiskHeadline);
+        Assert.False(vm.CanClean);
+    }
+}
