@@ -3,7 +3,15 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using System.Collections.ObjectModel;
-using Windows.Graphics.Imaging;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Formats;
+using SixLabors.ImageSharp.Formats.Bmp;
+using SixLabors.ImageSharp.Formats.Gif;
+using SixLabors.ImageSharp.Formats.Jpeg;
+using SixLabors.ImageSharp.Formats.Png;
+using SixLabors.ImageSharp.Formats.Tiff;
+using SixLabors.ImageSharp.Formats.Webp;
+using SixLabors.ImageSharp.Processing;
 
 namespace WhisperUI;
 
@@ -55,7 +63,7 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
         }
     }
 
-    public bool ShowQualitySlider => SelectedFormatIndex == 2; // JPEG
+    public bool ShowQualitySlider => SelectedFormatIndex == 0; // JPEG
 
     private double _jpegQuality = 85;
     public double JpegQuality { get => _jpegQuality; set => Set(ref _jpegQuality, value); }
@@ -173,16 +181,14 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
     {
         try
         {
-            using var stream = await file.OpenReadAsync();
-            var decoder = await BitmapDecoder.CreateAsync(stream);
+            var info = await SixLabors.ImageSharp.Image.IdentifyAsync(file.Path)
+                ?? throw new NotSupportedException(file.Name);
 
-            var originalWidth = (int)decoder.PixelWidth;
-            var originalHeight = (int)decoder.PixelHeight;
+            var originalWidth = info.Width;
+            var originalHeight = info.Height;
 
             // Load thumbnail
-            var bitmap = new BitmapImage();
-            stream.Seek(0);
-            await bitmap.SetSourceAsync(stream);
+            var bitmap = new BitmapImage { UriSource = new Uri(file.Path) };
 
             var fileProperties = await file.GetBasicPropertiesAsync();
 
@@ -371,30 +377,12 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var originalFile = await Windows.Storage.StorageFile.GetFileFromPathAsync(item.FilePath);
-        using var sourceStream = await originalFile.OpenReadAsync();
-
-        var decoder = await BitmapDecoder.CreateAsync(sourceStream);
+        using var image = await SixLabors.ImageSharp.Image.LoadAsync(item.FilePath, cancellationToken);
 
         // Calculate new dimensions
         CalculateNewDimensions(item);
 
-        var transform = new BitmapTransform
-        {
-            ScaledWidth = (uint)Math.Max(1, item.NewWidth),
-            ScaledHeight = (uint)Math.Max(1, item.NewHeight),
-            InterpolationMode = BitmapInterpolationMode.Fant // High quality resampling
-        };
-
-        // Get pixel data at new dimensions
-        var pixelData = await decoder.GetPixelDataAsync(
-            BitmapPixelFormat.Bgra8,
-            BitmapAlphaMode.Premultiplied,
-            transform,
-            ExifOrientationMode.RespectExifOrientation,
-            ColorManagementMode.ColorManageToSRgb);
-
-        var pixels = pixelData.DetachPixelData();
+        image.Mutate(x => x.Resize(Math.Max(1, item.NewWidth), Math.Max(1, item.NewHeight), KnownResamplers.Lanczos3)); // High quality resampling
 
         // Determine output format
         string outputExtension = GetOutputExtension(item.FileName);
@@ -403,50 +391,32 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
         var outputFolderStorage = await Windows.Storage.StorageFolder.GetFolderFromPathAsync(outputFolder);
         var destFile = await outputFolderStorage.CreateFileAsync(outputFileName, Windows.Storage.CreationCollisionOption.GenerateUniqueName);
 
-        using var outputStream = await destFile.OpenAsync(Windows.Storage.FileAccessMode.ReadWrite);
-
-        var encoderId = GetEncoderGuid(outputExtension);
-        var encoder = await BitmapEncoder.CreateAsync(encoderId, outputStream);
-
-        if (encoderId == BitmapEncoder.JpegEncoderId)
-        {
-            encoder.BitmapTransform.InterpolationMode = BitmapInterpolationMode.Fant;
-        }
-
-        encoder.SetPixelData(
-            BitmapPixelFormat.Bgra8,
-            BitmapAlphaMode.Premultiplied,
-            (uint)Math.Max(1, item.NewWidth),
-            (uint)Math.Max(1, item.NewHeight),
-            decoder.DpiX,
-            decoder.DpiY,
-            pixels);
-
-        await encoder.FlushAsync();
+        using var outputStream = await destFile.OpenStreamForWriteAsync();
+        await image.SaveAsync(outputStream, GetEncoder(outputExtension), cancellationToken);
     }
 
     private string GetOutputExtension(string originalFileName)
     {
         switch (SelectedFormatIndex)
         {
+            case 0: return ".jpg";
             case 1: return ".png";
-            case 2: return ".jpg";
-            case 3: return ".bmp";
-            case 4: return ".webp";
+            case 2: return ".webp";
             default: return System.IO.Path.GetExtension(originalFileName).ToLowerInvariant();
         }
     }
 
-    private Guid GetEncoderGuid(string extension)
+    private IImageEncoder GetEncoder(string extension)
     {
         return extension.ToLowerInvariant() switch
         {
-            ".png" => BitmapEncoder.PngEncoderId,
-            ".jpg" or ".jpeg" => BitmapEncoder.JpegEncoderId,
-            ".bmp" => BitmapEncoder.BmpEncoderId,
-            ".gif" => BitmapEncoder.GifEncoderId,
-            ".tif" or ".tiff" => BitmapEncoder.TiffEncoderId,
-            _ => BitmapEncoder.PngEncoderId
+            ".png" => new PngEncoder(),
+            ".jpg" or ".jpeg" => new JpegEncoder { Quality = (int)JpegQuality },
+            ".bmp" => new BmpEncoder(),
+            ".gif" => new GifEncoder(),
+            ".tif" or ".tiff" => new TiffEncoder(),
+            ".webp" => new WebpEncoder(),
+            _ => new PngEncoder()
         };
     }
 

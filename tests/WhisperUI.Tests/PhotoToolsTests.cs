@@ -239,3 +239,116 @@ public class PrivacyPhotoCleanerTests
         Assert.False(vm.CanClean);
     }
 }
+
+public class AIBatchImageResizerTests
+{
+    /// <summary>The resizer's cards hold brushes and bitmaps: lets the test thread make them as the UI thread would.</summary>
+    static AIBatchImageResizerTests()
+    {
+        var dispatcher = typeof(Microsoft.UI.Dispatching.DispatcherQueue).Assembly.GetType("Uno.UI.Dispatching.NativeDispatcher")!;
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+        dispatcher.GetField("HasThreadAccessOverride", flags)!.SetValue(null, new Func<bool>(() => true));
+    }
+
+    static async Task<AIBatchImageResizerPageViewModel> LoadAsync(params string[] paths)
+    {
+        var vm = new AIBatchImageResizerPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>());
+        vm.GetXamlRootCallback = () => null;
+        var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+        var files = new List<Windows.Storage.IStorageItem>();
+        foreach (var p in paths) files.Add(await Windows.Storage.StorageFile.GetFileFromPathAsync(p));
+        package.SetStorageItems(files);
+        await vm.HandleDropAsync(package.GetView());
+        return vm;
+    }
+
+    static void ResizeAll(AIBatchImageResizerPageViewModel vm)
+    {
+        vm.ResizeAllCommand.Execute(null);
+        TestPhotos.WaitFor(() => !vm.IsBusy);
+    }
+
+    static (int W, int H, string Format) Inspect(string path)
+    {
+        var info = SixLabors.ImageSharp.Image.Identify(path, out var format);
+        return (info.Width, info.Height, format.Name);
+    }
+
+    [Fact]
+    public void ImagesAreScaledByTheirLongestSideIntoTheChosenFormatInTheOutputFolder()
+    {
+        var dir = TestPhotos.NewFolder();
+        var wide = TestPhotos.Write(dir, "wide.png", width: 200, height: 100);
+        var tall = TestPhotos.Write(dir, "tall.tif", camera: false, gps: false, width: 60, height: 300);
+        var small = TestPhotos.Write(dir, "small.bmp", camera: false, gps: false, width: 40, height: 30);
+        var vm = LoadAsync(wide, tall, small).GetAwaiter().GetResult();
+        Assert.Equal(3, vm.ImageItems.Count);
+        Assert.Equal((200, 100), (vm.ImageItems[0].OriginalWidth, vm.ImageItems[0].OriginalHeight));
+
+        var output = Path.Combine(dir, "out");
+        vm.OutputFolderPath = output;
+        vm.IsMaxDimensionMode = true;
+        vm.MaxDimension = 50;
+        vm.SelectedFormatIndex = 2;
+        ResizeAll(vm);
+
+        Assert.Equal((50, 25, "Webp"), Inspect(Path.Combine(output, "wide.webp")));
+        Assert.Equal((10, 50, "Webp"), Inspect(Path.Combine(output, "tall.webp")));
+        Assert.Equal((40, 30, "Webp"), Inspect(Path.Combine(output, "small.webp")));
+        Assert.All(vm.ImageItems, i => Assert.Equal("\uE73E", i.StatusIcon));
+    }
+
+    [Fact]
+    public void FormatListMapsToJpegPngWebpAndOnlyJpegShowsQuality()
+    {
+        var dir = TestPhotos.NewFolder();
+        var photo = TestPhotos.Write(dir, "p.png", camera: false, gps: false, width: 100, height: 80);
+        var vm = LoadAsync(photo).GetAwaiter().GetResult();
+        var output = Path.Combine(dir, "out");
+        vm.OutputFolderPath = output;
+        vm.ScalePercentage = 50;
+
+        vm.SelectedFormatIndex = 0;
+        Assert.True(vm.ShowQualitySlider);
+        ResizeAll(vm);
+        vm.SelectedFormatIndex = 1;
+        Assert.False(vm.ShowQualitySlider);
+        ResizeAll(vm);
+        ResizeAll(vm);
+
+        Assert.Equal((50, 40, "JPEG"), Inspect(Path.Combine(output, "p.jpg")));
+        Assert.Equal((50, 40, "PNG"), Inspect(Path.Combine(output, "p.png")));
+        Assert.Equal(3, Directory.GetFiles(output).Length);
+    }
+
+    [Fact]
+    public void PixelModeKeepsTheAspectRatioOrStretches()
+    {
+        var dir = TestPhotos.NewFolder();
+        var vm = LoadAsync(TestPhotos.Write(dir, "p.jpg", camera: false, gps: false, width: 400, height: 200)).GetAwaiter().GetResult();
+        var item = vm.ImageItems[0];
+
+        vm.IsPixelMode = true;
+        vm.TargetWidth = 100;
+        vm.TargetHeight = 100;
+        Assert.Equal((100, 50), (item.NewWidth, item.NewHeight));
+
+        vm.MaintainAspectRatio = false;
+        Assert.Equal((100, 100), (item.NewWidth, item.NewHeight));
+    }
+
+    [Fact]
+    public void AFileThatIsNotAnImageIsNotListedAndABrokenOneFailsAlone()
+    {
+        var dir = TestPhotos.NewFolder();
+        var fake = Path.Combine(dir, "fake.jpg");
+        File.WriteAllText(fake, "not an image");
+        var good = TestPhotos.Write(dir, "good.png", camera: false, gps: false);
+        var vm = LoadAsync(fake, good).GetAwaiter().GetResult();
+        Assert.Equal(new[] { "good.png" }, vm.ImageItems.Select(i => i.FileName));
+
+        File.WriteAllBytes(good, File.ReadAllBytes(good).Take(60).ToArray());
+        ResizeAll(vm);
+        Assert.Equal("\uE783", vm.ImageItems[0].StatusIcon);
+    }
+}
