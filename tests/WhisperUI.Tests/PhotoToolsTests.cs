@@ -255,6 +255,8 @@ public class AIBatchImageResizerTests
         var vm = new AIBatchImageResizerPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>());
         vm.GetXamlRootCallback = () => null;
         var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+        // Its finalizer posts to Uno's native dispatcher, which only a running host has.
+        GC.SuppressFinalize(package);
         var files = new List<Windows.Storage.IStorageItem>();
         foreach (var p in paths) files.Add(await Windows.Storage.StorageFile.GetFileFromPathAsync(p));
         package.SetStorageItems(files);

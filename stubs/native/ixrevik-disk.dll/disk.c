@@ -24,6 +24,8 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "../common/sxcommon.h"
+
 #define ST_QUEUED     0
 #define ST_RUNNING    1
 #define ST_DONE       2
@@ -62,67 +64,7 @@ static int g_next_id = 1;
 
 /* ---- small JSON builder ---- */
 
-typedef struct { char *p; size_t n, cap; int oom; } sbuf;
-
-static void sb_put(sbuf *b, const char *s, size_t len)
-{
-    if (b->oom) return;
-    if (b->n + len + 1 > b->cap) {
-        size_t c = b->cap ? b->cap : 4096;
-        while (c < b->n + len + 1) c *= 2;
-        char *q = realloc(b->p, c);
-        if (!q) { b->oom = 1; return; }
-        b->p = q; b->cap = c;
-    }
-    memcpy(b->p + b->n, s, len);
-    b->n += len;
-    b->p[b->n] = 0;
-}
-
-static void sb_printf(sbuf *b, const char *fmt, ...)
-{
-    char tmp[256];
-    va_list ap;
-    va_start(ap, fmt);
-    int n = vsnprintf(tmp, sizeof tmp, fmt, ap);
-    va_end(ap);
-    if (n > 0) sb_put(b, tmp, (size_t)n < sizeof tmp ? (size_t)n : sizeof tmp - 1);
-}
-
-static size_t utf8_seq(const unsigned char *s)
-{
-    unsigned c = s[0], cp, min;
-    size_t n;
-    if (c < 0x80) return 1;
-    if ((c & 0xE0) == 0xC0) { n = 2; min = 0x80; }
-    else if ((c & 0xF0) == 0xE0) { n = 3; min = 0x800; }
-    else if ((c & 0xF8) == 0xF0) { n = 4; min = 0x10000; }
-    else return 0;
-    cp = c & (0x7F >> n);
-    for (size_t i = 1; i < n; i++) {
-        if ((s[i] & 0xC0) != 0x80) return 0;
-        cp = (cp << 6) | (s[i] & 0x3F);
-    }
-    if (cp < min || cp > 0x10FFFF || (cp >= 0xD800 && cp <= 0xDFFF)) return 0;
-    return n;
-}
-
-static void sb_jstr(sbuf *b, const char *s)
-{
-    const unsigned char *u = (const unsigned char *)s;
-    sb_put(b, "\"", 1);
-    while (*u) {
-        size_t n = utf8_seq(u);
-        if (n == 0) { sb_put(b, "\\ufffd", 6); u++; continue; }
-        if (*u == '"' || *u == '\\') { char e[2] = { '\\', (char)*u }; sb_put(b, e, 2); }
-        else if (*u < 0x20) sb_printf(b, "\\u%04x", *u);
-        else sb_put(b, (const char *)u, n);
-        u += n;
-    }
-    sb_put(b, "\"", 1);
-}
-
-static char *sb_take(sbuf *b)
+static char *jb_take(jbuf *b)
 {
     if (b->oom) { free(b->p); return NULL; }
     return b->p;
@@ -311,22 +253,22 @@ static void walk(scan *s, node *d, pathbuf *pb, dev_t dev, const anc *up)
     }
 }
 
-static void emit(sbuf *b, const node *n, int level, int depth)
+static void emit(jbuf *b, const node *n, int level, int depth)
 {
-    sb_put(b, "{\"name\":", 8);
-    sb_jstr(b, n->name);
-    if (!n->is_dir) { sb_printf(b, ",\"size\":%lld,\"is_dir\":false}", (long long)n->size); return; }
-    sb_printf(b, ",\"size\":%lld,\"files\":%lld,\"total_dirs\":%lld,\"is_dir\":true",
+    jb_put(b, "{\"name\":", 8);
+    jb_jstr(b, n->name);
+    if (!n->is_dir) { jb_printf(b, ",\"size\":%lld,\"is_dir\":false}", (long long)n->size); return; }
+    jb_printf(b, ",\"size\":%lld,\"files\":%lld,\"total_dirs\":%lld,\"is_dir\":true",
               (long long)n->size, (long long)n->files, (long long)n->dirs);
     if (depth <= 0 || level < depth) {
-        sb_put(b, ",\"children\":[", 13);
+        jb_put(b, ",\"children\":[", 13);
         for (uint32_t i = 0; i < n->nkids; i++) {
-            if (i) sb_put(b, ",", 1);
+            if (i) jb_put(b, ",", 1);
             emit(b, &n->kids[i], level + 1, depth);
         }
-        sb_put(b, "]", 1);
+        jb_put(b, "]", 1);
     }
-    sb_put(b, "}", 1);
+    jb_put(b, "}", 1);
 }
 
 static void set_status(scan *s, int st)
@@ -362,22 +304,22 @@ static void *scan_thread(void *arg)
     s->ms = (t1.tv_sec - t0.tv_sec) * 1e3 + (t1.tv_nsec - t0.tv_nsec) / 1e6;
     if (s->cancel) { set_status(s, ST_CANCELLED); return NULL; }
 
-    sbuf b = { 0 };
-    sb_put(&b, "{\"name\":", 8);
-    sb_jstr(&b, s->root_path);
-    sb_put(&b, ",\"path\":", 8);
-    sb_jstr(&b, s->root_path);
-    sb_printf(&b, ",\"size\":%lld,\"files\":%lld,\"total_size\":%lld,\"total_files\":%lld,\"total_dirs\":%lld",
+    jbuf b = { 0 };
+    jb_put(&b, "{\"name\":", 8);
+    jb_jstr(&b, s->root_path);
+    jb_put(&b, ",\"path\":", 8);
+    jb_jstr(&b, s->root_path);
+    jb_printf(&b, ",\"size\":%lld,\"files\":%lld,\"total_size\":%lld,\"total_files\":%lld,\"total_dirs\":%lld",
               (long long)s->root.size, (long long)s->root.files, (long long)s->root.size,
               (long long)s->root.files, (long long)s->root.dirs);
-    sb_printf(&b, ",\"scan_time_ms\":%.1f,\"errors\":%lld,\"skipped\":%lld,\"is_dir\":true,\"children\":[",
+    jb_printf(&b, ",\"scan_time_ms\":%.1f,\"errors\":%lld,\"skipped\":%lld,\"is_dir\":true,\"children\":[",
               s->ms, (long long)s->errors, (long long)s->skipped);
     for (uint32_t i = 0; i < s->root.nkids; i++) {
-        if (i) sb_put(&b, ",", 1);
+        if (i) jb_put(&b, ",", 1);
         emit(&b, &s->root.kids[i], 1, s->depth);
     }
-    sb_put(&b, "]}", 2);
-    s->result = sb_take(&b);
+    jb_put(&b, "]}", 2);
+    s->result = jb_take(&b);
     set_status(s, s->result ? ST_DONE : ST_ERROR);
     return NULL;
 }
@@ -505,7 +447,7 @@ const char *disk_get_top(int scanId, int n)
     if (n > 100000) n = 100000;
     topent *h = calloc(n ? (size_t)n : 1, sizeof *h);
     int cnt = 0;
-    sbuf b = { 0 };
+    jbuf b = { 0 };
     if (h && n) {
         pathbuf pb;
         if (pb_init(&pb, s->root_path) == 0) {
@@ -514,17 +456,17 @@ const char *disk_get_top(int scanId, int n)
         }
         qsort(h, (size_t)cnt, sizeof *h, by_size_desc);
     }
-    sb_put(&b, "[", 1);
+    jb_put(&b, "[", 1);
     for (int i = 0; i < cnt; i++) {
-        sb_put(&b, i ? ",{\"path\":" : "{\"path\":", i ? 9 : 8);
-        sb_jstr(&b, h[i].path);
-        sb_printf(&b, ",\"size\":%lld}", (long long)h[i].size);
+        jb_put(&b, i ? ",{\"path\":" : "{\"path\":", i ? 9 : 8);
+        jb_jstr(&b, h[i].path);
+        jb_printf(&b, ",\"size\":%lld}", (long long)h[i].size);
         free(h[i].path);
     }
-    sb_put(&b, "]", 1);
+    jb_put(&b, "]", 1);
     free(h);
     free(s->top);
-    s->top = sb_take(&b);
+    s->top = jb_take(&b);
     const char *r = s->top;
     pthread_mutex_unlock(&g_lock);
     return r;
@@ -544,21 +486,21 @@ const char *disk_get_extensions(int scanId)
     size_t n = 0, i = 0;
     for (int k = 0; k < EXT_BUCKETS; k++) for (ext_t *x = s->ext[k]; x; x = x->next) n++;
     ext_t **v = malloc((n ? n : 1) * sizeof *v);
-    sbuf b = { 0 };
-    sb_put(&b, "[", 1);
+    jbuf b = { 0 };
+    jb_put(&b, "[", 1);
     if (v) {
         for (int k = 0; k < EXT_BUCKETS; k++) for (ext_t *x = s->ext[k]; x; x = x->next) v[i++] = x;
         qsort(v, n, sizeof *v, ext_desc);
         for (i = 0; i < n; i++) {
-            sb_put(&b, i ? ",{\"ext\":" : "{\"ext\":", i ? 8 : 7);
-            sb_jstr(&b, v[i]->ext);
-            sb_printf(&b, ",\"total_size\":%lld,\"count\":%lld}", (long long)v[i]->size, (long long)v[i]->count);
+            jb_put(&b, i ? ",{\"ext\":" : "{\"ext\":", i ? 8 : 7);
+            jb_jstr(&b, v[i]->ext);
+            jb_printf(&b, ",\"total_size\":%lld,\"count\":%lld}", (long long)v[i]->size, (long long)v[i]->count);
         }
         free(v);
     }
-    sb_put(&b, "]", 1);
+    jb_put(&b, "]", 1);
     free(s->exts);
-    s->exts = sb_take(&b);
+    s->exts = jb_take(&b);
     const char *r = s->exts;
     pthread_mutex_unlock(&g_lock);
     return r;

@@ -13,6 +13,8 @@
 #include <string.h>
 #include <stdarg.h>
 
+#include "../common/sxcommon.h"
+
 enum { FMT_NONE = 0, FMT_JPEG = 1, FMT_PNG = 2 };
 
 enum {
@@ -62,32 +64,6 @@ static int file_format(const unsigned char *p, size_t n)
 }
 
 /* growable output buffer */
-typedef struct { unsigned char *p; size_t n, cap; int oom; } out_t;
-
-static void out_put(out_t *o, const void *d, size_t len)
-{
-    if (o->oom) return;
-    if (o->n + len + 1 > o->cap) {
-        size_t c = o->cap ? o->cap : 256;
-        while (c < o->n + len + 1) c *= 2;
-        unsigned char *q = realloc(o->p, c);
-        if (!q) { o->oom = 1; return; }
-        o->p = q; o->cap = c;
-    }
-    memcpy(o->p + o->n, d, len);
-    o->n += len;
-    o->p[o->n] = 0;
-}
-
-static void out_printf(out_t *o, const char *fmt, ...)
-{
-    char tmp[256];
-    va_list ap;
-    va_start(ap, fmt);
-    int k = vsnprintf(tmp, sizeof tmp, fmt, ap);
-    va_end(ap);
-    if (k > 0) out_put(o, tmp, (size_t)k < sizeof tmp ? (size_t)k : sizeof tmp - 1);
-}
 
 /* ---------- TIFF / EXIF ---------- */
 
@@ -200,28 +176,28 @@ static double entry_rational(const tiff_t *x, size_t e, unsigned idx)
 
 /* ---------- JSON building ---------- */
 
-static void json_str(out_t *o, const unsigned char *s, size_t n)
+static void json_str(jbuf *o, const unsigned char *s, size_t n)
 {
-    out_put(o, "\"", 1);
+    jb_put(o, "\"", 1);
     size_t i = 0;
     while (i < n) {
         unsigned c = s[i];
-        if (c == '"' || c == '\\') { char e[2] = { '\\', (char)c }; out_put(o, e, 2); i++; }
-        else if (c < 0x20) { out_printf(o, "\\u%04x", c); i++; }
-        else if (c < 0x80) { out_put(o, &s[i], 1); i++; }
+        if (c == '"' || c == '\\') { char e[2] = { '\\', (char)c }; jb_put(o, e, 2); i++; }
+        else if (c < 0x20) { jb_printf(o, "\\u%04x", c); i++; }
+        else if (c < 0x80) { jb_put(o, &s[i], 1); i++; }
         else {
             size_t k = (c >= 0xF0 && c < 0xF5) ? 4 : (c >= 0xE0) ? 3 : (c >= 0xC2 && c < 0xE0) ? 2 : 0;
             int ok = k && i + k <= n && c < 0xF5;
             for (size_t j = 1; ok && j < k; j++) if ((s[i + j] & 0xC0) != 0x80) ok = 0;
-            if (ok) { out_put(o, &s[i], k); i += k; }
-            else { out_put(o, "?", 1); i++; }
+            if (ok) { jb_put(o, &s[i], k); i += k; }
+            else { jb_put(o, "?", 1); i++; }
         }
     }
-    out_put(o, "\"", 1);
+    jb_put(o, "\"", 1);
 }
 
 typedef struct {
-    out_t o;
+    jbuf o;
     int nfields;
     int has_gps;
     int exif_tags;
@@ -233,9 +209,9 @@ typedef struct {
 static void meta_key(meta_t *m, const char *k)
 {
     if (m->nfields < (int)(sizeof m->keys / sizeof m->keys[0])) m->keys[m->nfields] = k;
-    if (m->nfields++) out_put(&m->o, ",", 1);
+    if (m->nfields++) jb_put(&m->o, ",", 1);
     json_str(&m->o, (const unsigned char *)k, strlen(k));
-    out_put(&m->o, ":", 1);
+    jb_put(&m->o, ":", 1);
 }
 
 static int meta_has(const meta_t *m, const char *k)
@@ -278,33 +254,33 @@ static void meta_gps(meta_t *m, const tiff_t *x, uint32_t gps)
     if (!lat && !lon && !alt && !ds) return;
     m->has_gps = (lat || lon) ? 1 : m->has_gps;
     meta_key(m, "gps");
-    out_put(&m->o, "{", 1);
+    jb_put(&m->o, "{", 1);
     int k = 0;
     if (lat) {
         double v = entry_rational(x, lat, 0) + entry_rational(x, lat, 1) / 60.0 + entry_rational(x, lat, 2) / 3600.0;
         if (latref && (x->t[latref + 8] == 'S' || x->t[latref + 8] == 's')) v = -v;
-        out_printf(&m->o, "%s\"latitude\":%.7f", k++ ? "," : "", v);
+        jb_printf(&m->o, "%s\"latitude\":%.7f", k++ ? "," : "", v);
     }
     if (lon) {
         double v = entry_rational(x, lon, 0) + entry_rational(x, lon, 1) / 60.0 + entry_rational(x, lon, 2) / 3600.0;
         if (lonref && (x->t[lonref + 8] == 'W' || x->t[lonref + 8] == 'w')) v = -v;
-        out_printf(&m->o, "%s\"longitude\":%.7f", k++ ? "," : "", v);
+        jb_printf(&m->o, "%s\"longitude\":%.7f", k++ ? "," : "", v);
     }
     if (alt) {
         double v = entry_rational(x, alt, 0);
         if (altref && x->t[altref + 8] == 1) v = -v;
-        out_printf(&m->o, "%s\"altitude\":%.2f", k++ ? "," : "", v);
+        jb_printf(&m->o, "%s\"altitude\":%.2f", k++ ? "," : "", v);
     }
     if (ds) {
         size_t len, v = entry_value(x, ds, &len);
         if (v && len) {
             size_t z = 0;
             while (z < len && x->t[v + z]) z++;
-            out_printf(&m->o, "%s\"date\":", k++ ? "," : "");
+            jb_printf(&m->o, "%s\"date\":", k++ ? "," : "");
             json_str(&m->o, x->t + v, z);
         }
     }
-    out_put(&m->o, "}", 1);
+    jb_put(&m->o, "}", 1);
 }
 
 /* Collects the fields of one EXIF (TIFF) block into m. */
@@ -326,7 +302,7 @@ static void meta_exif(meta_t *m, unsigned char *p, size_t n)
     meta_ascii_tag(m, &x, ifd0, 0x013C, "host_computer");
 
     size_t e = ifd_find(&x, ifd0, 0x0112);
-    if (e && !meta_has(m, "orientation")) { meta_key(m, "orientation"); out_printf(&m->o, "%u", (unsigned)entry_u32(&x, e)); }
+    if (e && !meta_has(m, "orientation")) { meta_key(m, "orientation"); jb_printf(&m->o, "%u", (unsigned)entry_u32(&x, e)); }
 
     e = ifd_find(&x, ifd0, 0x8769);
     uint32_t exif = e ? entry_u32(&x, e) : 0;
@@ -340,13 +316,13 @@ static void meta_exif(meta_t *m, unsigned char *p, size_t n)
         meta_ascii_tag(m, &x, exif, 0xA431, "serial_number");
         meta_ascii_tag(m, &x, exif, 0xA430, "owner");
         size_t f = ifd_find(&x, exif, 0x829D);
-        if (f && !meta_has(m, "fnumber")) { meta_key(m, "fnumber"); out_printf(&m->o, "%.1f", entry_rational(&x, f, 0)); }
+        if (f && !meta_has(m, "fnumber")) { meta_key(m, "fnumber"); jb_printf(&m->o, "%.1f", entry_rational(&x, f, 0)); }
         f = ifd_find(&x, exif, 0x829A);
-        if (f && !meta_has(m, "exposure_time")) { meta_key(m, "exposure_time"); out_printf(&m->o, "%.6g", entry_rational(&x, f, 0)); }
+        if (f && !meta_has(m, "exposure_time")) { meta_key(m, "exposure_time"); jb_printf(&m->o, "%.6g", entry_rational(&x, f, 0)); }
         f = ifd_find(&x, exif, 0x8827);
-        if (f && !meta_has(m, "iso")) { meta_key(m, "iso"); out_printf(&m->o, "%u", (unsigned)entry_u32(&x, f)); }
+        if (f && !meta_has(m, "iso")) { meta_key(m, "iso"); jb_printf(&m->o, "%u", (unsigned)entry_u32(&x, f)); }
         f = ifd_find(&x, exif, 0x920A);
-        if (f && !meta_has(m, "focal_length")) { meta_key(m, "focal_length"); out_printf(&m->o, "%.1f", entry_rational(&x, f, 0)); }
+        if (f && !meta_has(m, "focal_length")) { meta_key(m, "focal_length"); jb_printf(&m->o, "%.1f", entry_rational(&x, f, 0)); }
     }
     meta_ascii_tag(m, &x, ifd0, 0x0132, "datetime");
 
@@ -507,9 +483,9 @@ static void jpeg_read_seg(void *vc, unsigned mk, unsigned char *seg, size_t segl
     if (mk == 0xE1 && dl >= 6 && memcmp(d, EXIF_ID, 6) == 0) {
         meta_exif(m, d + 6, dl - 6);
     } else if (mk == 0xE1 && dl >= sizeof XMP_ID && memcmp(d, XMP_ID, sizeof XMP_ID) == 0) {
-        if (!meta_has(m, "xmp")) { meta_key(m, "xmp"); out_put(&m->o, "true", 4); }
+        if (!meta_has(m, "xmp")) { meta_key(m, "xmp"); jb_put(&m->o, "true", 4); }
     } else if (mk == 0xED) {
-        if (!meta_has(m, "iptc")) { meta_key(m, "iptc"); out_put(&m->o, "true", 4); }
+        if (!meta_has(m, "iptc")) { meta_key(m, "iptc"); jb_put(&m->o, "true", 4); }
     } else if (mk == 0xFE) {
         meta_text(m, "comment", d, dl);
     }
@@ -582,7 +558,7 @@ static int png_read_chunk(void *vc, unsigned char *c, uint32_t len, const char *
             else if (!strcmp(key, "Comment")) meta_text(m, "comment", v, vl);
             else if (!strcmp(key, "Creation Time")) snprintf(m->datetime, sizeof m->datetime, "%.*s", (int)(vl < 63 ? vl : 63), (const char *)v);
         }
-        if (!strcmp(key, "XML:com.adobe.xmp") && !meta_has(m, "xmp")) { meta_key(m, "xmp"); out_put(&m->o, "true", 4); }
+        if (!strcmp(key, "XML:com.adobe.xmp") && !meta_has(m, "xmp")) { meta_key(m, "xmp"); jb_put(&m->o, "true", 4); }
         m->text_chunks++;
     }
     return 0;
@@ -601,10 +577,10 @@ static const char *keep_json(char *s)
 
 static const char *error_json(const char *msg)
 {
-    out_t o = { 0 };
-    out_put(&o, "{\"error\":", 9);
+    jbuf o = { 0 };
+    jb_put(&o, "{\"error\":", 9);
     json_str(&o, (const unsigned char *)msg, strlen(msg));
-    out_put(&o, "}", 1);
+    jb_put(&o, "}", 1);
     return o.oom ? "{\"error\":\"out of memory\"}" : keep_json((char *)o.p);
 }
 
@@ -631,7 +607,7 @@ static int collect(const char *path, meta_t *m)
     memset(m, 0, sizeof *m);
     if (read_file(path, &b) < 0) return ERR_OPEN;
     int fmt = file_format(b.p, b.n), rc = 0;
-    out_put(&m->o, "{", 1);
+    jb_put(&m->o, "{", 1);
     if (fmt == FMT_JPEG) {
         jread_ctx c = { m };
         if (!jpeg_walk(b.p, b.n, jpeg_read_seg, &c)) rc = ERR_CORRUPT;
@@ -641,9 +617,9 @@ static int collect(const char *path, meta_t *m)
         rc = ERR_UNSUPPORTED;
     }
     if (m->datetime[0]) meta_text(m, "datetime", (const unsigned char *)m->datetime, strlen(m->datetime));
-    if (m->exif_tags) { meta_key(m, "exif_tags"); out_printf(&m->o, "%d", m->exif_tags); }
-    if (m->text_chunks) { meta_key(m, "text_chunks"); out_printf(&m->o, "%d", m->text_chunks); }
-    out_put(&m->o, "}", 1);
+    if (m->exif_tags) { meta_key(m, "exif_tags"); jb_printf(&m->o, "%d", m->exif_tags); }
+    if (m->text_chunks) { meta_key(m, "text_chunks"); jb_printf(&m->o, "%d", m->text_chunks); }
+    jb_put(&m->o, "}", 1);
     free(b.p);
     if (m->o.oom) rc = ERR_OPEN;
     return rc;
@@ -670,7 +646,7 @@ int exif_has_gps(const char *path)
 
 /* --- strip --- */
 
-typedef struct { out_t o; int mode; } jstrip_ctx;
+typedef struct { jbuf o; int mode; } jstrip_ctx;
 
 static void jpeg_strip_seg(void *vc, unsigned mk, unsigned char *seg, size_t seglen, unsigned char *d, size_t dl)
 {
@@ -693,10 +669,10 @@ static void jpeg_strip_seg(void *vc, unsigned mk, unsigned char *seg, size_t seg
         /* IPTC can hold a location; only drop it when it names GPS data */
         keep = !mem_has(d, dl, "GPS");
     }
-    if (keep) out_put(&c->o, seg, seglen);
+    if (keep) jb_put(&c->o, seg, seglen);
 }
 
-static int strip_jpeg(buf_t *b, int mode, out_t *o)
+static int strip_jpeg(buf_t *b, int mode, jbuf *o)
 {
     jstrip_ctx c;
     memset(&c, 0, sizeof c);
@@ -714,14 +690,14 @@ static int strip_jpeg(buf_t *b, int mode, out_t *o)
                 if (len >= 8 && i + 2 + len <= tn) scrub_exif(t + i + 10, len - 8, mode);
             }
         }
-        out_put(&c.o, t, tn);
+        jb_put(&c.o, t, tn);
     }
     if (c.o.oom) { free(c.o.p); return ERR_WRITE; }
     *o = c.o;
     return 0;
 }
 
-typedef struct { out_t o; int mode; } pstrip_ctx;
+typedef struct { jbuf o; int mode; } pstrip_ctx;
 
 static int png_strip_chunk(void *vc, unsigned char *ch, uint32_t len, const char *type)
 {
@@ -755,16 +731,16 @@ static int png_strip_chunk(void *vc, unsigned char *ch, uint32_t len, const char
     } else if (c->mode == 0 && !strcmp(type, "tIME")) {
         keep = 0;
     }
-    if (keep) out_put(&c->o, ch, (size_t)len + 12);
+    if (keep) jb_put(&c->o, ch, (size_t)len + 12);
     return 0;
 }
 
-static int strip_png(buf_t *b, int mode, out_t *o)
+static int strip_png(buf_t *b, int mode, jbuf *o)
 {
     pstrip_ctx c;
     memset(&c, 0, sizeof c);
     c.mode = mode;
-    out_put(&c.o, b->p, 8);
+    jb_put(&c.o, b->p, 8);
     int rc = png_walk(b->p, b->n, png_strip_chunk, &c);
     if (rc < 0) { free(c.o.p); return rc; }
     if (c.o.oom) { free(c.o.p); return ERR_WRITE; }
@@ -778,7 +754,7 @@ int exif_strip(const char *in_path, const char *out_path, int mode)
     if (!out_path || !*out_path) return ERR_WRITE;
     buf_t b;
     if (read_file(in_path, &b) < 0) return ERR_OPEN;
-    out_t o = { 0 };
+    jbuf o = { 0 };
     int rc;
     switch (file_format(b.p, b.n)) {
     case FMT_JPEG: rc = strip_jpeg(&b, mode, &o); break;

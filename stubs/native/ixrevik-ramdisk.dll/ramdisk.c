@@ -26,6 +26,8 @@
 #include <sys/statvfs.h>
 #include <unistd.h>
 
+#include "../common/sxcommon.h"
+
 #define RD_BASE "/dev/shm"
 
 #define RD_ENOTRUN   -1
@@ -47,16 +49,7 @@ static int64_t g_read_bytes, g_write_bytes;   /* atomics */
 static int g_ino = -1, g_stop[2] = { -1, -1 };
 static pthread_t g_thread;
 
-static __thread char t_err[512];
 static __thread char *t_stats;
-
-static void set_err(const char *fmt, ...)
-{
-    va_list ap;
-    va_start(ap, fmt);
-    vsnprintf(t_err, sizeof t_err, fmt, ap);
-    va_end(ap);
-}
 
 /* ---- walking the tree ---- */
 

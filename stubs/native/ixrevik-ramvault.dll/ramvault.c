@@ -22,6 +22,8 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "../common/sxcommon.h"
+
 #define RV_ENOVAULT  -1
 #define RV_EARG      -2
 #define RV_EIO       -3
@@ -45,16 +47,6 @@ static int g_next_id = 1;
 static entry_t *g_entries;
 static size_t g_count, g_cap;
 
-static __thread char t_err[512];
-
-static void set_err(const char *fmt, ...)
-{
-    va_list ap;
-    va_start(ap, fmt);
-    vsnprintf(t_err, sizeof t_err, fmt, ap);
-    va_end(ap);
-}
-
 /* ---- per-thread returned strings ---- */
 
 static pthread_key_t g_key_list, g_key_stats;
@@ -74,66 +66,6 @@ static const char *keep(pthread_key_t key, char *s)
 }
 
 /* ---- small JSON builder ---- */
-
-typedef struct { char *p; size_t n, cap; int oom; } sbuf;
-
-static void sb_put(sbuf *b, const char *s, size_t len)
-{
-    if (b->oom) return;
-    if (b->n + len + 1 > b->cap) {
-        size_t c = b->cap ? b->cap : 256;
-        while (c < b->n + len + 1) c *= 2;
-        char *q = realloc(b->p, c);
-        if (!q) { b->oom = 1; return; }
-        b->p = q; b->cap = c;
-    }
-    memcpy(b->p + b->n, s, len);
-    b->n += len;
-    b->p[b->n] = 0;
-}
-
-static void sb_printf(sbuf *b, const char *fmt, ...)
-{
-    char tmp[256];
-    va_list ap;
-    va_start(ap, fmt);
-    int n = vsnprintf(tmp, sizeof tmp, fmt, ap);
-    va_end(ap);
-    if (n > 0) sb_put(b, tmp, (size_t)n < sizeof tmp ? (size_t)n : sizeof tmp - 1);
-}
-
-static size_t utf8_seq(const unsigned char *s)
-{
-    unsigned c = s[0], cp, min;
-    size_t n;
-    if (c < 0x80) return 1;
-    if ((c & 0xE0) == 0xC0) { n = 2; min = 0x80; }
-    else if ((c & 0xF0) == 0xE0) { n = 3; min = 0x800; }
-    else if ((c & 0xF8) == 0xF0) { n = 4; min = 0x10000; }
-    else return 0;
-    cp = c & (0x7F >> n);
-    for (size_t i = 1; i < n; i++) {
-        if ((s[i] & 0xC0) != 0x80) return 0;
-        cp = (cp << 6) | (s[i] & 0x3F);
-    }
-    if (cp < min || cp > 0x10FFFF || (cp >= 0xD800 && cp <= 0xDFFF)) return 0;
-    return n;
-}
-
-static void sb_jstr(sbuf *b, const char *s)
-{
-    const unsigned char *u = (const unsigned char *)s;
-    sb_put(b, "\"", 1);
-    while (*u) {
-        size_t n = utf8_seq(u);
-        if (n == 0) { sb_put(b, "\\ufffd", 6); u++; continue; }
-        if (*u == '"' || *u == '\\') { char e[2] = { '\\', (char)*u }; sb_put(b, e, 2); }
-        else if (*u < 0x20) sb_printf(b, "\\u%04x", *u);
-        else sb_put(b, (const char *)u, n);
-        u += n;
-    }
-    sb_put(b, "\"", 1);
-}
 
 /* ---- storage ---- */
 
@@ -401,18 +333,18 @@ static int by_id(const void *a, const void *b)
 
 const char *ramvault_list(void)
 {
-    sbuf b = { 0 };
+    jbuf b = { 0 };
     pthread_once(&g_once, make_keys);
     pthread_mutex_lock(&g_lock);
     qsort(g_entries, g_count, sizeof *g_entries, by_id);
-    sb_put(&b, "[", 1);
+    jb_put(&b, "[", 1);
     for (size_t i = 0; i < g_count; i++) {
         entry_t *e = &g_entries[i];
-        sb_printf(&b, "%s{\"id\":%d,\"name\":", i ? "," : "", e->id);
-        sb_jstr(&b, e->name);
-        sb_printf(&b, ",\"size\":%lld,\"added\":%lld}", (long long)e->size, (long long)e->added);
+        jb_printf(&b, "%s{\"id\":%d,\"name\":", i ? "," : "", e->id);
+        jb_jstr(&b, e->name);
+        jb_printf(&b, ",\"size\":%lld,\"added\":%lld}", (long long)e->size, (long long)e->added);
     }
-    sb_put(&b, "]", 1);
+    jb_put(&b, "]", 1);
     pthread_mutex_unlock(&g_lock);
     if (b.oom) { free(b.p); set_err("out of memory"); return "[]"; }
     return keep(g_key_list, b.p);
@@ -420,10 +352,10 @@ const char *ramvault_list(void)
 
 const char *ramvault_stats(void)
 {
-    sbuf b = { 0 };
+    jbuf b = { 0 };
     pthread_once(&g_once, make_keys);
     pthread_mutex_lock(&g_lock);
-    sb_printf(&b, "{\"created\":%s,\"used\":%lld,\"capacity\":%lld,\"free\":%lld,\"count\":%zu}",
+    jb_printf(&b, "{\"created\":%s,\"used\":%lld,\"capacity\":%lld,\"free\":%lld,\"count\":%zu}",
               g_created ? "true" : "false", (long long)g_used, (long long)g_capacity,
               (long long)(g_capacity - g_used), g_count);
     pthread_mutex_unlock(&g_lock);
