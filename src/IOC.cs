@@ -26,6 +26,7 @@ public static class IOC
         container.RegisterSingleton<ICustomEvent, CustomEvent>();
         container.RegisterSingleton<IDispatcherAccessor, DispatcherAccessor>();
         container.RegisterSingleton<ThemeColorViewModel>();
+        container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
         return container;
     }

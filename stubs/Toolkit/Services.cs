@@ -6,28 +6,41 @@ namespace bosxixi.Toolkit14
 {
     public interface ICustomEvent
     {
-        void TrackEvent(string name, IDictionary<string, string>? properties = null);
-        void TrackError(Exception exception, IDictionary<string, string>? properties = null);
-        IDisposable StartOp(string name);
+        void TrackEvent(string name, Dictionary<string, string>? properties = null);
+        void TrackError(Exception exception, Dictionary<string, string>? properties = null);
+        IOperation StartOp(string name);
+    }
+
+    /// <summary>A timed operation; its updates are logged with it when it ends.</summary>
+    public interface IOperation : IDisposable
+    {
+        void AddUpdate(string key, string? value);
+    }
+
+    public static class CustomEventExtension
+    {
+        public static void TrackError(this Exception exception) => Debug.WriteLine($"error {exception}");
     }
 
     public class CustomEvent : ICustomEvent
     {
-        public void TrackEvent(string name, IDictionary<string, string>? properties = null)
+        public void TrackEvent(string name, Dictionary<string, string>? properties = null)
             => Debug.WriteLine($"event {name} {string.Join(", ", properties ?? new Dictionary<string, string>())}");
 
-        public void TrackError(Exception exception, IDictionary<string, string>? properties = null)
+        public void TrackError(Exception exception, Dictionary<string, string>? properties = null)
             => Debug.WriteLine($"error {exception}");
 
-        public IDisposable StartOp(string name)
-        {
-            var watch = Stopwatch.StartNew();
-            return new Op(() => Debug.WriteLine($"op {name} {watch.ElapsedMilliseconds} ms"));
-        }
+        public IOperation StartOp(string name) => new Op(name);
 
-        sealed class Op(Action end) : IDisposable
+        sealed class Op(string name) : IOperation
         {
-            public void Dispose() => end();
+            readonly Stopwatch _watch = Stopwatch.StartNew();
+            readonly Dictionary<string, string?> _updates = new();
+
+            public void AddUpdate(string key, string? value) => _updates[key] = value;
+
+            public void Dispose()
+                => Debug.WriteLine($"op {name} {_watch.ElapsedMilliseconds} ms {string.Join(", ", _updates)}");
         }
     }
 
