@@ -97,6 +97,7 @@ int rnnoise_process_file(const char *input_path, const char *output_path)
         sb_free(&err);
         cleanup(dir, wav, prof);
         if (rc < 0) return fail(-3, "%s", "ffmpeg not found");
+        if (strstr(msg, "does not contain any stream")) return fail(-4, "%s", "the input has no audio stream");
         return fail(-4, "cannot decode input: %s", *msg ? msg : "ffmpeg error");
     }
     sb_free(&err);
