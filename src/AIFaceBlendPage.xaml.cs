@@ -106,12 +106,12 @@ public sealed partial class AIFaceBlendPage : Page
 
     private async void SourceDropZone_Tapped(object sender, TappedRoutedEventArgs e)
     {
-        await VM.BrowseFileAsync(isSourceFace: true);
+        await VM.BrowseFileAsync(isSource: true);
     }
 
     private async void TargetDropZone_Tapped(object sender, TappedRoutedEventArgs e)
     {
-        await VM.BrowseFileAsync(isSourceFace: false);
+        await VM.BrowseFileAsync(isSource: false);
     }
 
     private void DropZone_PointerEntered(object sender, PointerRoutedEventArgs e)

@@ -1,13 +1,7 @@
-using bosxixi.InspiredMVVM;
-using bosxixi.Platform;
-using bosxixi.Settings;
-using bosxixi.Threading;
 using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml;
-using SharpX.Library;
 using System.IO;
 using System.Text.RegularExpressions;
-using static WASAPISink;
 
 namespace WhisperUI
 {
@@ -473,7 +467,7 @@ namespace WhisperUI
         {
             var bundled = Path.Combine(AppContext.BaseDirectory, "ffmpeg", "ffmpeg.exe");
             if (File.Exists(bundled)) return bundled;
-            return "ffmpeg.exe"; // fall back to PATH
+            return NativeResource.FFmpegExecutable;
         }
 
         public static async Task<string> ExtractVideoThumbnailAsync(string videoPath)
@@ -585,7 +579,7 @@ namespace WhisperUI
             try
             {
                 var probe = Path.Combine(AppContext.BaseDirectory, "ffmpeg", "ffprobe.exe");
-                if (File.Exists(probe))
+                if (!File.Exists(probe)) probe = NativeResource.FindTool("ffprobe");
                 {
                     var pp = new System.Diagnostics.ProcessStartInfo
                     {

@@ -1,5 +1,3 @@
-using CommunityToolkit.WinUI.Animations;
-using CommunityToolkit.WinUI.UI;
 
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -18,9 +16,6 @@ namespace WhisperUI;
 
 using Windows.Graphics.Imaging;
 using System.Runtime.InteropServices.WindowsRuntime;
-using ComputeSharp;
-using ComputeSharp.WinUI;
-using Microsoft.Graphics.Canvas;   // WinUI
 using Windows.Storage.Streams;     // IRandomAccessStream
 using Windows.Storage;
 using Microsoft.UI.Windowing;
@@ -28,14 +23,9 @@ using Microsoft.UI;
 using System.ComponentModel;
 using System.Linq;
 using System.Text.Json;
-using global::WhisperUI.Libraries;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using global::WhisperUI.Views;
-using Microsoft.Psi;
-using Microsoft.Psi.Executive;
-using global::WhisperUI.Clients;
 using System.Net.Http;
 using System.Runtime;
 

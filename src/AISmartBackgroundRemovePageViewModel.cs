@@ -1,5 +1,4 @@
 using Microsoft.UI.Xaml;
-using SmartBackgroundRemove;
 using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage;
@@ -150,12 +149,7 @@ namespace WhisperUI
             if (Array.Exists(_nativeFormats, f => f == ext))
                 return inputPath;
 
-            string ffmpegPath = System.IO.Path.Combine(AppContext.BaseDirectory, "ffmpeg", "ffmpeg.exe");
-            if (!System.IO.File.Exists(ffmpegPath))
-            {
-                Log("ffmpeg not found at " + ffmpegPath);
-                return inputPath;
-            }
+            string ffmpegPath = NativeResource.FFmpegExecutable;
 
             string tempPng = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"bgrm_{Guid.NewGuid():N}.png");
             Log($"Converting {ext} to PNG via ffmpeg: {inputPath} -> {tempPng}");
