@@ -1,0 +1,89 @@
+using ServiceStandIns;
+using WhisperUI.Services;
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+/// <summary>The chat jobs, each against the service stand-ins started by the test.</summary>
+[Collection("Chat service")]
+public class ChatTests
+{
+    static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "chat-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    [Fact]
+    public async Task PowerShellRequestBecomesACommandThatRunsAndShowsItsOutput()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.ChatbotServiceUrl = app.Address();
+            var dir = NewFolder();
+            File.WriteAllText(Path.Combine(dir, "alpha.txt"), "a");
+            File.WriteAllText(Path.Combine(dir, "beta.log"), "b");
+            var vm = new AIPowerShellPageViewModel(new ChatbotService());
+
+            vm.UserInput = "list files in " + dir;
+            await vm.GenerateCommandAsync();
+
+            Assert.True(vm.ShowCommandPreview);
+            Assert.Equal($"Get-ChildItem -LiteralPath '{dir}'", vm.GeneratedCommand);
+            Assert.Equal(string.Empty, vm.UserInput);
+
+            await vm.ExecuteCommandAsync();
+
+            var output = vm.ChatMessages.Last();
+            Assert.Equal("output", output.Role);
+            Assert.Contains("alpha.txt", output.Content);
+            Assert.Contains("beta.log", output.Content);
+            Assert.False(vm.ShowCommandPreview);
+            Assert.Equal(["user", "assistant", "output"], vm.ChatMessages.Select(m => m.Role));
+        }
+        finally { await app.StopAsync(); }
+    }
+
+    [Fact]
+    public async Task PowerShellBranches()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.ChatbotServiceUrl = app.Address();
+            var vm = new AIPowerShellPageViewModel(new ChatbotService());
+
+            // Empty request: nothing is asked.
+            vm.UserInput = "   ";
+            await vm.GenerateCommandAsync();
+            Assert.Empty(vm.ChatMessages);
+
+            // An answer without a command is shown as text, with no command to run.
+            vm.UserInput = "compose a poem about tea";
+            await vm.GenerateCommandAsync();
+            Assert.False(vm.ShowCommandPreview);
+            Assert.Equal("assistant", vm.ChatMessages.Last().Role);
+            Assert.Contains("stand-in", vm.ChatMessages.Last().Content);
+
+            // A failing command shows its exit code and error.
+            vm.GeneratedCommand = "Get-Content -LiteralPath '/no/such/file'";
+            await vm.ExecuteCommandAsync();
+            Assert.Equal("error", vm.ChatMessages.Last().Role);
+            Assert.StartsWith("Exit code 1", vm.ChatMessages.Last().Content);
+
+            // Clearing the history empties the chat.
+            vm.ClearHistoryCommand.Execute(null);
+            Assert.Empty(vm.ChatMessages);
+        }
+        finally { await app.StopAsync(); }
+
+        // Service down: the error is shown in the chat.
+        var down = new AIPowerShellPageViewModel(new ChatbotService());
+        down.UserInput = "list files";
+        await down.GenerateCommandAsync();
+        Assert.Equal("error", down.ChatMessages.Last().Role);
+        Assert.False(down.IsBusy);
+    }
+}
