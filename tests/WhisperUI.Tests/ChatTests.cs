@@ -86,4 +86,66 @@ public class ChatTests
         Assert.Equal("error", down.ChatMessages.Last().Role);
         Assert.False(down.IsBusy);
     }
+
+    [Fact]
+    public async Task ImageQuestionIsAnsweredFromTheAttachedImage()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.ChatbotServiceUrl = app.Address();
+            var path = Path.Combine(NewFolder(), "flag.png");
+            using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(120, 80, new SixLabors.ImageSharp.PixelFormats.Rgba32(220, 30, 30)))
+            {
+                for (var y = 0; y < 80; y++) for (var x = 90; x < 120; x++) image[x, y] = new SixLabors.ImageSharp.PixelFormats.Rgba32(40, 70, 220);
+                await SixLabors.ImageSharp.ImageExtensions.SaveAsPngAsync(image, path);
+            }
+            var vm = new AIImageQnAPageViewModel(new ChatbotService());
+            vm.SelectedImagePath = path;
+            vm.Question = "What size is it and which colours does it have?";
+
+            await vm.AskQuestionAsync();
+
+            Assert.Equal(2, vm.Conversation.Count);
+            Assert.Equal("What size is it and which colours does it have?", vm.Conversation[0].Content);
+            var answer = vm.Conversation[1].Content;
+            Assert.Contains("120 × 80", answer);
+            Assert.Contains("red (75%)", answer);
+            Assert.Contains("blue (25%)", answer);
+            Assert.Equal(string.Empty, vm.Question);
+            Assert.False(vm.IsBusy);
+        }
+        finally { await app.StopAsync(); }
+    }
+
+    [Fact]
+    public async Task ImageQuestionBranches()
+    {
+        var path = Path.Combine(NewFolder(), "gray.png");
+        using (var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(10, 10))
+            await SixLabors.ImageSharp.ImageExtensions.SaveAsPngAsync(image, path);
+        var vm = new AIImageQnAPageViewModel(new ChatbotService());
+
+        // No image, or an empty question: nothing is asked.
+        vm.Question = "what colour is it?";
+        Assert.True(vm.CanDrop);
+        Assert.False(vm.CanAskQuestion);
+        await vm.AskQuestionAsync();
+        vm.SelectedImagePath = path;
+        vm.Question = "  ";
+        Assert.False(vm.CanAskQuestion);
+        await vm.AskQuestionAsync();
+        Assert.Empty(vm.Conversation);
+
+        // Service down: the question stays in the conversation, the error in the status line.
+        AppGlobalSettings.ChatbotServiceUrl = "http://127.0.0.1:9";
+        vm.Question = "what colour is it?";
+        await vm.AskQuestionAsync();
+        Assert.Single(vm.Conversation);
+        Assert.NotEqual("Ready", vm.StatusText);
+        Assert.False(vm.IsBusy);
+
+        vm.ClearConversationCommand.Execute(null);
+        Assert.Empty(vm.Conversation);
+    }
 }
