@@ -23,7 +23,7 @@ public class AgenticTerminalHttpStartServer : IHttpStartServer
     {
         Timeout = TimeSpan.FromMinutes(30)
     };
-    private readonly string _apiBaseUrl = "https://terminal-api.example";
+    private string _apiBaseUrl => AppGlobalSettings.AgenticTerminalApiUrl;
     /// <summary>
     /// Delivered message ids; never cleared, so an id seen in an earlier ask is skipped in later
     /// ones too.

@@ -148,4 +148,65 @@ public class ChatTests
         vm.ClearConversationCommand.Execute(null);
         Assert.Empty(vm.Conversation);
     }
+
+    [Fact]
+    public async Task AssistantMaxAsksTheTerminalAgentAndShowsItsReplies()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.AgenticTerminalApiUrl = app.Address();
+            var dir = NewFolder();
+            File.WriteAllText(Path.Combine(dir, "notes.md"), "n");
+            var vm = new AssistantMaxPageViewModel();
+            await vm.LoadAsync();
+            Assert.True(vm.IsReady);
+
+            vm.CurrentMessage = "list files in " + dir;
+            await vm.SendMessageAsync();
+
+            Assert.Equal(["user", "thinking", "assistant"], vm.ChatMessages.Select(m => m.Role));
+            Assert.Equal($"$ ls -la '{dir}'", vm.ChatMessages[1].Content);
+            Assert.Contains("notes.md", vm.ChatMessages[2].Content);
+            Assert.False(vm.IsResponding);
+            Assert.Equal(string.Empty, vm.CurrentMessage);
+        }
+        finally { await app.StopAsync(); }
+    }
+
+    [Fact]
+    public async Task AssistantMaxBranches()
+    {
+        // Service not reachable: not ready, the error shown, and a message isn't sent.
+        AppGlobalSettings.AgenticTerminalApiUrl = "http://127.0.0.1:9";
+        var down = new AssistantMaxPageViewModel();
+        await down.LoadAsync();
+        Assert.False(down.IsReady);
+        Assert.Equal("error", down.ChatMessages.Single().Role);
+        down.CurrentMessage = "list files";
+        await down.SendMessageAsync();
+        Assert.Single(down.ChatMessages);
+
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.AgenticTerminalApiUrl = app.Address();
+            var vm = new AssistantMaxPageViewModel();
+            await vm.LoadAsync();
+
+            // Empty message: nothing is asked.
+            vm.CurrentMessage = "  ";
+            await vm.SendMessageAsync();
+            Assert.Empty(vm.ChatMessages);
+
+            // The instance is gone on the service's side: the ask fails and says so.
+            await app.StopAsync();
+            app = await StandInServer.StartAsync(new Uri(app.Address()).Port);
+            vm.CurrentMessage = "what time is it";
+            await vm.SendMessageAsync();
+            Assert.Equal("error", vm.ChatMessages.Last().Role);
+            Assert.False(vm.IsResponding);
+        }
+        finally { await app.StopAsync(); }
+    }
 }
