@@ -533,7 +533,7 @@ namespace WhisperUI
                 try
                 {
                     EnsureInit();
-                    // Query the engine on loopback when it is running, else a public resolver on :53.
+                    // Query the engine on loopback when it is running, else the fallback resolver setting.
                     string result;
                     if (IsServerRunning)
                     {
@@ -542,7 +542,8 @@ namespace WhisperUI
                     }
                     else
                     {
-                        result = DnsInterop.DnsResolve(name, "8.8.8.8", 53);
+                        result = DnsInterop.DnsResolve(name, AppGlobalSettings.DnsLookupFallbackServer,
+                            int.TryParse(AppGlobalSettings.DnsLookupFallbackPort, out var fp) ? fp : 53);
                     }
                     Log("lookup " + name + " -> " + result);
                     IOC.RunAtUI(() => LookupResult = PrettyResolve(result));

@@ -352,7 +352,7 @@ namespace WhisperUI
         {
             // Created before LoadSavedCredentials is called below, because that method reads from
             // the vault and SaveCredentials later writes to it.
-            _passwordVault = new PasswordVault();
+            try { _passwordVault = new PasswordVault(); } catch (NotImplementedException) { }
 
             // Setup commands
             RefreshFoldersCommand = new SimpleCommand(async _ => await LoadFoldersAsync());
@@ -1158,11 +1158,11 @@ namespace WhisperUI
             try
             {
                 var settings = ApplicationData.Current.LocalSettings;
-                // Missing keys fall back to an empty server name and to ports "587" and "993".
+                // Missing keys fall back to an empty server name and to the default port settings.
                 SMTPServer = settings.Values["PMS_SMTPServer"]?.ToString() ?? string.Empty;
-                SMTPPort = settings.Values["PMS_SMTPPort"]?.ToString() ?? "587";
+                SMTPPort = settings.Values["PMS_SMTPPort"]?.ToString() ?? AppGlobalSettings.PersonalMailServerDefaultSmtpPort;
                 IMAPServer = settings.Values["PMS_IMAPServer"]?.ToString() ?? string.Empty;
-                IMAPPort = settings.Values["PMS_IMAPPort"]?.ToString() ?? "993";
+                IMAPPort = settings.Values["PMS_IMAPPort"]?.ToString() ?? AppGlobalSettings.PersonalMailServerDefaultImapPort;
                 UseSSL = settings.Values["PMS_UseSSL"] is bool b ? b : true;
 
                 try

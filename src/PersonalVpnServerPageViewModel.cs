@@ -45,7 +45,7 @@ public class PersonalVpnServerPageViewModel : ViewModelBase
     public bool ClientCardVisible => IsServerRunning;
 
     // —— Settings ——
-    private string _listenPort = "500";
+    private string _listenPort = AppGlobalSettings.PersonalVpnServerDefaultListenPort;
     public string ListenPort
     {
         get => _listenPort;
@@ -266,7 +266,7 @@ public class PersonalVpnServerPageViewModel : ViewModelBase
         try
         {
             var s = ApplicationData.Current.LocalSettings.Values;
-            if (s.TryGetValue("PVS_ListenPort", out var lp)) _listenPort = lp as string ?? "500";
+            if (s.TryGetValue("PVS_ListenPort", out var lp)) _listenPort = lp as string ?? AppGlobalSettings.PersonalVpnServerDefaultListenPort;
             if (s.TryGetValue("PVS_Psk", out var psk)) _psk = psk as string ?? "";
             if (s.TryGetValue("PVS_PublicAddr", out var pa)) _publicAddr = pa as string ?? "";
         }
