@@ -8,6 +8,8 @@ namespace bosxixi.Toolkit14
 
         public string Title { get; set; } = string.Empty;
         public Type? PageType { get; set; }
+        /// <summary>What the page is navigated to with.</summary>
+        public object? Parameter { get; set; }
 
         public bool Selected
         {
