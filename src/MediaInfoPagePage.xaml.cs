@@ -24,7 +24,6 @@ namespace WhisperUI
 
             if (AppGlobalSettings.IsChatVideoApp)
             {
-                logo.Visibility = Visibility.Collapsed;
                 btn1.Visibility = Visibility.Collapsed;
                 btn3.Visibility = Visibility.Collapsed;
             }

@@ -21,7 +21,6 @@ public sealed partial class MediaInfoSrtPage : Page
 
         if(AppGlobalSettings.IsChatVideoApp)
         {
-            logo.Visibility = Visibility.Collapsed;
             btn1.Visibility = Visibility.Collapsed;
             btn3.Visibility = Visibility.Collapsed;
 

@@ -1,0 +1,122 @@
+using System.Diagnostics;
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+/// <summary>Short clips made with ffmpeg for one test, in a folder of their own.</summary>
+static class TestClips
+{
+    public static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "media-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>A 320x240 25 fps test picture with a sine tone, keyframe every second.</summary>
+    public static string Write(string dir, string name = "clip.mp4", int seconds = 3)
+    {
+        var path = Path.Combine(dir, name);
+        var info = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
+        foreach (var a in new[] { "-v", "error", "-y", "-f", "lavfi", "-i", $"testsrc=duration={seconds}:size=320x240:rate=25",
+                     "-f", "lavfi", "-i", $"sine=duration={seconds}", "-c:v", "libx264", "-g", "25", "-c:a", "aac",
+                     "-metadata", "title=Test clip", "-shortest", path })
+            info.ArgumentList.Add(a);
+        using var p = Process.Start(info)!;
+        p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        Assert.Equal(0, p.ExitCode);
+        return path;
+    }
+
+    /// <summary>Duration (s) and codec types of the streams, read with ffprobe.</summary>
+    public static (double duration, string[] streams) Probe(string path)
+    {
+        var item = CLIToolBox.OpenMediaInfoFileAsync(path).GetAwaiter().GetResult();
+        Assert.NotNull(item);
+        return (item.GetDuration()!.Value.TotalSeconds, item.Streams.Select(s => (string)s["codec_type"]!).ToArray());
+    }
+
+    public static void WaitFor(Func<bool> condition, int seconds = 60)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) throw new TimeoutException();
+            Thread.Sleep(20);
+        }
+    }
+}
+
+public class MediaInfoTests
+{
+    [Fact]
+    public async Task ClipShowsItsSectionsTracksSubtitlesAndSavesItsInfo()
+    {
+        var dir = TestClips.NewFolder();
+        var clip = TestClips.Write(dir);
+        File.WriteAllText(Path.Combine(dir, "clip.en.srt"), "1\n00:00:00,000 --> 00:00:01,000\nHello\n");
+        var vm = new MediaInfoPageViewModel();
+
+        await vm.OpenAsync(clip);
+
+        var item = vm.SelectedItem;
+        Assert.NotNull(item);
+        Assert.Equal(new[] { "Format", "Stream #0 (video)", "Stream #1 (audio)" }, item.Sections.Select(s => s.Name));
+        Assert.Contains(new KeyValuePair<string, string>("title", "Test clip"), item.Sections[0].Tags);
+        Assert.Contains(new KeyValuePair<string, string>("width", "320"), item.Sections[1].Properties);
+        Assert.Contains(new KeyValuePair<string, string>("default", "1"), item.Sections[1].Disposition);
+        Assert.Equal((320, 240), item.GetWidthHeight());
+        Assert.InRange(item.GetDuration()!.Value.TotalSeconds, 2.9, 3.1);
+        Assert.Equal("Test clip", vm.Title);
+        Assert.Equal("#0 h264 320x240", Assert.Single(vm.MediaStreams).Name);
+        Assert.Equal("#1 audio aac [und]", Assert.Single(vm.MediaInfoTracks).Name);
+        Assert.Equal("clip.en.srt", Assert.Single(vm.Subtitles).Name);
+        Assert.True(File.Exists(vm.ThumbnailUrl));
+
+        vm.SaveCommand.Execute(null);
+        TestClips.WaitFor(() => vm.SavedInfoPath != null);
+        Assert.Equal(item.Info, File.ReadAllText(clip + ".mediainfo.json"));
+
+        vm.CloseCommand.Execute(null);
+        Assert.Null(vm.SelectedItem);
+        Assert.Empty(vm.MediaStreams);
+    }
+
+    [Theory]
+    [InlineData("missing.mp4", "File not found: ")]
+    [InlineData("notes.mp4", "Not a media file: ")]
+    public async Task FileThatIsMissingOrNotMediaGivesNoInfo(string name, string message)
+    {
+        var dir = TestClips.NewFolder();
+        File.WriteAllText(Path.Combine(dir, "notes.mp4"), "just text");
+        var path = Path.Combine(dir, name);
+        var vm = new MediaInfoPageViewModel();
+
+        await vm.OpenAsync(path);
+
+        Assert.Null(vm.SelectedItem);
+        Assert.Equal(message + path, vm.ErrorMessage);
+        Assert.Null(await CLIToolBox.OpenMediaInfoFileAsync(path));
+    }
+
+    [Fact]
+    public void AlwaysOnTopGoesToTheWindowAndTheSetting()
+    {
+        bool? window = null;
+        MediaInfoPageViewModel.AlwaysOnTopSetCallback = v => window = v;
+        MediaInfoPageViewModel.AlwaysOnTopGetCallback = () => window ?? false;
+        try
+        {
+            var vm = new MediaInfoPageViewModel { AlwaysOnTop = true };
+            Assert.True(window);
+            Assert.True(vm.AlwaysOnTop);
+            Assert.True(AppGlobalSettings.WindowAlwaysOnTop);
+        }
+        finally
+        {
+            MediaInfoPageViewModel.AlwaysOnTopSetCallback = null;
+            MediaInfoPageViewModel.AlwaysOnTopGetCallback = null;
+        }
+    }
+}
