@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using Xunit;
 
 namespace WhisperUI.Tests;
@@ -13,13 +14,13 @@ static class TestClips
         return dir;
     }
 
-    /// <summary>A 320x240 25 fps test picture with a sine tone, keyframe every second.</summary>
+    /// <summary>A 320x240 25 fps test picture with a sine tone, keyframe every second, no B-frames.</summary>
     public static string Write(string dir, string name = "clip.mp4", int seconds = 3)
     {
         var path = Path.Combine(dir, name);
         var info = new ProcessStartInfo("ffmpeg") { RedirectStandardError = true };
         foreach (var a in new[] { "-v", "error", "-y", "-f", "lavfi", "-i", $"testsrc=duration={seconds}:size=320x240:rate=25",
-                     "-f", "lavfi", "-i", $"sine=duration={seconds}", "-c:v", "libx264", "-g", "25", "-c:a", "aac",
+                     "-f", "lavfi", "-i", $"sine=duration={seconds}", "-c:v", "libx264", "-g", "25", "-bf", "0", "-c:a", "aac",
                      "-metadata", "title=Test clip", "-shortest", path })
             info.ArgumentList.Add(a);
         using var p = Process.Start(info)!;
@@ -29,12 +30,13 @@ static class TestClips
         return path;
     }
 
-    /// <summary>Duration (s) and codec types of the streams, read with ffprobe.</summary>
+    /// <summary>Duration (s) of the video stream (else of the file) and codec types of the streams, read with ffprobe.</summary>
     public static (double duration, string[] streams) Probe(string path)
     {
         var item = CLIToolBox.OpenMediaInfoFileAsync(path).GetAwaiter().GetResult();
         Assert.NotNull(item);
-        return (item.GetDuration()!.Value.TotalSeconds, item.Streams.Select(s => (string)s["codec_type"]!).ToArray());
+        var duration = item.VideoStream?["duration"] is { } d ? double.Parse((string)d!, CultureInfo.InvariantCulture) : item.GetDuration()!.Value.TotalSeconds;
+        return (duration, item.Streams.Select(s => (string)s["codec_type"]!).ToArray());
     }
 
     public static void WaitFor(Func<bool> condition, int seconds = 60)
@@ -118,5 +120,96 @@ public class MediaInfoTests
             MediaInfoPageViewModel.AlwaysOnTopSetCallback = null;
             MediaInfoPageViewModel.AlwaysOnTopGetCallback = null;
         }
+    }
+}
+
+public class FastVideoCutTests
+{
+    static FastVideoCutPageViewModel Loaded(out string clip, int seconds = 3)
+    {
+        clip = TestClips.Write(TestClips.NewFolder(), "clip.mp4", seconds);
+        var vm = new FastVideoCutPageViewModel();
+        vm.LoadFile(clip);
+        return vm;
+    }
+
+    static void Cut(FastVideoCutPageViewModel vm)
+    {
+        vm.CutCommand.Execute(null);
+        TestClips.WaitFor(() => !vm.IsRunning);
+    }
+
+    [Fact]
+    public void ThreeSecondClipIsCutToOneSecondBesideTheOriginal()
+    {
+        var vm = Loaded(out var clip);
+        Assert.Equal(3000, vm.DurationMs);
+        Assert.Equal("h264 320x240 25.00fps + aac • 0:03.0 • 3 keyframes", vm.MediaInfoText);
+
+        vm.OutMs = 2000;
+        vm.InMs = 1000;
+        Assert.Equal("Cut: 0:01.0 → 0:02.0 (length 0:01.0)", vm.CutRangeText);
+        Assert.Equal("", vm.SnapText);
+        Cut(vm);
+
+        var output = Path.Combine(Path.GetDirectoryName(clip)!, "clip_cut.mp4");
+        Assert.Equal(output, vm.LastOutputPath);
+        Assert.StartsWith("Done: clip_cut.mp4 (", vm.StatusText);
+        Assert.Equal(100, vm.ProgressPercent);
+        var (duration, streams) = TestClips.Probe(output);
+        Assert.InRange(duration, 0.95, 1.05);
+        Assert.Equal(new[] { "video", "audio" }, streams);
+    }
+
+    [Fact]
+    public void InPointBetweenKeyframesStartsAtTheKeyframeBeforeAndASecondCutGetsANewName()
+    {
+        var vm = Loaded(out var clip);
+        vm.OutMs = 2500;
+        vm.InMs = 1500;
+        Assert.Equal("Cut will start at keyframe 0:01.0", vm.SnapText);
+        Cut(vm);
+        Cut(vm);
+
+        var dir = Path.GetDirectoryName(clip)!;
+        Assert.Equal(Path.Combine(dir, "clip_cut2.mp4"), vm.LastOutputPath);
+        Assert.InRange(TestClips.Probe(Path.Combine(dir, "clip_cut.mp4")).duration, 1.45, 1.55);
+    }
+
+    [Fact]
+    public void OutPointPastTheEndIsHeldAtTheEndAndTheCutRunsToTheEnd()
+    {
+        var vm = Loaded(out _);
+        vm.OutMs = 9000;
+        Assert.Equal(3000, vm.OutMs);
+        vm.InMs = 2000;
+        Cut(vm);
+
+        Assert.InRange(TestClips.Probe(vm.LastOutputPath).duration, 0.95, 1.05);
+    }
+
+    [Fact]
+    public void MissingFileIsNotLoaded()
+    {
+        var vm = new FastVideoCutPageViewModel();
+        vm.LoadFile(Path.Combine(TestClips.NewFolder(), "missing.mp4"));
+
+        Assert.False(vm.HasVideo);
+        Assert.Equal("Error: No such file or directory", vm.StatusText);
+    }
+
+    [Fact]
+    public void CutOfAFileThatIsGoneOrNoLongerMediaFails()
+    {
+        var vm = Loaded(out var clip);
+        File.Delete(clip);
+        vm.CutCommand.Execute(null);
+        Assert.Equal("Error: start -2", vm.StatusText);
+        Assert.False(vm.IsRunning);
+
+        File.WriteAllText(clip, "not a video any more");
+        Cut(vm);
+        Assert.StartsWith("Error: ", vm.StatusText);
+        Assert.Equal("", vm.LastOutputPath);
     }
 }
