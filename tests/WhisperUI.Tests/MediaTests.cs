@@ -213,3 +213,101 @@ public class FastVideoCutTests
         Assert.Equal("", vm.LastOutputPath);
     }
 }
+
+/// <summary>The service stand-ins, started once for the run; the chat service setting points at them.</summary>
+static class MediaStandIns
+{
+    static readonly Lazy<Task<string>> address = new(async () => ServiceStandIns.StandInServer.Address(await ServiceStandIns.StandInServer.StartAsync()));
+
+    public static async Task UseAsync() => AppGlobalSettings.ChatbotServiceUrl = await address.Value;
+}
+
+public class AIFFmpegTests
+{
+    static async Task<AIFFmpegPageViewModel> OpenedAsync(string clip)
+    {
+        await MediaStandIns.UseAsync();
+        var vm = new AIFFmpegPageViewModel(new Services.ChatbotService());
+        await vm.OpenFileAsync(clip);
+        return vm;
+    }
+
+    [Fact]
+    public async Task RequestToConvertToMp3GivesAnMp3OfTheClip()
+    {
+        var clip = TestClips.Write(TestClips.NewFolder());
+        var vm = await OpenedAsync(clip);
+        Assert.Equal(new[] { "Format", "Stream #0 (video)", "Stream #1 (audio)" }, vm.SelectedItem.Sections.Select(s => s.Name));
+
+        vm.UserPrompt = "Convert to mp3";
+        await vm.GenerateCommandAsync();
+        var output = Path.ChangeExtension(clip, null) + "_mp3.mp3";
+        Assert.Equal($"ffmpeg -i \"{clip}\" -vn -c:a libmp3lame -q:a 2 \"{output}\"", vm.GeneratedCommand);
+        Assert.Equal("This command will convert to MP3 and write clip_mp3.mp3.", vm.ConversionStatus);
+
+        await vm.ExecuteCommandAsync();
+        Assert.Equal(output, vm.OutputFilePath);
+        Assert.Equal("Done: clip_mp3.mp3", vm.ConversionStatus);
+        Assert.Equal(100, vm.ConversionProgress);
+        var (duration, streams) = TestClips.Probe(output);
+        Assert.Equal(new[] { "audio" }, streams);
+        Assert.InRange(duration, 2.9, 3.2);
+    }
+
+    [Fact]
+    public async Task TrimRequestKeepsTheAskedRange()
+    {
+        var clip = TestClips.Write(TestClips.NewFolder());
+        var vm = await OpenedAsync(clip);
+        vm.UserPrompt = "trim from 1 to 2 and scale to 160x120";
+        await vm.GenerateCommandAsync();
+        await vm.ExecuteCommandAsync();
+
+        var item = await CLIToolBox.OpenMediaInfoFileAsync(vm.OutputFilePath);
+        Assert.Equal((160, 120), item.GetWidthHeight());
+        Assert.InRange(TestClips.Probe(vm.OutputFilePath).duration, 0.95, 1.05);
+    }
+
+    [Fact]
+    public async Task MissingFileIsNotOpened()
+    {
+        var path = Path.Combine(TestClips.NewFolder(), "missing.mp4");
+        var vm = await OpenedAsync(path);
+
+        Assert.Null(vm.SelectedItem);
+        Assert.Null(vm.ReferenceAudioPath);
+        Assert.Equal("File not found: " + path, vm.ConversionStatus);
+    }
+
+    [Fact]
+    public async Task AnswerWithoutACommandOrACommandThatFailsLeavesNoOutput()
+    {
+        var dir = TestClips.NewFolder();
+        var vm = await OpenedAsync(TestClips.Write(dir));
+        vm.UserPrompt = "write me a poem";
+        await vm.GenerateCommandAsync();
+        Assert.False(vm.IsCommandGenerated);
+        Assert.StartsWith("No ffmpeg command in the answer: I am a stand-in", vm.ConversionStatus);
+
+        var missing = Path.Combine(dir, "gone.mp4");
+        vm.GeneratedCommand = $"ffmpeg -i \"{missing}\" \"{Path.Combine(dir, "out.mp3")}\"";
+        await vm.ExecuteCommandAsync();
+        Assert.Null(vm.OutputFilePath);
+        Assert.Equal($"ffmpeg failed (exit code 1): {missing}: No such file or directory", vm.ConversionStatus);
+
+        vm.GeneratedCommand = $"rm \"{missing}\"";
+        await vm.ExecuteCommandAsync();
+        Assert.StartsWith("Only ffmpeg commands are run: ", vm.ConversionStatus);
+    }
+
+    [Theory]
+    [InlineData("```json\n{\"command\": \"ffmpeg -i \\\"a b.mp4\\\" out.gif\", \"explanation\": \"GIF\"}\n```", "ffmpeg|-i|a b.mp4|out.gif", "GIF")]
+    [InlineData("{\"explanation\": \"none\"}", null, "none")]
+    [InlineData("Sorry, I can't.", null, "Sorry, I can't.")]
+    public void AnswerIsReadFromItsJson(string answer, string? arguments, string explanation)
+    {
+        var (command, text) = AIFFmpegPageViewModel.ParseAnswer(answer);
+        Assert.Equal(arguments, command == null ? null : string.Join("|", AIFFmpegPageViewModel.SplitCommandLine(command)));
+        Assert.Equal(explanation, text);
+    }
+}
