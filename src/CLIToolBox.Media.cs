@@ -11,6 +11,14 @@ public static partial class CLIToolBox
         return MediaInfoFileItem.FromFFprobeJson(path, output);
     }
 
+    /// <summary>The first frame of the video as a PNG (width wide) in the temp folder; null when ffmpeg can't make it.</summary>
+    public static async Task<string> MakeThumbnailAsync(string path, int width)
+    {
+        var thumbnail = Path.Combine(Path.GetTempPath(), $"thumbnail-{Guid.NewGuid():N}.png");
+        var (code, _, _) = await RunAsync(NativeResource.FFmpegExecutable, "-v", "error", "-y", "-i", path, "-frames:v", "1", "-vf", $"scale={width}:-1", thumbnail);
+        return code == 0 && File.Exists(thumbnail) ? thumbnail : null;
+    }
+
     /// <summary>Runs the tool with the arguments; returns its exit code, output and error output.</summary>
     public static async Task<(int code, string output, string error)> RunAsync(string tool, params string[] arguments)
     {

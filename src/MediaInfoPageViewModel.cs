@@ -159,7 +159,7 @@ public class MediaInfoPageViewModel : ViewModelBase
             .Where(f => Path.GetExtension(f).ToLowerInvariant() is ".srt" or ".vtt" or ".ass")
             .OrderBy(f => f)
             .Select(f => new MediaInfoCaptionTrack { Name = Path.GetFileName(f), Url = f }));
-        ThumbnailUrl = item.VideoStream != null ? await MakeThumbnailAsync(path) : null;
+        ThumbnailUrl = item.VideoStream != null ? await CLIToolBox.MakeThumbnailAsync(path, 128) : null;
     }
 
     /// <summary>Writes the raw info beside the media file as &lt;file&gt;.mediainfo.json.</summary>
@@ -178,12 +178,6 @@ public class MediaInfoPageViewModel : ViewModelBase
         }
     }
 
-    static async Task<string> MakeThumbnailAsync(string path)
-    {
-        var thumbnail = Path.Combine(Path.GetTempPath(), $"mediainfo-{Guid.NewGuid():N}.png");
-        var (code, _, _) = await CLIToolBox.RunAsync(NativeResource.FFmpegExecutable, "-v", "error", "-y", "-i", path, "-frames:v", "1", "-vf", "scale=128:-1", thumbnail);
-        return code == 0 && File.Exists(thumbnail) ? thumbnail : null;
-    }
 
     async Task ShowErrorAsync(string message)
     {

@@ -311,3 +311,91 @@ public class AIFFmpegTests
         Assert.Equal(explanation, text);
     }
 }
+
+public class AIMediaToolkitTests
+{
+    static async Task<AIMediaToolkitPageViewModel> NewAsync()
+    {
+        await MediaStandIns.UseAsync();
+        return new AIMediaToolkitPageViewModel(new Services.ChatbotService());
+    }
+
+    [Fact]
+    public async Task VideoIsDetectedAndAChatRequestForAGifGivesAGif()
+    {
+        var clip = TestClips.Write(TestClips.NewFolder());
+        var vm = await NewAsync();
+
+        await vm.OpenFileAsync(clip);
+        Assert.True(vm.IsVideoFile);
+        Assert.False(vm.IsAudioFile || vm.IsImageFile);
+        Assert.Equal("Resolution: 320x240", vm.VideoResolution);
+        Assert.Equal("Duration: 00:00:03.00", vm.VideoDuration);
+        Assert.Equal("Codec: h264", vm.VideoCodec);
+        Assert.Equal("Frame rate: 25 fps", vm.VideoFramerate);
+        Assert.True(File.Exists(vm.VideoThumbnailPath));
+
+        vm.UserPrompt = "Create a GIF from the video";
+        await vm.GenerateCommandAsync();
+        await vm.ExecuteCommandAsync();
+
+        Assert.Equal(Path.ChangeExtension(clip, null) + "_gif.gif", vm.OutputFilePath);
+        Assert.Equal("gif", (await CLIToolBox.OpenMediaInfoFileAsync(vm.OutputFilePath)).Format["format_name"]!.ToString());
+        Assert.Equal(new[] { "System", null, "This command will convert to GIF and write clip_gif.gif.", "Done" }, vm.ChatMessages.Select(m => m.Header));
+        Assert.True(vm.ChatMessages[1].IsUserMessage);
+        Assert.True(vm.ChatMessages[2].IsCommandMessage);
+        Assert.Equal(vm.GeneratedCommand, vm.ChatMessages[2].Content);
+        Assert.Equal(100, vm.ConversionProgress);
+        Assert.False(vm.IsConverting);
+    }
+
+    [Fact]
+    public async Task AudioAndImageFilesAreDetectedWithTheirMetadata()
+    {
+        var dir = TestClips.NewFolder();
+        var clip = TestClips.Write(dir);
+        var vm = await NewAsync();
+        vm.UserPrompt = "Convert to wav";
+        await vm.OpenFileAsync(clip);
+        await vm.GenerateCommandAsync();
+        await vm.ExecuteCommandAsync();
+        var wav = vm.OutputFilePath;
+        vm.UserPrompt = "Create a thumbnail image";
+        await vm.GenerateCommandAsync();
+        await vm.ExecuteCommandAsync();
+        var png = vm.OutputFilePath;
+
+        await vm.OpenFileAsync(wav);
+        Assert.True(vm.IsAudioFile);
+        Assert.Equal("Format: pcm_s16le", vm.AudioFormat);
+        Assert.Equal("Sample rate: 44100 Hz", vm.AudioSampleRate);
+        Assert.Equal("Channels: 1", vm.AudioChannels);
+
+        await vm.OpenFileAsync(png);
+        Assert.True(vm.IsImageFile);
+        Assert.Equal("Resolution: 320x240", vm.ImageDimensions);
+        Assert.Equal("Format: png", vm.ImageFormat);
+    }
+
+    [Fact]
+    public async Task MissingFileAndFailedRunAreToldInTheChat()
+    {
+        var dir = TestClips.NewFolder();
+        var vm = await NewAsync();
+        var missing = Path.Combine(dir, "missing.mp4");
+        await vm.OpenFileAsync(missing);
+        Assert.False(vm.HasMediaFile);
+        Assert.Equal("File not found: " + missing, Assert.Single(vm.ChatMessages).Content);
+
+        await vm.OpenFileAsync(TestClips.Write(dir));
+        vm.GeneratedCommand = $"ffmpeg -i \"{missing}\" \"{Path.Combine(dir, "out.mp3")}\"";
+        await vm.ExecuteCommandAsync();
+        var last = vm.ChatMessages.Last();
+        Assert.Equal("Failed", last.Header);
+        Assert.Equal($"ffmpeg failed (exit code 1): {missing}: No such file or directory", last.Content);
+
+        vm.CloseCommand.Execute(null);
+        Assert.False(vm.HasChatMessages);
+        Assert.False(vm.HasMediaFile);
+    }
+}
