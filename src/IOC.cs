@@ -31,11 +31,17 @@ public static class IOC
         return container;
     }
 
-    /// <summary>Runs the action on the UI thread: at once when already there or when no UI runs.</summary>
+    static readonly object noUiLock = new();
+
+    /// <summary>
+    /// Runs the action on the UI thread: at once when already there; when no UI runs, at once but
+    /// one action at a time, as the UI thread would.
+    /// </summary>
     public static void RunAtUI(Action action)
     {
         var dispatcher = Container.GetInstance<IDispatcherAccessor>().Dispatcher;
-        if (dispatcher == null || dispatcher.HasThreadAccess) action();
+        if (dispatcher == null) lock (noUiLock) action();
+        else if (dispatcher.HasThreadAccess) action();
         else dispatcher.TryEnqueue(() => action());
     }
 }

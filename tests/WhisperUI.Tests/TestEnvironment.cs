@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// The tools share the program's settings (service addresses, app identity): one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WhisperUI.Tests;
 
 static class TestEnvironment
