@@ -26,7 +26,7 @@ public class AITinyBananaPageViewModel : ViewModelBase
     /// <summary>
     /// API endpoint for AI image generation
     /// </summary>
-    private const string API_ENDPOINT = "https://ixrevik.example/api/AIImage/Generate";
+    private static string API_ENDPOINT => AppGlobalSettings.AIImageServiceUrl.TrimEnd('/') + "/api/AIImage/Generate";
 
     /// <summary>
     /// Default timeout in seconds
@@ -48,7 +48,7 @@ public class AITinyBananaPageViewModel : ViewModelBase
     /// <summary>
     /// Stored generated image bytes for saving/copying
     /// </summary>
-    private byte[]? _generatedImageBytes = null;
+    protected byte[]? _generatedImageBytes = null;
 
     /// <summary>
     /// Callback function to get XamlRoot from the current view
@@ -510,6 +510,16 @@ public class AITinyBananaPageViewModel : ViewModelBase
     }
 
     /// <summary>
+    /// The body of the generation request: the prompt and the session the reference image was
+    /// uploaded under.
+    /// </summary>
+    protected virtual object CreateRequestData(string prompt) => new
+    {
+        Prompt = prompt,
+        SessionId = SessionId
+    };
+
+    /// <summary>
     /// Generate image using the image generation API
     /// </summary>
     private async Task GenerateImageAsync(string prompt)
@@ -596,11 +606,7 @@ public class AITinyBananaPageViewModel : ViewModelBase
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", apiToken);
             
             // Build the REST API request as JSON
-            var requestData = new
-            {
-                Prompt = prompt,
-                SessionId = SessionId
-            };
+            var requestData = CreateRequestData(prompt);
             
             var content = new StringContent(requestData.ToJSONString(), Encoding.UTF8, "application/json");
             

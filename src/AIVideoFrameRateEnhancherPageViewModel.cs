@@ -37,7 +37,7 @@ namespace WhisperUI
         /// The query string already has one parameter, which is why the timeout is later appended
         /// with an ampersand rather than a question mark.
         /// </summary>
-        private const string API_ENDPOINT = "https://api.example/api/AIVideo/Generate?app=enhanceframerate";
+        private static string API_ENDPOINT => AppGlobalSettings.AIVideoServiceUrl.TrimEnd('/') + "/api/AIVideo/Generate?app=enhanceframerate";
         private const int DEFAULT_TIMEOUT_SECONDS = 1200; // 20 minutes for frame rate enhancement
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace WhisperUI
                     SessionId = Guid.NewGuid().ToString();
 
                     // Create media player for original video
-                    var mediaSource = Windows.Media.Core.MediaSource.CreateFromStorageFile(file);
+                    var mediaSource = Windows.Media.Core.MediaSource.CreateFromUri(new Uri(file.Path));
                     // The original player is created once and reused, and only its Source is
                     // swapped for each new file.
                     if (_originalMediaPlayer == null)
@@ -479,9 +479,7 @@ namespace WhisperUI
                                 // This UI-thread work is queued without being awaited, so
                                 // HasEnhancedVideo and the status below can change before the
                                 // enhanced player is attached.
-                                var mediaSource = Windows.Media.Core.MediaSource.CreateFromStorageFile(
-                                    await Windows.Storage.StorageFile.GetFileFromPathAsync(tempVideoPath)
-                                );
+                                var mediaSource = Windows.Media.Core.MediaSource.CreateFromUri(new Uri(tempVideoPath));
                                 if (_enhancedMediaPlayer == null)
                                 {
                                     _enhancedMediaPlayer = new MediaPlayer();

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows.Input;
 
 namespace WhisperUI
@@ -33,6 +34,20 @@ namespace System
             : base(p => execute(p is T t ? t : default),
                    canExecute == null ? null : p => canExecute(p is T t ? t : default))
         {
+        }
+
+        /// <summary>
+        /// A command that may run when all the checks pass; they are asked again whenever one of
+        /// the watched properties of the owner changes.
+        /// </summary>
+        public XamlCommand(Action<T?> execute, INotifyPropertyChanged owner, string[] watchedProperties, Func<object?, bool>[] canExecutes)
+            : base(p => execute(p is T t ? t : default), p => canExecutes.All(c => c(p)))
+        {
+            owner.PropertyChanged += (_, e) =>
+            {
+                if (watchedProperties.Contains(e.PropertyName))
+                    RaiseCanExecuteChanged();
+            };
         }
     }
 }

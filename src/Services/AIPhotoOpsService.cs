@@ -27,11 +27,11 @@ namespace WhisperUI.Services
 {
 	public class AIPhotoOpsService : IAIPhotoOpsService
 	{
-		private const string API_ENDPOINT = "https://photoops.example/api/PhotoOps/Generate";
+		private static string API_ENDPOINT => AppGlobalSettings.PhotoOpsServiceUrl.TrimEnd('/') + "/api/PhotoOps/Generate";
 		/// <summary>
 		/// Used only by FetchOutputImagesAsync, with the session ID appended as a query parameter.
 		/// </summary>
-		private const string API_GET_IMAGES_ENDPOINT = "https://photoops.example/api/PhotoOps/GetImages";
+		private static string API_GET_IMAGES_ENDPOINT => AppGlobalSettings.PhotoOpsServiceUrl.TrimEnd('/') + "/api/PhotoOps/GetImages";
 
 		readonly ICustomEvent customEvent;
         private readonly AIConversationHelper conversationHelper;

@@ -9,6 +9,12 @@ namespace MoviesFinder
         FinderServiceX(string name) => _store = new bosxixi.Toolkit14.SettingsAccessor(
             Path.Combine(bosxixi.Toolkit14.SettingsAccessor.AppDataFolder, "finder", $"{name}.json"));
 
-        public static FinderServiceX Create(string? userId, int profileId = 0) => new($"{userId}_{profileId}");
+        public static FinderServiceX Create(string? userId = null, int profileId = 0) => new($"{userId}_{profileId}");
+
+        public Task SetValueAsync(string key, string value)
+        {
+            _store.SetValue(key, value);
+            return Task.CompletedTask;
+        }
     }
 }

@@ -17,5 +17,19 @@ namespace bosxixi.Toolkit14
             var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog { XamlRoot = root, Title = title, Content = content, CloseButtonText = "OK" };
             await dialog.ShowAsync();
         }
+
+        /// <summary>The same dialog with optional primary and secondary buttons; the primary action runs when its button is pressed.</summary>
+        public static async Task DisplayDialogAsync(Microsoft.UI.Xaml.XamlRoot? root, string title, string content,
+            string? primaryButtonText, string? secondaryButtonText, Func<Task>? primaryAction)
+        {
+            if (root == null) return;
+            var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog
+            {
+                XamlRoot = root, Title = title, Content = content, CloseButtonText = "OK",
+                PrimaryButtonText = primaryButtonText ?? string.Empty, SecondaryButtonText = secondaryButtonText ?? string.Empty
+            };
+            if (await dialog.ShowAsync() == Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary && primaryAction != null)
+                await primaryAction();
+        }
     }
 }
