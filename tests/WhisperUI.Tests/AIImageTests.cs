@@ -110,7 +110,8 @@ public class AIPhotoGeneratorTests
         vm.SelectStylePreset("pixelart");
 
         vm.GenerateCommand.Execute(null);
-        TestPhotos.WaitFor(() => !vm.IsBusy);
+        // The picture joins the history once it is decoded for display, after the request ends.
+        TestPhotos.WaitFor(() => !vm.IsBusy && vm.ImageHistory.Count > 0);
 
         using var image = TestImages.Load(vm.ImageBytes!);
         Assert.Equal((256, 144), (image.Width, image.Height));
