@@ -18,8 +18,9 @@ static class TestEnvironment
     }
 
     /// <summary>
-    /// View models hold brushes, bitmaps and DispatcherTimers, which Uno makes only on the UI thread
-    /// of a running host: lets test threads act as that thread and runs dispatcher work on the pool.
+    /// View models hold brushes, bitmaps, media sources and DispatcherTimers, which Uno makes only
+    /// with a running host: lets test threads act as its UI thread, runs dispatcher work on the
+    /// pool, and registers the host's image decoder.
     /// </summary>
     static void AllowUiObjects()
     {
@@ -29,6 +30,10 @@ static class TestEnvironment
         var dispatch = dispatcher.GetField("DispatchOverride", flags)!;
         var run = typeof(TestEnvironment).GetMethod(nameof(RunOnPool), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!;
         dispatch.SetValue(null, Delegate.CreateDelegate(dispatch.FieldType, run.MakeGenericMethod(dispatch.FieldType.GetGenericArguments()[1])));
+        // Images are decoded by the codec the host registers: Skia's.
+        var codecs = System.Reflection.Assembly.Load("Uno.UI.Composition.Drawing").GetType("Uno.UI.Composition.Drawing.ImageEncoderDecoder")!;
+        var skia = System.Reflection.Assembly.Load("Uno.UI.Composition.Skia").GetType("Uno.UI.Composition.Drawing.SkiaImageDecoderBackend")!;
+        codecs.GetField("_current", flags)!.SetValue(null, Activator.CreateInstance(skia, true));
         // ApplicationData (settings and folders) needs the package the app's host sets up at start.
         typeof(Windows.ApplicationModel.Package).GetMethod("SetEntryAssembly", flags)!.Invoke(null, new object[] { typeof(App).Assembly });
     }
