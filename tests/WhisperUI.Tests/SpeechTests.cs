@@ -1,0 +1,116 @@
+using System.Diagnostics;
+using System.Globalization;
+using Visibility = Microsoft.UI.Xaml.Visibility;
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+/// <summary>Audio made for one test: espeak-ng speech, a tone in white noise; tools run and measured.</summary>
+static class TestAudio
+{
+    public static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "speech-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>espeak-ng speaking the text into a WAV.</summary>
+    public static string Speech(string dir, string text, string name = "speech.wav")
+    {
+        var path = Path.Combine(dir, name);
+        Run("espeak-ng", "-w", path, text);
+        return path;
+    }
+
+    /// <summary>3 s of white noise (amplitude 0.05) with a 440 Hz tone from 1 s to 2 s.</summary>
+    public static string NoisyTone(string dir)
+    {
+        string noise = Path.Combine(dir, "noise.wav"), tone = Path.Combine(dir, "tone.wav"), mix = Path.Combine(dir, "noisy.wav");
+        Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", noise, "synth", "3", "whitenoise", "vol", "0.05");
+        Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", tone, "synth", "1", "sine", "440", "vol", "0.5", "pad", "1", "1");
+        Run("sox", "-m", noise, tone, mix);
+        return mix;
+    }
+
+    /// <summary>RMS amplitude of a stretch of the file (sox stat).</summary>
+    public static double Rms(string file, double start, double length)
+    {
+        var stat = Run("sox", file, "-n", "trim", start.ToString(CultureInfo.InvariantCulture), length.ToString(CultureInfo.InvariantCulture), "stat");
+        var line = stat.Split('\n').First(l => l.StartsWith("RMS     amplitude"));
+        return double.Parse(line.Split(':')[1].Trim(), CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Duration in seconds (soxi -D).</summary>
+    public static double Duration(string file) => double.Parse(Run("soxi", "-D", file).Trim(), CultureInfo.InvariantCulture);
+
+    /// <summary>Runs the tool and returns its stdout and stderr; throws when it fails.</summary>
+    public static string Run(string tool, params string[] args)
+    {
+        var psi = new ProcessStartInfo(tool) { RedirectStandardError = true, RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var a in args) psi.ArgumentList.Add(a);
+        using var p = Process.Start(psi)!;
+        var err = p.StandardError.ReadToEndAsync();
+        var output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new InvalidOperationException(tool + ": " + err.Result);
+        return output + err.Result;
+    }
+
+    public static void WaitFor(Func<bool> condition, int seconds = 60)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) throw new TimeoutException();
+            Thread.Sleep(20);
+        }
+    }
+}
+
+public class AIAudioCleanerTests
+{
+    static void Clean(AIAudioCleanerPageViewModel vm)
+    {
+        vm.CleanAudioCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.ProgressVisibility == Visibility.Collapsed);
+    }
+
+    [Fact]
+    public void NoisyToneIsCleanedIntoAWavWithAQuieterNoiseFloor()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = TestAudio.NoisyTone(dir);
+        var vm = new AIAudioCleanerPageViewModel();
+
+        vm.SetInputFile(input);
+        Assert.True(vm.CanClean);
+        Clean(vm);
+
+        Assert.True(vm.HasOutput, vm.StatusText);
+        Assert.Equal(Visibility.Visible, vm.OutputFileVisibility);
+        Assert.Equal("cleaned_noisy.wav", vm.OutputFileName);
+        var output = Path.Combine(Path.GetTempPath(), vm.OutputFileName);
+        Assert.True(TestAudio.Rms(output, 0.1, 0.6) < TestAudio.Rms(input, 0.1, 0.6) / 2, "noise floor not lowered");
+        Assert.True(TestAudio.Rms(output, 1.2, 0.6) > 0.1, "tone lost");
+    }
+
+    [Fact]
+    public void NoInputUnsupportedFileAndSavingWithoutOutputAreReported()
+    {
+        var vm = new AIAudioCleanerPageViewModel();
+        Clean(vm);
+        Assert.Equal("No input file selected.", vm.StatusText);
+
+        vm.SaveOutputCommand.Execute(null);
+        Assert.Equal("No output to save.", vm.StatusText);
+
+        var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
+        File.WriteAllText(text, "not audio");
+        vm.SetInputFile(text);
+        Clean(vm);
+        Assert.StartsWith("Error: ", vm.StatusText);
+        Assert.False(vm.HasOutput);
+        Assert.True(vm.CanClean);
+    }
+}
