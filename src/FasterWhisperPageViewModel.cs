@@ -1,6 +1,3 @@
-using bosxixi.Toolkit;
-using bosxixi.Toolkit.HttpExtension;
-using bosxixi.Toolkit.Script;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using bosxixi.Toolkit14;
@@ -8,7 +5,6 @@ using CliWrap;
 using Humanizer;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
-using DORTAREL.Toolkit.ProjectZero.Core.io;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -28,6 +28,8 @@ public static class IOC
         container.RegisterSingleton<ThemeColorViewModel>();
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
+        container.RegisterSingleton<IMediaPlayerInstance, MediaPlayerInstance>();
+        container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
         return container;
     }
 

@@ -19,7 +19,7 @@ static class TestAudio
     public static string Speech(string dir, string text, string name = "speech.wav")
     {
         var path = Path.Combine(dir, name);
-        Run("espeak-ng", "-w", path, text);
+        Run("espeak-ng", "-s", "130", "-w", path, text);
         return path;
     }
 
@@ -112,5 +112,82 @@ public class AIAudioCleanerTests
         Assert.StartsWith("Error: ", vm.StatusText);
         Assert.False(vm.HasOutput);
         Assert.True(vm.CanClean);
+    }
+}
+
+public class FasterWhisperTests
+{
+    static FasterWhisperPageViewModel NewViewModel(string input)
+    {
+        AppGlobalSettings.FasterWhisperModelName = "large-v3";
+        GlobalApp.AddUpdateFutureAccessList("UseSaveLocation", Windows.Storage.StorageFolder.GetFolderFromPathAsync(Path.GetTempPath()).AsTask().Result);
+        var vm = IOC.Container.GetInstance<FasterWhisperPageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        if (input != null) vm.InputFiles.Add(input);
+        return vm;
+    }
+
+    static string OutputFolder(string input)
+        => Path.Combine(AppGlobalSettings.GetDownloadLocationAsync().Result, Path.GetFileNameWithoutExtension(input));
+
+    static string Messages(FasterWhisperPageViewModel vm) => string.Join("\n", vm.Messages.ToArray());
+
+    [Fact]
+    public void SpeechIsTranscribedIntoEveryOutputFormat()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = TestAudio.Speech(dir, "the weather is nice today", "weather-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
+        var vm = NewViewModel(input);
+
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+
+        var folder = OutputFolder(input);
+        var name = Path.GetFileNameWithoutExtension(input);
+        foreach (var format in new[] { "txt", "srt", "vtt", "tsv", "json" })
+        {
+            var file = Path.Combine(folder, name + "." + format);
+            Assert.True(File.Exists(file), format + " missing:\n" + Messages(vm));
+            Assert.Contains("weather", File.ReadAllText(file));
+        }
+        Assert.Contains("--output_format all", Messages(vm));
+        Assert.Contains("--task transcribe", Messages(vm));
+        Assert.Contains("-->", File.ReadAllText(Path.Combine(folder, name + ".srt")));
+        Assert.StartsWith("WEBVTT", File.ReadAllText(Path.Combine(folder, name + ".vtt")));
+    }
+
+    [Fact]
+    public void UnsupportedFileReportsTheEngineErrorAndMissingInputRunsNothing()
+    {
+        var vm = NewViewModel(null!);
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+        Assert.Empty(vm.Messages);
+
+        var text = Path.Combine(TestAudio.NewFolder(), "notes-" + Guid.NewGuid().ToString("N")[..8] + ".txt");
+        File.WriteAllText(text, "not audio");
+        vm.InputFiles.Add(text);
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+        Assert.Contains("Error: can't decode", Messages(vm));
+        Assert.False(File.Exists(Path.Combine(OutputFolder(text), Path.GetFileNameWithoutExtension(text) + ".txt")));
+    }
+
+    [Fact]
+    public void CancelStopsTheTranscription()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = Path.Combine(dir, "long-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "120", "whitenoise", "vol", "0.3");
+        var vm = NewViewModel(input);
+
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.Messages.Count > 0);
+        Thread.Sleep(300);
+        vm.CancelCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.Messages.Count > 1, 30);
+
+        Assert.True(Messages(vm).Contains("cancel", StringComparison.OrdinalIgnoreCase), Messages(vm));
+        Assert.False(File.Exists(Path.Combine(OutputFolder(input), Path.GetFileNameWithoutExtension(input) + ".txt")));
     }
 }

@@ -1,0 +1,41 @@
+// Stand-in for the maker's toolkit: the window accessor the speech pages' view models take, and
+// the folder of the current local model (GPTCommon), for which this stand-in uses a "models"
+// folder in the app-data folder.
+namespace bosxixi.Toolkit14
+{
+    public interface IWindowAccessor { }
+
+    public class WindowAccessor : IWindowAccessor { }
+
+    public static class GPTCommon
+    {
+        /// <summary>The folder of the current local model (created when missing).</summary>
+        public static Task<string> GetCurrentModelGPTPathAsync()
+        {
+            var folder = Path.Combine(SettingsAccessor.AppDataFolder, "models");
+            Directory.CreateDirectory(folder);
+            return Task.FromResult(folder);
+        }
+    }
+}
+
+namespace bosxixi.Toolkit14
+{
+    using System.Collections.ObjectModel;
+
+    public static class SpeechExtension
+    {
+        public static string[] ReadAllLines(this string text) => text.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+
+        public static void AddRange<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items) collection.Add(item);
+        }
+
+        public static void AddRangeEX<T>(this ObservableCollection<T> collection, IEnumerable<T> items) => collection.AddRange(items);
+
+        /// <summary>The value of the key, or default when the dictionary lacks it.</summary>
+        public static TValue? TryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+            => dictionary.TryGetValue(key, out var value) ? value : default;
+    }
+}
