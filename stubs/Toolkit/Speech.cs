@@ -39,3 +39,24 @@ namespace bosxixi.Toolkit14
             => dictionary.TryGetValue(key, out var value) ? value : default;
     }
 }
+
+namespace bosxixi.Toolkit14
+{
+    /// <summary>Runs the action once when disposed.</summary>
+    public sealed class SafeDisposableAction : IDisposable
+    {
+        Action? _action;
+
+        public SafeDisposableAction(Action action) => _action = action;
+
+        public void Dispose()
+        {
+            try { Interlocked.Exchange(ref _action, null)?.Invoke(); } catch { }
+        }
+    }
+
+    public static class Base64Extension
+    {
+        public static byte[] FromBase64ToBytes(this string value) => Convert.FromBase64String(value);
+    }
+}

@@ -191,3 +191,74 @@ public class FasterWhisperTests
         Assert.False(File.Exists(Path.Combine(OutputFolder(input), Path.GetFileNameWithoutExtension(input) + ".txt")));
     }
 }
+
+public class VoiceCloneTests
+{
+    sealed class Progress : IRelativeProgressBar
+    {
+        public TimeSpan? MinDuration { get; set; }
+        public void Start() { }
+        public void Stop() { }
+        public void Cancel() { }
+    }
+
+    static WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel NewViewModel()
+    {
+        // The FreeVC stand-in doesn't read its model files; they only have to exist.
+        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        var vm = IOC.Container.GetInstance<WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        vm.RelativeProgress = new Progress();
+        return vm;
+    }
+
+    static void Generate(WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel vm)
+    {
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+    }
+
+    [Fact]
+    public void SpeechIsConvertedTowardTheReferenceVoice()
+    {
+        var dir = TestAudio.NewFolder();
+        var vm = NewViewModel();
+        vm.OriginalAudioPath = TestAudio.Speech(dir, "the weather is nice today");
+        var reference = Path.Combine(dir, "reference.wav");
+        TestAudio.Run("espeak-ng", "-p", "95", "-w", reference, "this is the voice to clone");
+        vm.ReferenceAudioPath = reference;
+
+        Generate(vm);
+
+        Assert.NotNull(vm.OutputReferenceAudioPath);
+        Assert.True(File.Exists(vm.OutputReferenceAudioPath));
+        Assert.InRange(TestAudio.Duration(vm.OutputReferenceAudioPath), TestAudio.Duration(vm.OriginalAudioPath) - 0.3, TestAudio.Duration(vm.OriginalAudioPath) + 0.3);
+        Assert.NotEqual(File.ReadAllBytes(vm.OriginalAudioPath), File.ReadAllBytes(vm.OutputReferenceAudioPath));
+    }
+
+    [Fact]
+    public void MissingOrUnsupportedOriginalGivesNoOutput()
+    {
+        var dir = TestAudio.NewFolder();
+        var vm = NewViewModel();
+        Generate(vm);
+        Assert.Null(vm.OutputReferenceAudioPath);
+
+        vm.OriginalAudioPath = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(vm.OriginalAudioPath, "not audio");
+        Generate(vm);
+        Assert.Null(vm.OutputReferenceAudioPath);
+    }
+
+    [Fact]
+    public void ConversionToPcmTrimsToTheGivenStretch()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = Path.Combine(dir, "long.wav");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", input, "synth", "30", "sine", "300");
+        var output = CLIToolBox.ConverToPCMAsync(input, Path.Combine(dir, "trimmed.wav"), beginTrim: "00:00:00", endTrim: "00:00:20").Result;
+        Assert.Equal(20, TestAudio.Duration(output), 1);
+        Assert.Null(CLIToolBox.ConverToPCMAsync(Path.Combine(dir, "missing.wav"), Path.Combine(dir, "x.wav")).Result);
+    }
+}

@@ -10,10 +10,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Timers;
 using Windows.Storage;
-using bosxixi.MSAAnalytics;
-using bosxixi.ScorpioPlayer.Core;
 using bosxixi.Toolkit14;
-using bosxixi.Toolkit14.UIToolkit;
 
 
 namespace WhisperUI.Apps.ChatGPT
@@ -195,7 +192,7 @@ namespace WhisperUI.Apps.ChatGPT
 
                     try
                     {
-                        await TryCreateVoiceAsync();
+                        var trimmedReference = await TryCreateVoiceAsync();
                         var dict = new Dictionary<string, string>()
                         {
                             ["OriginalAudioPath"] = OriginalAudioPath,
@@ -214,7 +211,7 @@ namespace WhisperUI.Apps.ChatGPT
 
 
                         var converted = await TryConvertToWavAsync(OriginalAudioPath);
-                        var outputPath = await AskAsync(converted);
+                        var outputPath = await AskAsync(converted, trimmedReference);
 
                         if (outputPath.IsNotEmptyItems())
                         {
@@ -375,11 +372,11 @@ namespace WhisperUI.Apps.ChatGPT
             }
         }
 
-        public async Task<string> AskAsync(string convertedOriginalVoice)
+        public async Task<string> AskAsync(string convertedOriginalVoice, string referenceVoice = null)
         {
             string upscaledWithAudio = SystemExtension.GetTmpFileWithExtension("wav");
 
-            string targetVoice = this.ReferenceAudioPath;
+            string targetVoice = referenceVoice ?? this.ReferenceAudioPath;
             if (string.IsNullOrEmpty(targetVoice))
             {
                 targetVoice = convertedOriginalVoice;

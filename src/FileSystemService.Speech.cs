@@ -1,0 +1,8 @@
+namespace WhisperUI;
+
+/// <summary>The program's folders for its speech files.</summary>
+public static partial class FileSystemService
+{
+    /// <summary>Where exported speech goes (created when missing).</summary>
+    public static string TTSRootFolder => Directory.CreateDirectory(Path.Combine(SettingsAccessor.AppDataFolder, "TTS")).FullName;
+}
