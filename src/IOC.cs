@@ -29,6 +29,8 @@ public static class IOC
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
         container.RegisterSingleton<Services.IAIPhotoOpsService, Services.AIPhotoOpsService>();
+        container.RegisterSingleton<IMediaPlayerInstance, MediaPlayerInstance>();
+        container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
         return container;
     }
 

@@ -1,0 +1,264 @@
+using System.Diagnostics;
+using System.Globalization;
+using Visibility = Microsoft.UI.Xaml.Visibility;
+using Xunit;
+
+namespace WhisperUI.Tests;
+
+/// <summary>Audio made for one test: espeak-ng speech, a tone in white noise; tools run and measured.</summary>
+static class TestAudio
+{
+    public static string NewFolder()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "speech-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>espeak-ng speaking the text into a WAV.</summary>
+    public static string Speech(string dir, string text, string name = "speech.wav")
+    {
+        var path = Path.Combine(dir, name);
+        Run("espeak-ng", "-s", "130", "-w", path, text);
+        return path;
+    }
+
+    /// <summary>3 s of white noise (amplitude 0.05) with a 440 Hz tone from 1 s to 2 s.</summary>
+    public static string NoisyTone(string dir)
+    {
+        string noise = Path.Combine(dir, "noise.wav"), tone = Path.Combine(dir, "tone.wav"), mix = Path.Combine(dir, "noisy.wav");
+        Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", noise, "synth", "3", "whitenoise", "vol", "0.05");
+        Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", tone, "synth", "1", "sine", "440", "vol", "0.5", "pad", "1", "1");
+        Run("sox", "-m", noise, tone, mix);
+        return mix;
+    }
+
+    /// <summary>RMS amplitude of a stretch of the file (sox stat).</summary>
+    public static double Rms(string file, double start, double length)
+    {
+        var stat = Run("sox", file, "-n", "trim", start.ToString(CultureInfo.InvariantCulture), length.ToString(CultureInfo.InvariantCulture), "stat");
+        var line = stat.Split('\n').First(l => l.StartsWith("RMS     amplitude"));
+        return double.Parse(line.Split(':')[1].Trim(), CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Duration in seconds (soxi -D).</summary>
+    public static double Duration(string file) => double.Parse(Run("soxi", "-D", file).Trim(), CultureInfo.InvariantCulture);
+
+    /// <summary>Runs the tool and returns its stdout and stderr; throws when it fails.</summary>
+    public static string Run(string tool, params string[] args)
+    {
+        var psi = new ProcessStartInfo(tool) { RedirectStandardError = true, RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var a in args) psi.ArgumentList.Add(a);
+        using var p = Process.Start(psi)!;
+        var err = p.StandardError.ReadToEndAsync();
+        var output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new InvalidOperationException(tool + ": " + err.Result);
+        return output + err.Result;
+    }
+
+    public static void WaitFor(Func<bool> condition, int seconds = 60)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) throw new TimeoutException();
+            Thread.Sleep(20);
+        }
+    }
+}
+
+public class AIAudioCleanerTests
+{
+    static void Clean(AIAudioCleanerPageViewModel vm)
+    {
+        vm.CleanAudioCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.ProgressVisibility == Visibility.Collapsed);
+    }
+
+    [Fact]
+    public void NoisyToneIsCleanedIntoAWavWithAQuieterNoiseFloor()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = TestAudio.NoisyTone(dir);
+        var vm = new AIAudioCleanerPageViewModel();
+
+        vm.SetInputFile(input);
+        Assert.True(vm.CanClean);
+        Clean(vm);
+
+        Assert.True(vm.HasOutput, vm.StatusText);
+        Assert.Equal(Visibility.Visible, vm.OutputFileVisibility);
+        Assert.Equal("cleaned_noisy.wav", vm.OutputFileName);
+        var output = Path.Combine(Path.GetTempPath(), vm.OutputFileName);
+        Assert.True(TestAudio.Rms(output, 0.1, 0.6) < TestAudio.Rms(input, 0.1, 0.6) / 2, "noise floor not lowered");
+        Assert.True(TestAudio.Rms(output, 1.2, 0.6) > 0.1, "tone lost");
+    }
+
+    [Fact]
+    public void NoInputUnsupportedFileAndSavingWithoutOutputAreReported()
+    {
+        var vm = new AIAudioCleanerPageViewModel();
+        Clean(vm);
+        Assert.Equal("No input file selected.", vm.StatusText);
+
+        vm.SaveOutputCommand.Execute(null);
+        Assert.Equal("No output to save.", vm.StatusText);
+
+        var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
+        File.WriteAllText(text, "not audio");
+        vm.SetInputFile(text);
+        Clean(vm);
+        Assert.StartsWith("Error: ", vm.StatusText);
+        Assert.False(vm.HasOutput);
+        Assert.True(vm.CanClean);
+    }
+}
+
+public class FasterWhisperTests
+{
+    static FasterWhisperPageViewModel NewViewModel(string input)
+    {
+        AppGlobalSettings.FasterWhisperModelName = "large-v3";
+        GlobalApp.AddUpdateFutureAccessList("UseSaveLocation", Windows.Storage.StorageFolder.GetFolderFromPathAsync(Path.GetTempPath()).AsTask().Result);
+        var vm = IOC.Container.GetInstance<FasterWhisperPageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        if (input != null) vm.InputFiles.Add(input);
+        return vm;
+    }
+
+    static string OutputFolder(string input)
+        => Path.Combine(AppGlobalSettings.GetDownloadLocationAsync().Result, Path.GetFileNameWithoutExtension(input));
+
+    static string Messages(FasterWhisperPageViewModel vm) => string.Join("\n", vm.Messages.ToArray());
+
+    [Fact]
+    public void SpeechIsTranscribedIntoEveryOutputFormat()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = TestAudio.Speech(dir, "the weather is nice today", "weather-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
+        var vm = NewViewModel(input);
+
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+
+        var folder = OutputFolder(input);
+        var name = Path.GetFileNameWithoutExtension(input);
+        foreach (var format in new[] { "txt", "srt", "vtt", "tsv", "json" })
+        {
+            var file = Path.Combine(folder, name + "." + format);
+            Assert.True(File.Exists(file), format + " missing:\n" + Messages(vm));
+            Assert.Contains("weather", File.ReadAllText(file));
+        }
+        Assert.Contains("--output_format all", Messages(vm));
+        Assert.Contains("--task transcribe", Messages(vm));
+        Assert.Contains("-->", File.ReadAllText(Path.Combine(folder, name + ".srt")));
+        Assert.StartsWith("WEBVTT", File.ReadAllText(Path.Combine(folder, name + ".vtt")));
+    }
+
+    [Fact]
+    public void UnsupportedFileReportsTheEngineErrorAndMissingInputRunsNothing()
+    {
+        var vm = NewViewModel(null!);
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+        Assert.Empty(vm.Messages);
+
+        var text = Path.Combine(TestAudio.NewFolder(), "notes-" + Guid.NewGuid().ToString("N")[..8] + ".txt");
+        File.WriteAllText(text, "not audio");
+        vm.InputFiles.Add(text);
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+        Assert.Contains("Error: can't decode", Messages(vm));
+        Assert.False(File.Exists(Path.Combine(OutputFolder(text), Path.GetFileNameWithoutExtension(text) + ".txt")));
+    }
+
+    [Fact]
+    public void CancelStopsTheTranscription()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = Path.Combine(dir, "long-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "120", "whitenoise", "vol", "0.3");
+        var vm = NewViewModel(input);
+
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.Messages.Count > 0);
+        Thread.Sleep(300);
+        vm.CancelCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.Messages.Count > 1, 30);
+
+        Assert.True(Messages(vm).Contains("cancel", StringComparison.OrdinalIgnoreCase), Messages(vm));
+        Assert.False(File.Exists(Path.Combine(OutputFolder(input), Path.GetFileNameWithoutExtension(input) + ".txt")));
+    }
+}
+
+public class VoiceCloneTests
+{
+    sealed class Progress : IRelativeProgressBar
+    {
+        public TimeSpan? MinDuration { get; set; }
+        public void Start() { }
+        public void Stop() { }
+        public void Cancel() { }
+    }
+
+    static WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel NewViewModel()
+    {
+        // The FreeVC stand-in doesn't read its model files; they only have to exist.
+        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        var vm = IOC.Container.GetInstance<WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        vm.RelativeProgress = new Progress();
+        return vm;
+    }
+
+    static void Generate(WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel vm)
+    {
+        vm.GenerateNowCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsBusy);
+    }
+
+    [Fact]
+    public void SpeechIsConvertedTowardTheReferenceVoice()
+    {
+        var dir = TestAudio.NewFolder();
+        var vm = NewViewModel();
+        vm.OriginalAudioPath = TestAudio.Speech(dir, "the weather is nice today");
+        var reference = Path.Combine(dir, "reference.wav");
+        TestAudio.Run("espeak-ng", "-p", "95", "-w", reference, "this is the voice to clone");
+        vm.ReferenceAudioPath = reference;
+
+        Generate(vm);
+
+        Assert.NotNull(vm.OutputReferenceAudioPath);
+        Assert.True(File.Exists(vm.OutputReferenceAudioPath));
+        Assert.InRange(TestAudio.Duration(vm.OutputReferenceAudioPath), TestAudio.Duration(vm.OriginalAudioPath) - 0.3, TestAudio.Duration(vm.OriginalAudioPath) + 0.3);
+        Assert.NotEqual(File.ReadAllBytes(vm.OriginalAudioPath), File.ReadAllBytes(vm.OutputReferenceAudioPath));
+    }
+
+    [Fact]
+    public void MissingOrUnsupportedOriginalGivesNoOutput()
+    {
+        var dir = TestAudio.NewFolder();
+        var vm = NewViewModel();
+        Generate(vm);
+        Assert.Null(vm.OutputReferenceAudioPath);
+
+        vm.OriginalAudioPath = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(vm.OriginalAudioPath, "not audio");
+        Generate(vm);
+        Assert.Null(vm.OutputReferenceAudioPath);
+    }
+
+    [Fact]
+    public void ConversionToPcmTrimsToTheGivenStretch()
+    {
+        var dir = TestAudio.NewFolder();
+        var input = Path.Combine(dir, "long.wav");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", input, "synth", "30", "sine", "300");
+        var output = CLIToolBox.ConverToPCMAsync(input, Path.Combine(dir, "trimmed.wav"), beginTrim: "00:00:00", endTrim: "00:00:20").Result;
+        Assert.Equal(20, TestAudio.Duration(output), 1);
+        Assert.Null(CLIToolBox.ConverToPCMAsync(Path.Combine(dir, "missing.wav"), Path.Combine(dir, "x.wav")).Result);
+    }
+}
