@@ -116,7 +116,7 @@ namespace WhisperUI
             });
         }
 
-        protected override void OnAgentEvent(Services.AgentEventDto evt)
+        protected override void OnAgentEvent(AgentEventDto evt)
         {
             if (evt.Type == "assistant" && !string.IsNullOrEmpty(evt.Content))
             {

@@ -32,8 +32,8 @@ public static partial class AppGlobalSettings
             if (IsAIFFmpegApp) return typeof(AIFFmpegPage);
             if (IsAIMediaToolkitApp) return typeof(AIMediaToolkitPage);
             if (IsAIDesktopOrganizerApp) return typeof(AIDesktopOrganizerPage);
-            if (IsIxrevikCodeApp) return typeof(IxrevikCodePage);
-            if (IsAIBulkFileRenamerApp) return typeof(IxrevikCodePage); // Reusing IxrevikCodePage for AIBulkFileRenamer
+            if (IsIxrevikCodeApp) return typeof(ScorpioxCodePage);
+            if (IsAIBulkFileRenamerApp) return typeof(ScorpioxCodePage); // Reusing ScorpioxCodePage for AIBulkFileRenamer
             if (IsAIPowerShellApp) return typeof(AIPowerShellPage);
             if (IsAISSHApp) return typeof(AISSHPage);
             if (IsAIAskTubeApp) return typeof(AIAskTubePage);

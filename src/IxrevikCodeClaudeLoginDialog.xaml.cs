@@ -140,7 +140,7 @@ namespace WhisperUI
                                     // again rewrites the same settings.
                                     System.IO.Directory.CreateDirectory(provDir);
                                     System.IO.File.WriteAllText(System.IO.Path.Combine(provDir, "claude.txt"), "PROVIDER=claude_code\nCLAUDE_CODE_TOKEN_SOURCE=local\nMODEL=sonnet\n");
-                                    IxrevikInterop.sx_slashcmd_exec("profile claude");
+                                    ScorpioxInterop.sx_slashcmd_exec("profile claude");
                                 } catch {}
                             });
                             return;

@@ -180,7 +180,7 @@ namespace WhisperUI
                                         "PROVIDER=codex\nCODEX_TOKEN_SOURCE=local\n");
                                     // Exceptions from the file write or from this call are
                                     // discarded, so the status still reads Connected.
-                                    IxrevikInterop.sx_slashcmd_exec("profile codex");
+                                    ScorpioxInterop.sx_slashcmd_exec("profile codex");
                                 }
                                 catch { }
                             });

@@ -13,7 +13,6 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using ComputeSharp;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Text;
@@ -809,7 +808,7 @@ namespace WhisperUI
             await Task.Run(async () =>
             {
                 // Pre-load DLLs with full path in correct dependency order
-                string[] deps = { "libssp-0.dll", "libwinpthread-1.dll", "libcurl-x64.dll", "libsx.dll" };
+                string[] deps = OperatingSystem.IsWindows() ? ["libssp-0.dll", "libwinpthread-1.dll", "libcurl-x64.dll", "libsx.dll"] : [];
                 for (int i = 0; i < deps.Length; i++)
                 {
                     var dep = deps[i];

@@ -18,8 +18,6 @@ using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using Microsoft.Windows.Storage.Pickers;
-using Microsoft.Windows.System;
 using Windows.Devices.Enumeration;
 using Windows.Foundation;
 using Windows.Graphics.Printing;

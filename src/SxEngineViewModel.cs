@@ -30,9 +30,12 @@ public class SxEngineViewModel : ViewModelBase {
     /// <summary>Sets both C runtime _environ and Win32 environment (C DLLs use CRT getenv).</summary>
     [System.Runtime.InteropServices.DllImport("ucrtbase.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi, CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
     static extern int _putenv(string envstring);
+    [System.Runtime.InteropServices.DllImport("libc", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
+    static extern int setenv(string name, string value, int overwrite);
     protected static void SetEnvForC(string key, string value) {
         Environment.SetEnvironmentVariable(key, value);
-        _putenv(key + "=" + value);
+        if (OperatingSystem.IsWindows()) _putenv(key + "=" + value);
+        else setenv(key, value, 1);
     }
 
     /// <summary>Appends a debug line to sx-engine-debug.log in the app's local data folder.</summary>
@@ -292,7 +295,7 @@ public class SxEngineViewModel : ViewModelBase {
         await Task.Run(async () => {
             // Explicitly load native dependencies before libsx.dll.
             string[] deps = { "libssp-0.dll", "libwinpthread-1.dll", "libcurl-x64.dll", "libsx.dll" };
-            foreach (var dep in deps) {
+            foreach (var dep in OperatingSystem.IsWindows() ? deps : []) {
                 try {
                     System.Runtime.InteropServices.NativeLibrary.Load(System.IO.Path.Combine(appDir, dep));
                     EngineLog("[INIT] NativeLibrary.Load OK: " + dep);

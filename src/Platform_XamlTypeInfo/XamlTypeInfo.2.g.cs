@@ -75,9 +75,9 @@ namespace WhisperUI.Platform_XamlTypeInfo
             global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem).TypeHandle);
         }
 
-        private void StaticInitializer_165_IxrevikCodePage()
+        private void StaticInitializer_165_ScorpioxCodePage()
         {
-            global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::IxrevikCodePage).TypeHandle);
+            global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::WhisperUI.ScorpioxCodePage).TypeHandle);
         }
 
         private void StaticInitializer_166_AIDesktopOrganizerPage()

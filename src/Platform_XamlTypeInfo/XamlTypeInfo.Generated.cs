@@ -185,7 +185,7 @@ namespace WhisperUI.Platform_XamlTypeInfo
             _typeNameTable[162] = @"Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem";
             _typeNameTable[163] = @"Microsoft.UI.Xaml.Controls.MenuFlyoutItem";
             _typeNameTable[164] = @"Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem";
-            _typeNameTable[165] = @"WhisperUI.IxrevikCodePage";
+            _typeNameTable[165] = @"WhisperUI.ScorpioxCodePage";
             _typeNameTable[166] = @"WhisperUI.AIDesktopOrganizerPage";
             _typeNameTable[167] = @"WhisperUI.DesktopOTPAuthenticatorPage";
             _typeNameTable[168] = @"WhisperUI.AddOTPAccountDialog";
@@ -714,7 +714,7 @@ namespace WhisperUI.Platform_XamlTypeInfo
             _typeTable[162] = typeof(global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem);
             _typeTable[163] = typeof(global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem);
             _typeTable[164] = typeof(global::Microsoft.UI.Xaml.Controls.MenuFlyoutSubItem);
-            _typeTable[165] = typeof(global::WhisperUI.IxrevikCodePage);
+            _typeTable[165] = typeof(global::WhisperUI.ScorpioxCodePage);
             _typeTable[166] = typeof(global::WhisperUI.AIDesktopOrganizerPage);
             _typeTable[167] = typeof(global::WhisperUI.DesktopOTPAuthenticatorPage);
             _typeTable[168] = typeof(global::WhisperUI.AddOTPAccountDialog);

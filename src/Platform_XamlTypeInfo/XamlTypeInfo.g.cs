@@ -481,9 +481,9 @@ namespace WhisperUI.Platform_XamlTypeInfo
         {
             return new global::Microsoft.UI.Xaml.Controls.RadioMenuFlyoutItem();
         }
-        private object Activate_165_IxrevikCodePage()
+        private object Activate_165_ScorpioxCodePage()
         {
-            return new global::IxrevikCodePage();
+            return new global::WhisperUI.ScorpioxCodePage();
         }
         private object Activate_166_AIDesktopOrganizerPage()
         {

@@ -16,7 +16,7 @@ static class TestEnvironment
 
     /// <summary>
     /// View models hold brushes, bitmaps and DispatcherTimers, which Uno makes only on the UI thread
-    /// of a running host: lets test threads act as that thread and runs dispatcher work on the pool.
+    /// of a running host: lets test threads act as that thread and runs dispatcher work on the pool, in order.
     /// </summary>
     static void AllowUiObjects()
     {
@@ -30,5 +30,13 @@ static class TestEnvironment
         typeof(Windows.ApplicationModel.Package).GetMethod("SetEntryAssembly", flags)!.Invoke(null, new object[] { typeof(App).Assembly });
     }
 
-    static void RunOnPool<TPriority>(Action work, TPriority priority) => ThreadPool.QueueUserWorkItem(_ => work());
+    static readonly object DispatchGate = new();
+    static Task lastDispatched = Task.CompletedTask;
+
+    /// <summary>Runs dispatcher work on the pool one item at a time, in the order queued, as the UI thread would.</summary>
+    static void RunOnPool<TPriority>(Action work, TPriority priority)
+    {
+        lock (DispatchGate)
+            lastDispatched = lastDispatched.ContinueWith(_ => work(), CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
+    }
 }

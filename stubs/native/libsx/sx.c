@@ -602,7 +602,14 @@ static char *run_tool(const char *name, const char *args_json)
         if (!cJSON_IsString(q)) result = strdup("error: missing question");
         else if (!cb) result = strdup("No user is available to answer.");
         else {
-            char *req = cJSON_PrintUnformatted(args);
+            /* The host's ask-user dialog reads {"questions":[{"text","options"}]}. */
+            cJSON *ro = cJSON_CreateObject(), *qo = cJSON_CreateObject();
+            cJSON_AddStringToObject(qo, "text", q->valuestring);
+            cJSON *opts = cJSON_GetObjectItem(args, "options");
+            if (cJSON_IsArray(opts)) cJSON_AddItemToObject(qo, "options", cJSON_Duplicate(opts, 1));
+            cJSON_AddItemToArray(cJSON_AddArrayToObject(ro, "questions"), qo);
+            char *req = cJSON_PrintUnformatted(ro);
+            cJSON_Delete(ro);
             char *ans = cb(req);
             free(req);
             result = strdup(is_set(ans) ? ans : "The user did not answer.");
