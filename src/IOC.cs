@@ -31,6 +31,7 @@ public static class IOC
         container.RegisterSingleton<Services.IAIPhotoOpsService, Services.AIPhotoOpsService>();
         container.RegisterSingleton<IMediaPlayerInstance, MediaPlayerInstance>();
         container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
+        container.RegisterSingleton<IHttpStartServer, HttpStartServers.LlamaCppHttpStartServer>();
         return container;
     }
 

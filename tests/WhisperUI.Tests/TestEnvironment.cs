@@ -20,7 +20,7 @@ static class TestEnvironment
     /// <summary>
     /// View models hold brushes, bitmaps, media sources and DispatcherTimers, which Uno makes only
     /// with a running host: lets test threads act as its UI thread, runs dispatcher work on the
-    /// pool, and registers the host's image decoder.
+    /// pool in order, and registers the host's image decoder.
     /// </summary>
     static void AllowUiObjects()
     {
@@ -38,5 +38,13 @@ static class TestEnvironment
         typeof(Windows.ApplicationModel.Package).GetMethod("SetEntryAssembly", flags)!.Invoke(null, new object[] { typeof(App).Assembly });
     }
 
-    static void RunOnPool<TPriority>(Action work, TPriority priority) => ThreadPool.QueueUserWorkItem(_ => work());
+    static readonly object DispatchGate = new();
+    static Task lastDispatched = Task.CompletedTask;
+
+    /// <summary>Runs dispatcher work on the pool one item at a time, in the order queued, as the UI thread would.</summary>
+    static void RunOnPool<TPriority>(Action work, TPriority priority)
+    {
+        lock (DispatchGate)
+            lastDispatched = lastDispatched.ContinueWith(_ => work(), CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
+    }
 }
