@@ -28,6 +28,7 @@ public static class IOC
         container.RegisterSingleton<ThemeColorViewModel>();
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
+        container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
         return container;
     }
 

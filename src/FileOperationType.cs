@@ -1,0 +1,9 @@
+namespace WhisperUI
+{
+    public enum FileOperationType
+    {
+        Move,
+        Copy,
+        Rename
+    }
+}
