@@ -29,6 +29,7 @@ public static class IOC
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
         container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
+        container.Register<Services.IOCRService, Services.AIOCRService>();
         return container;
     }
 

@@ -168,7 +168,7 @@ public class AIOCRService : IOCRService, IDisposable
             httpClient.Timeout = TimeSpan.FromSeconds(10);
 
             var response = await httpClient.GetAsync(
-                "https://api.languages.example/api/Translator/GetLanguageNames");
+                AppGlobalSettings.OCRLanguagesServiceUrl.TrimEnd('/') + "/api/Translator/GetLanguageNames");
 
             if (response.IsSuccessStatusCode)
             {
