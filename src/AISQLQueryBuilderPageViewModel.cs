@@ -140,7 +140,7 @@ namespace WhisperUI
         /// Chooses, through DatabaseProviderFactory, the provider used for every connection test,
         /// schema read, query, non-query and connection string on this page.
         /// </summary>
-        private DatabaseType _databaseType = DatabaseType.SqlServer;
+        private DatabaseType _databaseType = DatabaseType.MSSQL;
         public DatabaseType DatabaseType
         {
             get => _databaseType;
@@ -580,9 +580,10 @@ namespace WhisperUI
         /// Matches keyword groups by substring in the lowercased request, in a fixed order: read
         /// words, then insert, update and delete words, and the first group that matches wins. Only
         /// the read branch builds runnable SQL, selecting every column from the first key the
-        /// schema dictionary enumerates, in brackets. Every other outcome is SQL comment text.
-        /// Example: "target rows" contains "get", so it counts as a read. With a schema whose first
-        /// key is Orders, it gives SELECT * FROM [Orders].
+        /// schema dictionary enumerates, each part in the current database's identifier quotes.
+        /// Every other outcome is SQL comment text. Example: "target rows" contains "get", so it
+        /// counts as a read. With SQL Server and a schema whose first key is TABLE:dbo.Orders, it
+        /// gives SELECT * FROM [dbo].[Orders].
         /// </summary>
         private string GenerateFallbackSQL(string input, string queryType, Dictionary<string, List<string>> schema)
         {
@@ -595,7 +596,11 @@ namespace WhisperUI
                     var firstTable = schema.Keys.FirstOrDefault();
                     if (firstTable != null)
                     {
-                        return $"SELECT * FROM [{firstTable}]";
+                        // Keys read "KIND:schema.name": the kind is dropped and each part quoted
+                        // for the current database.
+                        var (prefix, suffix) = CurrentDatabaseProvider.GetIdentifierQuotes();
+                        var name = firstTable.Substring(firstTable.IndexOf(':') + 1);
+                        return $"SELECT * FROM {string.Join(".", name.Split('.').Select(part => prefix + part + suffix))}";
                     }
                 }
                 return $"-- SELECT query\n-- Please specify the table name";
@@ -933,7 +938,7 @@ namespace WhisperUI
         /// </summary>
         private async Task WriteExcelFile(StorageFile file)
         {
-            using var document = SpreadsheetDocument.Create(file.Path, SpreadsheetDocumentType.Workbook);
+            using var document = SpreadsheetDocument.Create(file.Path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
             // Basic Excel writing using OpenXml
             var workbookPart = document.AddWorkbookPart();
             workbookPart.Workbook = new Workbook();
@@ -950,7 +955,7 @@ namespace WhisperUI
             var headerRow = new Row();
             foreach (var header in ColumnHeaders)
             {
-                headerRow.Append(new Cell(new InlineString(new Text(header))));
+                headerRow.Append(new Cell(new InlineString(new Text(header))) { DataType = CellValues.InlineString });
             }
             sheetData.Append(headerRow);
 
@@ -961,7 +966,7 @@ namespace WhisperUI
                 foreach (var header in ColumnHeaders)
                 {
                     var value = row[header]?.ToString() ?? "";
-                    dataRow.Append(new Cell(new InlineString(new Text(value))));
+                    dataRow.Append(new Cell(new InlineString(new Text(value))) { DataType = CellValues.InlineString });
                 }
                 sheetData.Append(dataRow);
             }

@@ -30,6 +30,7 @@ public static class IOC
         container.RegisterSingleton<INavigation, NavigationService>();
         container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
         container.Register<Services.IOCRService, Services.AIOCRService>();
+        container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         return container;
     }
 

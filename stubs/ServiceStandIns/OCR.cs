@@ -58,6 +58,8 @@ public class OcrResponder : IChatResponder
     static (int Code, string Output, string Error) Run(string tool, params string[] args)
     {
         var start = new System.Diagnostics.ProcessStartInfo(tool) { RedirectStandardOutput = true, RedirectStandardError = true };
+        // One thread: tesseract's OpenMP threads spin and slow it down many times on a busy machine.
+        start.Environment["OMP_THREAD_LIMIT"] = "1";
         foreach (var a in args) start.ArgumentList.Add(a);
         using var process = System.Diagnostics.Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();

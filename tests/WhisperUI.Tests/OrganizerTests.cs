@@ -30,7 +30,7 @@ public sealed class AIToolsStandIn : IAsyncLifetime
         return dir;
     }
 
-    public static void WaitFor(Func<bool> condition, int seconds = 60)
+    public static void WaitFor(Func<bool> condition, int seconds = 180)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
