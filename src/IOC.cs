@@ -31,6 +31,7 @@ public static class IOC
         container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
+        container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
         return container;
     }
 
