@@ -32,6 +32,10 @@ public static class IOC
         container.RegisterSingleton<IMediaPlayerInstance, MediaPlayerInstance>();
         container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
         container.RegisterSingleton<IHttpStartServer, HttpStartServers.LlamaCppHttpStartServer>();
+        container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
+        container.Register<Services.IOCRService, Services.AIOCRService>();
+        container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
+        container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
         return container;
     }
 
