@@ -1,4 +1,3 @@
-using Azure.Core;
 using CommunityToolkit.WinUI;
 using CommunityToolkit.WinUI.Animations;
 using Microsoft.AspNetCore.SignalR.Client;

@@ -28,6 +28,11 @@ public static class IOC
         container.RegisterSingleton<ThemeColorViewModel>();
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
+        container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
+        container.RegisterSingleton<IHttpStartServer, HttpStartServers.LlamaCppHttpStartServer>();
+        container.RegisterSingleton<Apps.ChatGPT.Services.IRecordClient, Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
+        container.RegisterSingleton<IMediaPlayerInstance, NoSoundMediaPlayer>();
+        container.RegisterSingleton<IUnkownFunctions, NoAudioCaptureFunctions>();
         return container;
     }
 

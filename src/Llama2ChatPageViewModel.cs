@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.SystemExtension;
 using System.Text;
 using System.Text.RegularExpressions;
 using Apps.ChatGPT;
@@ -1502,7 +1501,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
     {
         try
         {
-            using var _ = customEvent.StartOp("Llama2ChatPageViewModel_AskAsync");
+            using var __ = customEvent.StartOp("Llama2ChatPageViewModel_AskAsync");
 
             var content = new WordsIAsyncEnumerable.WordsIAsyncEnumerator();
             var session = new WordsIAsyncEnumerable(content);
@@ -1640,7 +1639,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
     {
         try
         {
-            using var _ = customEvent.StartOp("Llama2ChatPageViewModel_AskClaudeAsync");
+            using var __ = customEvent.StartOp("Llama2ChatPageViewModel_AskClaudeAsync");
 
             var content = new WordsIAsyncEnumerable.WordsIAsyncEnumerator();
             var session = new WordsIAsyncEnumerable(content);

@@ -34,5 +34,15 @@ namespace System
                    canExecute == null ? null : p => canExecute(p is T t ? t : default))
         {
         }
+
+        /// <summary>A command that can run when every condition holds; re-asked when one of the owner's named properties changes.</summary>
+        public XamlCommand(Action<T?> execute, ComponentModel.INotifyPropertyChanged owner, string[] propertyNames, Func<object?, bool>[] canExecutes)
+            : base(p => execute(p is T t ? t : default), p => canExecutes.All(c => c(p)))
+        {
+            owner.PropertyChanged += (_, e) =>
+            {
+                if (propertyNames.Contains(e.PropertyName)) RaiseCanExecuteChanged();
+            };
+        }
     }
 }

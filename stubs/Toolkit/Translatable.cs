@@ -10,7 +10,7 @@ namespace bosxixi.Toolkit14
         string DisplayName { get; set; }
     }
 
-    public static class Extension
+    public static partial class Extension
     {
         static Dictionary<string, string>? _names;
 

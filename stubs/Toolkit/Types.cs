@@ -81,7 +81,7 @@ namespace bosxixi.Toolkit14
         /// <summary>Per-platform values of an item.</summary>
         public class PlatformExtension
         {
-            public string? iOS { get; set; }
+            public PlatformValues? iOS { get; set; }
         }
     }
 }
