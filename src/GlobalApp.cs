@@ -63,7 +63,8 @@ public static class GlobalApp
                 }
             }
 
-            return file.IsAvailable;
+            try { return file.IsAvailable; }
+            catch (NotImplementedException) { return System.IO.File.Exists(file.Path); }
         }
         else
         {

@@ -4,7 +4,7 @@
  *   hub  /api/chatHub       ReceiveMessage(sid, word) for each word of an answer
  *   POST /api/llama/ask?id={session}&sid={stream}   body AskBody; returns the full answer as a JSON string
  * Answers come from the chat service (IChatbotService), one conversation per session id, and are
- * sent to the hub word by word before the full answer is returned.
+ * sent to the hub word by word, at a model's pace, before the full answer is returned.
  */
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Builder;
@@ -72,6 +72,8 @@ public class LlamaCppHttpStartServer : IHttpStartServer, ICanUseGPU
             foreach (System.Text.RegularExpressions.Match word in words)
             {
                 await hub.Clients.All.SendAsync("ReceiveMessage", sid, word.Value);
+                // A model's pace: each word reaches the page before the next one and before the full answer.
+                await Task.Delay(20);
             }
             return Results.Json(answer);
         });
