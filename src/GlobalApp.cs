@@ -166,7 +166,7 @@ public static class GlobalApp
 
     public static void RemoveFutureAccessList(string key)
     {
-        if (AppGlobalSettings.IsSkiaMacOSApp)
+        if (AppGlobalSettings.IsSkiaMacOSApp || !OperatingSystem.IsWindows())
         {
             AppGlobalSettings.CurrentSettingsAccessor.SetValue("FutureAccessList_" + key, System.String.Empty);
         }
@@ -178,7 +178,7 @@ public static class GlobalApp
 
     public static void AddUpdateFutureAccessList(string key, Windows.Storage.StorageFolder value)
     {
-        if (AppGlobalSettings.IsSkiaMacOSApp)
+        if (AppGlobalSettings.IsSkiaMacOSApp || !OperatingSystem.IsWindows())
         {
             AppGlobalSettings.CurrentSettingsAccessor.SetValue("FutureAccessList_" + key, value.Path);
         }
@@ -190,7 +190,7 @@ public static class GlobalApp
 
     public static void AddUpdateFutureAccessList(string key, Windows.Storage.IStorageItem value)
     {
-        if (AppGlobalSettings.IsSkiaMacOSApp)
+        if (AppGlobalSettings.IsSkiaMacOSApp || !OperatingSystem.IsWindows())
         {
             AppGlobalSettings.CurrentSettingsAccessor.SetValue("FutureAccessList_" + key, value.Path);
         }
@@ -202,7 +202,7 @@ public static class GlobalApp
 
     public static async Task<string> GetFutureAccessListFolderAsync(string key)
     {
-        if (AppGlobalSettings.IsSkiaMacOSApp)
+        if (AppGlobalSettings.IsSkiaMacOSApp || !OperatingSystem.IsWindows())
         {
             return AppGlobalSettings.CurrentSettingsAccessor.GetValue("FutureAccessList_" + key);
         }
