@@ -1,5 +1,6 @@
 using bosxixi.Toolkit14;
-using TPlayer.Views;
+using ServiceStandIns;
+using WhisperUI.Apps.Downloader;
 using Xunit;
 
 namespace WhisperUI.Tests;
@@ -107,5 +108,97 @@ public class DownloadsTests : IDisposable
 
         Assert.False(File.Exists(item.FilePath));
         Assert.Empty(vm.Messages);
+    }
+
+    // Podcast explorer
+
+    string WriteFeed(string title, params (string episode, string url)[] episodes)
+    {
+        var feeds = Directory.CreateDirectory(Path.Combine(folder, "feeds")).FullName;
+        var items = string.Concat(episodes.Select((e, i) =>
+            $"<item><title>{e.episode}</title><pubDate>Mon, 0{i + 1} Jan 2024 10:00:00 GMT</pubDate><enclosure url=\"{e.url}\" length=\"1\" type=\"audio/mpeg\" /></item>"));
+        var file = Path.Combine(feeds, title.Replace(' ', '-') + ".xml");
+        File.WriteAllText(file, $"<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>{title}</title><description>A show</description>{items}</channel></rss>");
+        Environment.SetEnvironmentVariable("STANDIN_PODCAST_FEEDS", feeds);
+        return file;
+    }
+
+    static async Task<PodcastExplorePageViewModel> PodcastSearch(string query)
+    {
+        var vm = new PodcastExplorePageViewModel(IOC.Container.GetInstance<ICustomEvent>());
+        vm.QueryText = query;
+        vm.DownloadNowCommand.Execute(null);
+        await WaitUntil(() => !vm.IsBusy);
+        return vm;
+    }
+
+    [Fact]
+    public async Task PodcastSearchListsEpisodesAndDownloadsTheSelectedOne()
+    {
+        var audio = LoopbackFileServer.RandomBytes(200_000);
+        WriteFeed("Garden Talk", ("Roses in winter", server.Add("roses.mp3", audio)), ("Tomatoes", server.Add("tomatoes.mp3", audio)));
+        WriteFeed("Engine Hour", ("Pistons", server.Add("pistons.mp3", audio)));
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.PodcastSearchServiceUrl = app.Address();
+            var vm = await PodcastSearch("garden");
+
+            Assert.Null(vm.ErrorMessage);
+            Assert.Equal(new[] { "Roses in winter", "Tomatoes" }, vm.Messages.Select(c => c.Title));
+            Assert.All(vm.Messages, c => Assert.Equal("Garden Talk", c.PlaylistName));
+            Assert.Equal("2024-01-02", vm.Messages[1].TagValues.Single());
+
+            vm.SelectedItem = vm.Messages[1];
+            vm.DownloadNowCommand.Execute(null);
+            await WaitUntil(() => vm.Messages[1].Finished && !vm.Messages[1].IsBusy);
+
+            Assert.True(vm.Messages[1].HasFile);
+            Assert.Equal(audio, File.ReadAllBytes(Path.Combine(folder, "tomatoes.mp3")));
+            Assert.Equal("Tomatoes", vm.Messages[1].Title);
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task PodcastFeedUrlListsItsEpisodesWithoutSearch()
+    {
+        var feed = WriteFeed("Direct Show", ("One", server.Address + "/one.mp3"));
+        var url = server.Add("direct.xml", File.ReadAllBytes(feed));
+        AppGlobalSettings.PodcastSearchServiceUrl = server.Address + "/error";
+
+        var vm = await PodcastSearch(url);
+
+        Assert.Equal("One", vm.Messages.Single().Title);
+    }
+
+    [Fact]
+    public async Task PodcastSearchFailuresLeaveAMessage()
+    {
+        WriteFeed("Garden Talk", ("Roses", server.Address + "/roses.mp3"));
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.PodcastSearchServiceUrl = app.Address();
+            var none = await PodcastSearch("submarines");
+            Assert.Empty(none.Messages);
+            Assert.Contains("submarines", none.ErrorMessage);
+
+            AppGlobalSettings.PodcastSearchServiceUrl = server.Address + "/error";
+            var failed = await PodcastSearch("garden");
+            Assert.Empty(failed.Messages);
+            Assert.Contains("500", failed.ErrorMessage);
+
+            var missingFeed = await PodcastSearch(server.Address + "/missing.xml");
+            Assert.Empty(missingFeed.Messages);
+            Assert.NotNull(missingFeed.ErrorMessage);
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
     }
 }

@@ -5,7 +5,7 @@ namespace WhisperUI.Tests;
 
 /// <summary>
 /// A small HTTP server on 127.0.0.1 for the download tests: serves the files it is given (with
-/// Range requests), slowly when asked, and answers 500 on /error.
+/// Range requests), slowly when asked, and answers 500 on /error and below.
 /// </summary>
 sealed class LoopbackFileServer : IDisposable
 {
@@ -64,7 +64,7 @@ sealed class LoopbackFileServer : IDisposable
         try
         {
             var path = context.Request.Url!.AbsolutePath;
-            if (path == "/error") { response.StatusCode = 500; response.Close(); return; }
+            if (path.StartsWith("/error")) { response.StatusCode = 500; response.Close(); return; }
             if (!_files.TryGetValue(path, out var content)) { response.StatusCode = 404; response.Close(); return; }
 
             long start = 0, end = content.Length - 1;

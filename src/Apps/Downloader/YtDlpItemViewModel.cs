@@ -171,7 +171,8 @@ public class YtDlpItemViewModel : ViewModelBase
             }
             else if (line.StartsWith("TITLE:"))
             {
-                Title = DisplayName = line["TITLE:".Length..];
+                DisplayName = line["TITLE:".Length..];
+                if (Title.IsEmptyItems()) Title = DisplayName;
             }
             else if (line.StartsWith("THUMBNAIL:"))
             {
