@@ -201,4 +201,83 @@ public class DownloadsTests : IDisposable
             await app.StopAsync();
         }
     }
+
+    // Subtitle hub
+
+    async Task<(SubhubPageViewModel vm, Microsoft.AspNetCore.Builder.WebApplication app)> NewSubhubPage(string video)
+    {
+        var subtitles = Directory.CreateDirectory(Path.Combine(folder, "subtitles")).FullName;
+        File.WriteAllText(Path.Combine(subtitles, "Big.Buck.Bunny.eng.srt"), "1\n00:00:01,000 --> 00:00:02,000\nHello rabbit\n");
+        File.WriteAllText(Path.Combine(subtitles, "Big.Buck.Bunny.fre.srt"), "1\n00:00:01,000 --> 00:00:02,000\nBonjour lapin\n");
+        File.WriteAllText(Path.Combine(subtitles, "Other.Film.eng.srt"), "1\n00:00:01,000 --> 00:00:02,000\nOther\n");
+        Environment.SetEnvironmentVariable("STANDIN_SUBTITLES", subtitles);
+        var app = await StandInServer.StartAsync();
+        AppGlobalSettings.SubtitleServiceUrl = app.Address();
+        AppGlobalSettings.LanguageIso6392 = "eng";
+
+        var path = Path.Combine(folder, video);
+        File.WriteAllBytes(path, LoopbackFileServer.RandomBytes(150_000));
+        var vm = new SubhubPageViewModel(IOC.Container.GetInstance<ICustomEvent>());
+        vm.SelectStorageFile(await Windows.Storage.StorageFile.GetFileFromPathAsync(path));
+        return (vm, app);
+    }
+
+    static async Task Search(SubhubPageViewModel vm)
+    {
+        vm.DownloadNowCommand.Execute(null);
+        await WaitUntil(() => !vm.IsBusy);
+    }
+
+    [Fact]
+    public async Task SubhubFindsSubtitlesOfTheVideoInTheLanguageAndDownloadsThemBesideIt()
+    {
+        var (vm, app) = await NewSubhubPage("Big.Buck.Bunny.mkv");
+        try
+        {
+            await Search(vm);
+
+            var item = Assert.Single(vm.Messages);
+            Assert.Equal("Big.Buck.Bunny.eng.srt", item.DisplayName);
+            Assert.Equal("srt", item.ToFormat);
+            item.DownloadCommand.Execute(null);
+            await WaitUntil(() => !item.IsBusy);
+
+            Assert.Equal(Path.Combine(folder, "Big.Buck.Bunny.eng.srt"), item.FilePath);
+            Assert.Contains("Hello rabbit", File.ReadAllText(item.FilePath!));
+
+            item.DeleteCommand.Execute(null);
+            Assert.False(File.Exists(item.FilePath));
+            Assert.Empty(vm.Messages);
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task SubhubSearchFailuresLeaveAMessage()
+    {
+        var (vm, app) = await NewSubhubPage("Unknown.Movie.mp4");
+        try
+        {
+            await Search(vm);
+            Assert.Empty(vm.Messages);
+            Assert.Contains("Unknown.Movie", vm.ErrorMessage);
+
+            AppGlobalSettings.SubtitleServiceUrl = server.Address + "/error";
+            await Search(vm);
+            Assert.Empty(vm.Messages);
+            Assert.Contains("500", vm.ErrorMessage);
+
+            AppGlobalSettings.SubtitleServiceUrl = "not a url";
+            await Search(vm);
+            Assert.Empty(vm.Messages);
+            Assert.NotNull(vm.ErrorMessage);
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
 }

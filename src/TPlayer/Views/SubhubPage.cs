@@ -10,7 +10,7 @@ using Subtle.Model;
 using Subtle.Model.Responses;
 using WhisperUI.Apps.Downloader;
 using WhisperUI;
-using WhisperUI.IOC;
+using static WhisperUI.IOC;
 using System.ComponentModel;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
