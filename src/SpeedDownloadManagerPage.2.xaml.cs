@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
-using bosxixi.ScorpioPlayer.Core;
 
 namespace WhisperUI
 {
@@ -12,6 +11,7 @@ namespace WhisperUI
     public class SpeedDownloadManagerPageViewModel : bosxixi.Toolkit14.ViewModelBase
     {
         private DispatcherTimer? _statsTimer;
+        private Timer? _statsTimerWithoutUI;
         private readonly object _engineLock = new();
         private bool _engineInitialized;
         private bool _engineInitFailed;
@@ -436,6 +436,12 @@ namespace WhisperUI
         // ===== Stats Timer =====
         private void StartStatsTimer()
         {
+            if (IOC.Container.GetInstance<IDispatcherAccessor>().Dispatcher == null)
+            {
+                // No UI dispatcher (a host without a window): tick on a timer thread instead.
+                _statsTimerWithoutUI = new Timer(_ => IOC.RunAtUI(UpdateStats), null, 500, 500);
+                return;
+            }
             try
             {
                 _statsTimer = new DispatcherTimer();

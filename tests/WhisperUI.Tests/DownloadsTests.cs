@@ -280,4 +280,126 @@ public class DownloadsTests : IDisposable
             await app.StopAsync();
         }
     }
+
+    // Speed download manager (aria2)
+
+    SpeedDownloadManagerPageViewModel NewSpeedDownloadManager() => new() { DownloadFolder = Path.Combine(folder, "speed") };
+
+    static async Task<SpeedDownloadItem> AddSpeedDownload(SpeedDownloadManagerPageViewModel vm, string url)
+    {
+        vm.DownloadUrl = url;
+        vm.AddDownloadCommand.Execute(null);
+        await WaitUntil(() => vm.Downloads.Any(d => d.Url == url));
+        return vm.Downloads.First(d => d.Url == url);
+    }
+
+    static Task WaitForStatus(SpeedDownloadItem item, SpeedDownloadStatus status) => WaitUntil(() => item.Status == status);
+
+    [Fact]
+    public async Task SpeedDownloadArrivesWholeAfterPauseAndResume()
+    {
+        var content = LoopbackFileServer.RandomBytes(4 * 1024 * 1024);
+        var url = server.Add("big%20file.bin", content, "big%20file.bin");
+        server.ChunkSize = 32 * 1024;
+        server.ChunkDelayMs = 20;
+        var vm = NewSpeedDownloadManager();
+
+        var item = await AddSpeedDownload(vm, url);
+        Assert.Equal("big file.bin", item.FileName);
+        await WaitUntil(() => item.BytesReceived > 0 && item.Status == SpeedDownloadStatus.Downloading);
+
+        await WaitUntil(() => vm.ActiveDownloadsDisplay == "1 active" && vm.EmptyStateVisibility == Microsoft.UI.Xaml.Visibility.Collapsed);
+
+        vm.TogglePauseResumeItem(item);
+        Assert.Equal(SpeedDownloadStatus.Paused, item.Status);
+        Assert.Equal("Paused: big file.bin", vm.StatusText);
+        await Task.Delay(1500);
+        Assert.Equal(SpeedDownloadStatus.Paused, item.Status);
+        Assert.True(item.BytesReceived < content.Length);
+
+        server.ChunkDelayMs = 0;
+        vm.TogglePauseResumeItem(item);
+        await WaitForStatus(item, SpeedDownloadStatus.Completed);
+
+        Assert.Equal(Path.Combine(vm.DownloadFolder, "big file.bin"), item.FilePath);
+        Assert.Equal(content, File.ReadAllBytes(item.FilePath!));
+        Assert.Equal(100, item.Progress);
+        Assert.Equal(content.Length, item.TotalBytes);
+        Assert.Equal("Download complete: big file.bin", vm.StatusText);
+        await WaitUntil(() => vm.TotalDownloadedDisplay == "Total: 4 MB" && vm.ActiveDownloadsDisplay == "0 active");
+    }
+
+    [Fact]
+    public async Task SpeedDownloadOfAnExistingNameGetsANumberedFile()
+    {
+        var vm = NewSpeedDownloadManager();
+        Directory.CreateDirectory(vm.DownloadFolder);
+        File.WriteAllText(Path.Combine(vm.DownloadFolder, "a.bin"), "older");
+        var content = LoopbackFileServer.RandomBytes(50_000);
+
+        var item = await AddSpeedDownload(vm, server.Add("a.bin", content));
+        await WaitForStatus(item, SpeedDownloadStatus.Completed);
+
+        Assert.Equal("a (1).bin", item.FileName);
+        Assert.Equal(content, File.ReadAllBytes(item.FilePath!));
+        Assert.Equal("older", File.ReadAllText(Path.Combine(vm.DownloadFolder, "a.bin")));
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("not a url")]
+    [InlineData("file:///etc/passwd")]
+    public void SpeedDownloadRejectsWhatIsNotAUrl(string url)
+    {
+        var vm = NewSpeedDownloadManager();
+        vm.DownloadUrl = url;
+        vm.AddDownloadCommand.Execute(null);
+
+        Assert.Empty(vm.Downloads);
+        Assert.Equal(url == "" ? "Please enter a URL to download" : "Invalid URL - enter an http, https, ftp or magnet link", vm.StatusText);
+    }
+
+    [Theory]
+    [InlineData("/missing.bin")]
+    [InlineData("/error/file.bin")]
+    public async Task SpeedDownloadServerErrorFailsAndRetryCompletesOnceServed(string path)
+    {
+        var vm = NewSpeedDownloadManager();
+        var item = await AddSpeedDownload(vm, server.Address + path);
+        await WaitForStatus(item, SpeedDownloadStatus.Failed);
+        Assert.NotEmpty(item.ErrorMessage!);
+        Assert.StartsWith("Download failed: " + Path.GetFileName(path), vm.StatusText);
+
+        if (path == "/missing.bin")
+        {
+            var content = LoopbackFileServer.RandomBytes(30_000);
+            server.Add("missing.bin", content);
+            vm.TogglePauseResumeItem(item);
+            await WaitForStatus(item, SpeedDownloadStatus.Completed);
+            Assert.Equal(content, File.ReadAllBytes(item.FilePath!));
+        }
+
+        vm.RemoveCompletedCommand.Execute(null);
+        Assert.Empty(vm.Downloads);
+    }
+
+    [Fact]
+    public async Task SpeedDownloadCancelStopsAndRemovesThePartialFile()
+    {
+        var url = server.Add("slow.bin", LoopbackFileServer.RandomBytes(4 * 1024 * 1024));
+        server.ChunkSize = 16 * 1024;
+        server.ChunkDelayMs = 50;
+        var vm = NewSpeedDownloadManager();
+        var item = await AddSpeedDownload(vm, url);
+        await WaitUntil(() => item.BytesReceived > 0);
+
+        vm.SelectedDownload = item;
+        vm.CancelSelectedCommand.Execute(null);
+
+        Assert.Equal(SpeedDownloadStatus.Canceled, item.Status);
+        Assert.Equal("Download canceled: slow.bin", vm.StatusText);
+        await Task.Delay(500);
+        Assert.False(File.Exists(item.FilePath));
+        Assert.False(File.Exists(item.FilePath + ".aria2"));
+    }
 }
