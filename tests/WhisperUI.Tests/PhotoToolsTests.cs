@@ -242,14 +242,6 @@ public class PrivacyPhotoCleanerTests
 
 public class AIBatchImageResizerTests
 {
-    /// <summary>The resizer's cards hold brushes and bitmaps: lets the test thread make them as the UI thread would.</summary>
-    static AIBatchImageResizerTests()
-    {
-        var dispatcher = typeof(Microsoft.UI.Dispatching.DispatcherQueue).Assembly.GetType("Uno.UI.Dispatching.NativeDispatcher")!;
-        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-        dispatcher.GetField("HasThreadAccessOverride", flags)!.SetValue(null, new Func<bool>(() => true));
-    }
-
     static async Task<AIBatchImageResizerPageViewModel> LoadAsync(params string[] paths)
     {
         var vm = new AIBatchImageResizerPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>());
