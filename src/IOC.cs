@@ -28,6 +28,8 @@ public static class IOC
         container.RegisterSingleton<ThemeColorViewModel>();
         container.Register<Services.IChatbotService, Services.ChatbotService>();
         container.RegisterSingleton<INavigation, NavigationService>();
+        container.RegisterSingleton<IDownloadManager, Aria2DownloadManager>();
+        container.RegisterSingleton<HttpStartServers.DownloaderHttpStartServer>();
         return container;
     }
 

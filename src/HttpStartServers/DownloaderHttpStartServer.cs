@@ -6,7 +6,6 @@
  * once CancellationTokenSource is cancelled; CancelAsync triggers that and waits for exit.
  */
 using bosxixi.Toolkit14;
-using WhisperUI.Models.Settings;
 using Windows.ApplicationModel;
 
 namespace WhisperUI.HttpStartServers;
@@ -38,7 +37,7 @@ public class DownloaderHttpStartServer : IHttpStartServer
     }
     
     private string appxFolder => Package.Current.InstalledLocation.Path;
-    private string aria2c => Path.Combine(appxFolder,"aria2", "aria2c.exe");
+    private string aria2c => NativeResource.Aria2cExecutable;
 
     public async Task CancelAsync()
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using bosxixi.ScorpioPlayer.Core;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
@@ -8,11 +7,8 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Newtonsoft.Json;
-using SCORPIOXINC.Toolkit.Std.Radio.Controls;
 using TPlayer.Controls;
-using TPlayer.Views.Services;
 using WhisperUI;
-using WhisperUI.ModelUpdater;
 using WhisperUI.Services;
 
 namespace TPlayer.Views

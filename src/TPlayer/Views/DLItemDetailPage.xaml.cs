@@ -1,5 +1,3 @@
-using PropertyChanged;
-using Scorpio.BigData;
 using System.Runtime.InteropServices.WindowsRuntime;
 using TPlayer.Controls;
 using Windows.ApplicationModel.DataTransfer;
@@ -8,7 +6,6 @@ using Windows.Foundation.Collections;
 using Windows.Storage;
 using Windows.Storage.Pickers;
 using Windows.Media;
-using WhisperUI.DWM;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -21,7 +18,6 @@ using Microsoft.UI.Windowing;
 using Windows.Graphics;
 using SixLabors.ImageSharp.PixelFormats;
 using Microsoft.UI.Xaml.Media.Imaging;
-using BitmapTools = WhisperUI.BitmapTools;
 using SixLabors.ImageSharp;
 
 namespace TPlayer.Views
