@@ -3271,7 +3271,7 @@ public static partial class AppGlobalSettings
         // If the user hasn't configured a download location, fallback to the default
         if (downloadLocation.IsEmptyItems())
         {
-            var defaultDownloadFolder = UserDataPaths.GetDefault().Downloads;
+            var defaultDownloadFolder = OperatingSystem.IsWindows() ? UserDataPaths.GetDefault().Downloads : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
             downloadLocation = defaultDownloadFolder;
         }
 

@@ -141,7 +141,7 @@ public class DownloaderHttpStartServer : IHttpStartServer
                 }
                 else
                 {
-                    var downloadFolder = Windows.Storage.UserDataPaths.GetDefault().Downloads;
+                    var downloadFolder = OperatingSystem.IsWindows() ? Windows.Storage.UserDataPaths.GetDefault().Downloads : null;
                     if (downloadFolder.IsEmptyItems())
                     {
                         downloadFolder = locations.DownloadFolder;
