@@ -2,9 +2,10 @@ namespace WhisperUI;
 
 public static class GPTCommon
 {
-    /// <summary>The model file the local LLM server answers with: the dropped/picked .gguf, else the one in the models folder; null when there is none.</summary>
+    /// <summary>The folder of the current local model: the picked model file's folder, else the models folder.</summary>
     public static Task<string> GetCurrentModelGPTPathAsync()
     {
-        return Task.FromResult(AppGlobalSettings.GetLlamaModelPath);
+        var model = AppGlobalSettings.GetLlamaModelPath;
+        return Task.FromResult(model != null ? Path.GetDirectoryName(model)! : AppGlobalSettings.LlamaModelsFolder);
     }
 }

@@ -33,17 +33,21 @@ public static class IOC
         container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
         container.RegisterSingleton<HttpStartServers.LlamaCppHttpStartServer>();
         container.RegisterSingleton<HttpStartServers.LlamaChatHttpStartServer>();
-        // The coding agent and the translator talk to llama.cpp's own server; the chat pages to the chat server.
-        container.Register<IHttpStartServer>(() =>
-            AppGlobalSettings.IsIxrevikCodeApp || AppGlobalSettings.IsAIBulkFileRenamerApp || AppGlobalSettings.IsAIQuickTranslatorApp
-                ? container.GetInstance<HttpStartServers.LlamaCppHttpStartServer>()
-                : container.GetInstance<HttpStartServers.LlamaChatHttpStartServer>());
         container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
         container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
         container.RegisterSingleton<IUnkownFunctions, NoAudioCaptureFunctions>();
+        container.RegisterSingleton<IDownloadManager, Aria2DownloadManager>();
+        container.RegisterSingleton<HttpStartServers.DownloaderHttpStartServer>();
+        // The app's own server: aria2 for the downloader, llama.cpp's server for the coding agent and
+        // the translator, the chat server for the chat pages.
+        container.Register<IHttpStartServer>(() =>
+            AppGlobalSettings.IsDownloaderApp ? container.GetInstance<HttpStartServers.DownloaderHttpStartServer>()
+            : AppGlobalSettings.IsIxrevikCodeApp || AppGlobalSettings.IsAIBulkFileRenamerApp || AppGlobalSettings.IsAIQuickTranslatorApp
+                ? container.GetInstance<HttpStartServers.LlamaCppHttpStartServer>()
+                : container.GetInstance<HttpStartServers.LlamaChatHttpStartServer>());
         return container;
     }
 

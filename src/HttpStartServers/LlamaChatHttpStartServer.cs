@@ -60,10 +60,13 @@ public class LlamaChatHttpStartServer : IHttpStartServer, ICanUseGPU
 
         app.UseWebSockets();
         app.MapHub<ChatHub>("/api/chatHub");
-        app.MapGet("/api/llama/paths", () => Results.Json(GetModelPaths()));
+        // No model file: an empty answer, which the page reads as "no model yet".
+        app.MapGet("/api/llama/paths", () => GetModelPaths() is { Length: > 0 } paths ? Results.Json(paths) : Results.Text(string.Empty));
         app.MapPost("/api/llama/ask", async (string id, string sid, AskBody body, IHubContext<ChatHub> hub) =>
         {
-            var model = body.ModelPath.IsNotEmptyItems() ? new FileInfo(body.ModelPath).Name : "none";
+            // The page sends the current model's folder: the model is the picked file in it.
+            var modelFile = Directory.Exists(body.ModelPath) ? AppGlobalSettings.GetLlamaModelPath : body.ModelPath;
+            var model = modelFile.IsNotEmptyItems() ? new FileInfo(modelFile).Name : "none";
             var system = body.SystemPrompt.IfEmptyUse($"You are the local language model {model}, answering the user in a chat.");
             var chat = _conversations.GetOrAdd(id ?? string.Empty, _ => IOC.Container.GetInstance<IChatbotService>());
             var answer = await chat.SendCompletionAsync(body.Prompt, system, null, true);

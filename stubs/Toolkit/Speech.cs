@@ -1,24 +1,4 @@
-// Stand-in for the maker's toolkit: the window accessor the speech pages' view models take, and
-// the folder of the current local model (GPTCommon), for which this stand-in uses a "models"
-// folder in the app-data folder.
-namespace bosxixi.Toolkit14
-{
-    public interface IWindowAccessor { }
-
-    public class WindowAccessor : IWindowAccessor { }
-
-    public static class GPTCommon
-    {
-        /// <summary>The folder of the current local model (created when missing).</summary>
-        public static Task<string> GetCurrentModelGPTPathAsync()
-        {
-            var folder = Path.Combine(SettingsAccessor.AppDataFolder, "models");
-            Directory.CreateDirectory(folder);
-            return Task.FromResult(folder);
-        }
-    }
-}
-
+// Stand-in for the maker's toolkit: helpers the speech pages' view models call.
 namespace bosxixi.Toolkit14
 {
     using System.Collections.ObjectModel;

@@ -130,7 +130,13 @@ public class FasterWhisperTests
     static string OutputFolder(string input)
         => Path.Combine(AppGlobalSettings.GetDownloadLocationAsync().Result, Path.GetFileNameWithoutExtension(input));
 
-    static string Messages(FasterWhisperPageViewModel vm) => string.Join("\n", vm.Messages.ToArray());
+    /// <summary>The log as the page shows it, read on the UI thread the log is written on.</summary>
+    static string Messages(FasterWhisperPageViewModel vm)
+    {
+        string text = string.Empty;
+        IOC.RunAtUI(() => text = string.Join("\n", vm.Messages.ToArray()));
+        return text;
+    }
 
     [Fact]
     public void SpeechIsTranscribedIntoEveryOutputFormat()
