@@ -13,6 +13,10 @@ namespace WhisperUI
 
         bool paused;
 
+        // Off Windows: ffplay plays the single file and the list.
+        readonly FFplayProcess ffplay = new(), ffplayList = new();
+        CancellationTokenSource ffplayListCancel;
+
         public void Reset()
         {
             paused = false;
@@ -20,6 +24,16 @@ namespace WhisperUI
 
         public void Play(string path, Action<TimeSpan> callbackDuration = null)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                ffplay.Start(path, AppGlobalSettings.TTSVolume);
+                _ = Task.Run(async () =>
+                {
+                    var duration = (await CLIToolBox.OpenMediaInfoFileAsync(path))?.GetDuration();
+                    if (duration > TimeSpan.Zero) callbackDuration?.Invoke(duration.Value);
+                });
+                return;
+            }
             if (mediaPlayer == null)
             {
                 mediaPlayer = new Windows.Media.Playback.MediaPlayer();
@@ -84,6 +98,12 @@ namespace WhisperUI
 
         public void Stop()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                ffplay.Stop();
+                paused = true;
+                return;
+            }
             try
             {
                 if (mediaPlayer?.CanPause == true)
@@ -104,6 +124,12 @@ namespace WhisperUI
         /// loaded or the player does not support pausing, the method performs no action.</remarks>
         public void Pause()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                ffplayList.Pause();
+                paused = !ffplayList.IsPlaying && ffplayList.IsRunning;
+                return;
+            }
             if (multipleMediaPlayer?.Source != null && multipleMediaPlayer.CanPause)
             {
                 multipleMediaPlayer.Pause();
@@ -122,6 +148,11 @@ namespace WhisperUI
         /// playback position; the second is the associated message block. May be null.</param>
         public void Play(IReadOnlyList<TTSMessageBlock> path, Action<TimeSpan, TTSMessageBlock> callbackPosition = null)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                PlayWithFFplay(path, callbackPosition);
+                return;
+            }
             if (paused)
             {
                 paused = false;
@@ -191,6 +222,30 @@ namespace WhisperUI
             multipleMediaPlayer.Position = TimeSpan.Zero;
             multipleMediaPlayer.Volume = AppGlobalSettings.TTSVolume / 100d;
             multipleMediaPlayer.Play();
+        }
+
+        /// <summary>Plays the blocks' files one after another from the selected block (resumes when paused).</summary>
+        void PlayWithFFplay(IReadOnlyList<TTSMessageBlock> blocks, Action<TimeSpan, TTSMessageBlock> callbackPosition)
+        {
+            if (paused)
+            {
+                paused = false;
+                if (ffplayList.Resume()) return;
+            }
+            ffplayListCancel?.Cancel();
+            var cancel = ffplayListCancel = new CancellationTokenSource();
+            var start = Math.Max(0, blocks.ToList().FindIndex(c => c.Selected));
+            _ = Task.Run(async () =>
+            {
+                IsPlayingChanged?.Invoke(this, true);
+                foreach (var block in blocks.Skip(start).Where(c => c.ActiveFileName.IsNotEmptyItems() && File.Exists(c.ActiveFileName)))
+                {
+                    if (cancel.IsCancellationRequested) break;
+                    callbackPosition?.Invoke(TimeSpan.Zero, block);
+                    await ffplayList.PlayToEndAsync(block.ActiveFileName, AppGlobalSettings.TTSVolume, cancel.Token);
+                }
+                IsPlayingChanged?.Invoke(this, false);
+            });
         }
     }
 }

@@ -4,4 +4,7 @@ public static partial class NativeResource
 {
     /// <summary>The faster-whisper-xxl command line beside the program.</summary>
     public static string fasterwhisperexe => FindTool("faster-whisper-xxl");
+
+    /// <summary>The sample voice speech is cloned from when no voice is chosen.</summary>
+    public static string ttssamplebella => Path.Combine(appxFolder, "ttssamples", "bella.wav");
 }

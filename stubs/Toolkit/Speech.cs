@@ -60,3 +60,25 @@ namespace bosxixi.Toolkit14
         public static byte[] FromBase64ToBytes(this string value) => Convert.FromBase64String(value);
     }
 }
+
+namespace bosxixi.Toolkit14
+{
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>The JSON helpers the speech view models call.</summary>
+    public static class SpeechJsonExtension
+    {
+        /// <summary>The JSON read into the shape of the given (anonymous) object.</summary>
+        public static T? FromJSONObject<T>(this string? json, T shape) => json == null ? default : JsonConvert.DeserializeAnonymousType(json, shape);
+
+        public static JObject FromJObject(this string json) => JObject.Parse(json);
+
+        /// <summary>The JSON of the value, indented and/or without null members.</summary>
+        public static string ToJSONString(this object? value, bool indented, bool ignoreNull = false)
+            => JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None,
+                new JsonSerializerSettings { NullValueHandling = ignoreNull ? NullValueHandling.Ignore : NullValueHandling.Include });
+
+        public static int GetStringStableHashCode(this string value) => SystemExtension.GetStringStableHashCode(value);
+    }
+}

@@ -262,3 +262,97 @@ public class VoiceCloneTests
         Assert.Null(CLIToolBox.ConverToPCMAsync(Path.Combine(dir, "missing.wav"), Path.Combine(dir, "x.wav")).Result);
     }
 }
+
+public class TextToSpeechTests
+{
+    sealed class Progress : IRelativeProgressBar
+    {
+        public TimeSpan? MinDuration { get; set; }
+        public void Start() { }
+        public void Stop() { }
+        public void Cancel() { }
+    }
+
+    /// <summary>The engines' model files and espeak-ng data folder beside the program; the stand-ins only check they exist.</summary>
+    static void PlaceModels()
+    {
+        foreach (var model in new[] { "jenny_model_clean.pth", "xtts_model.pth", "vocab.json" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        Directory.CreateDirectory(Path.Combine(NativeResource.appxFolder, "espeak-ng-data"));
+    }
+
+    /// <summary>The block control's view model on a block of the text, speaking into a new project folder.</summary>
+    static TTSBlockControlViewModel NewViewModel(string text, string model, string dir)
+    {
+        PlaceModels();
+        AppGlobalSettings.TTSVoiceModelName = model;
+        IOC.Container.GetInstance<ChatTTSPageViewModel>().SelectedItem = new TTSProjectItem { Name = "test", Folder = dir };
+        var vm = IOC.Container.GetInstance<TTSBlockControlViewModel>();
+        vm.RelativeProgress = new Progress();
+        vm.SelectedItem = new TTSMessageBlock { Message = text };
+        vm.LoadAsync().Wait();
+        return vm;
+    }
+
+    [Fact]
+    public void TextIsSpokenWithTheChosenVoiceIntoTheProjectAndPlayed()
+    {
+        Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+        var dir = TestAudio.NewFolder();
+        var reference = Path.Combine(dir, "reference.wav");
+        TestAudio.Run("espeak-ng", "-p", "95", "-w", reference, "this is the voice to clone");
+        AppGlobalSettings.TTSVoiceCloningFilePath = reference;
+        try
+        {
+            var vm = NewViewModel("the weather is nice today", string.Empty, dir);
+
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+
+            var wav = vm.SelectedItem.ActiveFileName;
+            Assert.NotNull(wav);
+            Assert.Equal(Path.Combine(dir, "segments"), Path.GetDirectoryName(wav));
+            Assert.Contains("24000", TestAudio.Run("soxi", "-r", wav));
+            Assert.Equal(TestAudio.Duration(wav), vm.SelectedItem.Duration.TotalSeconds, 1);
+
+            vm.SelectedItem.Duration = TimeSpan.Zero;
+            vm.PlayCommand.Execute(null);
+            TestAudio.WaitFor(() => vm.SelectedItem.Duration > TimeSpan.Zero, 30);
+            Assert.Equal(wav, vm.SelectedItem.ActiveFileName);
+            vm.PauseCommand.Execute(null);
+            TestAudio.WaitFor(() => !vm.IsBusy);
+        }
+        finally
+        {
+            AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+            AppGlobalSettings.TTSVoiceModelName = string.Empty;
+        }
+    }
+
+    [Fact]
+    public void JennySpeaksOnlyWithItsModelAndEmptyTextMakesNothing()
+    {
+        var dir = TestAudio.NewFolder();
+        try
+        {
+            var vm = NewViewModel(string.Empty, "jenny", dir);
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.Null(vm.SelectedItem.ActiveFileName);
+
+            JennyTTSInterop.Unload();
+            File.Delete(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"));
+            vm.SelectedItem.Message = "good morning";
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.Null(vm.SelectedItem.ActiveFileName);
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "segments")));
+
+            PlaceModels();
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.NotNull(vm.SelectedItem.ActiveFileName);
+            Assert.Contains("22050", TestAudio.Run("soxi", "-r", vm.SelectedItem.ActiveFileName));
+        }
+        finally
+        {
+            AppGlobalSettings.TTSVoiceModelName = string.Empty;
+        }
+    }
+}
