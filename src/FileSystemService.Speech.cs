@@ -8,4 +8,7 @@ public static partial class FileSystemService
 
     /// <summary>Where spoken segments are kept while they are made (created when missing).</summary>
     public static string TTSProjectsFolderModels => Directory.CreateDirectory(Path.Combine(TTSRootFolder, "models")).FullName;
+
+    /// <summary>The voice library: a WAV sample per voice (created when missing).</summary>
+    public static string TTSProjectsFolderVoiceClone => Directory.CreateDirectory(Path.Combine(TTSRootFolder, "VoiceClone")).FullName;
 }

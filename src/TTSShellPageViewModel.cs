@@ -40,6 +40,7 @@ public class TTSShellPageViewModel : ViewModelBase
         MenuItems.Clear();
         Frames.Clear();
         MenuItems.Add(new MenuItem { Title = "Text to Speech", PageType = typeof(ChatTTSPage) });
+        MenuItems.Add(new MenuItem { Title = "Voices", PageType = typeof(TTSVoicePage) });
         foreach (var item in MenuItems) Frames[item.Title] = Frame;
         if (Frame.Content == null && MenuItems.Count > 0)
         {

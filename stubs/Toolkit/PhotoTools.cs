@@ -9,7 +9,7 @@ namespace bosxixi.Toolkit14
 namespace bosxixi.Toolkit14
 {
     /// <summary>Dialogs on a page's XamlRoot; without a XamlRoot (no window) nothing is shown.</summary>
-    public static class WinUI3Helper
+    public static partial class WinUI3Helper
     {
         public static async Task DisplayDialogAsync(Microsoft.UI.Xaml.XamlRoot? root, string title, string content)
         {

@@ -82,3 +82,40 @@ namespace bosxixi.Toolkit14
         public static int GetStringStableHashCode(this string value) => SystemExtension.GetStringStableHashCode(value);
     }
 }
+
+namespace bosxixi.Toolkit14
+{
+    public static partial class WinUI3Helper
+    {
+        /// <summary>A dialog button: its text and what it does.</summary>
+        public class DialogButtonAction
+        {
+            public DialogButtonAction(string text, Action action) { Text = text; Action = action; }
+            public string Text { get; }
+            public Action Action { get; }
+        }
+
+        /// <summary>
+        /// A dialog with up to three buttons (null ones left out; none: an OK button); the chosen
+        /// one's action runs. Without a XamlRoot (no window) nothing is shown.
+        /// </summary>
+        public static async Task DisplayDialogAsync(Microsoft.UI.Xaml.XamlRoot? root, string title, object content, params DialogButtonAction?[] buttons)
+        {
+            if (root == null) return;
+            buttons = buttons.Where(b => b != null).ToArray();
+            var dialog = new Microsoft.UI.Xaml.Controls.ContentDialog { XamlRoot = root, Title = title, Content = content };
+            if (buttons.Length == 0) dialog.CloseButtonText = "OK";
+            if (buttons.Length > 0) dialog.PrimaryButtonText = buttons[0]!.Text;
+            if (buttons.Length > 1) dialog.SecondaryButtonText = buttons[1]!.Text;
+            if (buttons.Length > 2) dialog.CloseButtonText = buttons[2]!.Text;
+            var result = await dialog.ShowAsync();
+            var index = result switch
+            {
+                Microsoft.UI.Xaml.Controls.ContentDialogResult.Primary => 0,
+                Microsoft.UI.Xaml.Controls.ContentDialogResult.Secondary => 1,
+                _ => 2
+            };
+            if (index < buttons.Length) buttons[index]!.Action();
+        }
+    }
+}

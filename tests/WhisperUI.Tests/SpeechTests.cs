@@ -356,3 +356,77 @@ public class TextToSpeechTests
         }
     }
 }
+
+public class VoiceLibraryTests
+{
+    static TTSVoicePageViewModel NewViewModel()
+    {
+        // The FreeVC stand-in doesn't read its model files; they only have to exist.
+        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        var vm = IOC.Container.GetInstance<TTSVoicePageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        vm.LoadAsync().Wait();
+        return vm;
+    }
+
+    [Fact]
+    public void VoiceMadeFromASampleIsChosenAndSpeechIsConvertedToIt()
+    {
+        var dir = TestAudio.NewFolder();
+        var sample = Path.Combine(dir, "sample.flac");
+        TestAudio.Run("sox", TestAudio.Speech(dir, "this is the voice to clone"), sample, "pitch", "600");
+        var name = "bright-" + Guid.NewGuid().ToString("N")[..8];
+        var create = new TTSCreateVoiceControlViewModel { Name = name, SamplePath = sample };
+        var voice = create.TryCreateVoiceAsync().Result;
+        try
+        {
+            Assert.Equal(Path.Combine(FileSystemService.TTSProjectsFolderVoiceClone, name + ".wav"), voice);
+            var vm = NewViewModel();
+            var item = vm.Messages.Single(c => c.Name == name);
+            vm.SelectedItem = item;
+            Assert.Equal(voice, AppGlobalSettings.TTSVoiceCloningFilePath);
+
+            var source = TestAudio.Speech(dir, "the weather is nice today", "source.wav");
+            var wav = vm.TryConvertToWavAsync(source).Result;
+            var converted = (string)Newtonsoft.Json.Linq.JObject.Parse(vm.AskAsync(wav).Result!)["path"]!;
+
+            Assert.True(File.Exists(converted));
+            Assert.Equal(TestAudio.Duration(source), TestAudio.Duration(converted), 0);
+            Assert.NotEqual(File.ReadAllBytes(wav), File.ReadAllBytes(converted));
+            Assert.False(vm.IsResponding);
+
+            vm.ClearSelectionCommand.Execute(null);
+            Assert.Equal(string.Empty, AppGlobalSettings.TTSVoiceCloningFilePath);
+        }
+        finally
+        {
+            File.Delete(voice);
+            AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+        }
+    }
+
+    [Fact]
+    public void MissingOrUnreadableSamplesAndSourcesGiveNothing()
+    {
+        var dir = TestAudio.NewFolder();
+        var text = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(text, "not audio");
+
+        var create = new TTSCreateVoiceControlViewModel { Name = "none" };
+        Assert.Null(create.TryCreateVoiceAsync().Result);
+        Assert.Equal("No audio sample chosen.", create.Status);
+        create.SamplePath = text;
+        Assert.Null(create.TryCreateVoiceAsync().Result);
+        Assert.Equal("The sample is not audio that can be read.", create.Status);
+
+        var vm = NewViewModel();
+        Assert.Null(vm.TryConvertToWavAsync(text).Result);
+        // No voice chosen, then a voice but a source the engine can't read.
+        Assert.Null(vm.AskAsync(TestAudio.Speech(dir, "hello")).Result);
+        vm.SelectedItem = new TTSVoiceCloneViewModel { Name = "x", Path = TestAudio.Speech(dir, "voice", "voice.wav") };
+        Assert.Null(vm.AskAsync(Path.Combine(dir, "missing.wav")).Result);
+        Assert.False(vm.IsResponding);
+        AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+    }
+}
