@@ -664,7 +664,7 @@ namespace WhisperUI
                     "application/json");
 
                 var response = await httpClient.PostAsync(
-                    "https://api.textcorrection.example/api/SystemPrompt/Chat",
+                    AppGlobalSettings.TextCorrectionServiceUrl,
                     content);
 
                 // A non-success status is tracked as an error but shows no dialog, unlike an

@@ -36,6 +36,8 @@ public static class IOC
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
+        container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
+        container.Register<global::Apps.ChatGPT.Services.IListenClient, global::Apps.ChatGPT.Services.LocalWhisperListenClient>();
         return container;
     }
 

@@ -7,4 +7,7 @@ public static partial class NativeResource
 
     /// <summary>The sample voice speech is cloned from when no voice is chosen.</summary>
     public static string ttssamplebella => Path.Combine(appxFolder, "ttssamples", "bella.wav");
+
+    /// <summary>The whisper.cpp model voice typing transcribes with.</summary>
+    public static string whispercppmodel => Path.Combine(appxFolder, "ggml-base.en.bin");
 }

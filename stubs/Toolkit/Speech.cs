@@ -119,3 +119,17 @@ namespace bosxixi.Toolkit14
         }
     }
 }
+
+namespace bosxixi.Toolkit14
+{
+    /// <summary>Windows virtual-key codes of the keys a hotkey may use.</summary>
+    public enum VK
+    {
+        VK_SPACE = 0x20,
+        VK_A = 0x41,
+        VK_R = 0x52,
+        VK_T = 0x54,
+        VK_V = 0x56,
+        VK_F1 = 0x70, VK_F2, VK_F3, VK_F4, VK_F5, VK_F6, VK_F7, VK_F8, VK_F9, VK_F10, VK_F11, VK_F12,
+    }
+}

@@ -430,3 +430,94 @@ public class VoiceLibraryTests
         AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
     }
 }
+
+[Collection("AI services")]
+public class AIVoiceTypingTests
+{
+    /// <summary>A recorder that, when stopped, hands over the recording the test made.</summary>
+    sealed class FileRecorder(string file) : global::Apps.ChatGPT.Services.IRecordClient
+    {
+        Func<string, Task>? callback;
+        public bool IsRecording => callback != null;
+        public Task StartRecordingAsync(Func<string, Task> recordedCallback) { callback = recordedCallback; return Task.CompletedTask; }
+        public Task StopRecordingAsync() { var c = callback!; callback = null; return c(file); }
+    }
+
+    static AIVoiceTypingPageViewModel NewViewModel(global::Apps.ChatGPT.Services.IRecordClient recorder, global::Apps.ChatGPT.Services.IListenClient? listener = null)
+    {
+        // The whisper.cpp stand-in doesn't read its model; it only has to exist.
+        File.WriteAllText(NativeResource.whispercppmodel, string.Empty);
+        AppGlobalSettings.TextCorrectionServiceUrl = AppGlobalSettings.ChatbotServiceUrl + "/api/SystemPrompt/Chat";
+        var vm = new AIVoiceTypingPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.INavigation>(), IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>(),
+            IOC.Container.GetInstance<bosxixi.Toolkit14.IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
+            listener ?? IOC.Container.GetInstance<global::Apps.ChatGPT.Services.LocalWhisperListenClient>());
+        vm.LoadAsync().Wait();
+        vm.AutoCorrect = false;
+        vm.ClearOnNewRecording = false;
+        return vm;
+    }
+
+    static void Record(AIVoiceTypingPageViewModel vm)
+    {
+        var before = vm.TranscribedText;
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.IsRecording);
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.TranscribedText != before && !vm.IsProcessing && !vm.IsCorrecting);
+    }
+
+    [Fact]
+    public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
+    {
+        var speech = TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today");
+        var vm = NewViewModel(new FileRecorder(speech));
+        vm.AutoCorrect = true;
+        vm.TranscribedText = "Earlier text.";
+
+        Record(vm);
+
+        var parts = vm.TranscribedText.Split("\n\n");
+        Assert.Equal("Earlier text.", parts[0]);
+        Assert.Contains("weather", parts[1]);
+        Assert.True(char.IsUpper(parts[1][0]) && parts[1].EndsWith('.'), parts[1]);
+        Assert.False(vm.IsRecording);
+        vm.AutoCorrect = false;
+    }
+
+    [Fact]
+    public void CorrectionFixesSpacingCapitalsAndTheEndOrLeavesTheTextWhenTheServiceIsDown()
+    {
+        var vm = NewViewModel(new FileRecorder("unused.wav"));
+        vm.TranscribedText = "hello  , i am here.how are you";
+        vm.CorrectTextCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.TranscribedText != "hello  , i am here.how are you" && !vm.IsCorrecting);
+        Assert.Equal("Hello, I am here. How are you.", vm.TranscribedText);
+
+        AppGlobalSettings.TextCorrectionServiceUrl = "http://127.0.0.1:9/api/SystemPrompt/Chat";
+        vm.TranscribedText = "no service here";
+        vm.CorrectTextCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsCorrecting);
+        Thread.Sleep(200);
+        Assert.Equal("no service here", vm.TranscribedText);
+    }
+
+    [Fact]
+    public void UnreadableRecordingRemoteServiceAndMissingMicrophoneAreReported()
+    {
+        var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
+        File.WriteAllText(text, "not audio");
+        var vm = NewViewModel(new FileRecorder(text));
+        vm.ClearOnNewRecording = true;
+        Record(vm);
+        Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
+
+        var remote = NewViewModel(new FileRecorder(text), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
+        Record(remote);
+        Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
+
+        var noMicrophone = NewViewModel(new global::Apps.ChatGPT.Services.NoMicrophoneRecordClient());
+        noMicrophone.ToggleRecordingCommand.Execute(null);
+        Thread.Sleep(200);
+        Assert.False(noMicrophone.IsRecording);
+    }
+}
