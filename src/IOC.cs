@@ -48,6 +48,7 @@ public static class IOC
             : AppGlobalSettings.IsIxrevikCodeApp || AppGlobalSettings.IsAIBulkFileRenamerApp || AppGlobalSettings.IsAIQuickTranslatorApp
                 ? container.GetInstance<HttpStartServers.LlamaCppHttpStartServer>()
                 : container.GetInstance<HttpStartServers.LlamaChatHttpStartServer>());
+        container.Register<global::Apps.ChatGPT.Services.IListenClient, global::Apps.ChatGPT.Services.LocalWhisperListenClient>();
         return container;
     }
 

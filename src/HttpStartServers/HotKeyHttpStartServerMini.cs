@@ -10,9 +10,25 @@ public class HotKeyHttpStartServerMini : IDisposable
 
     public event EventHandler<string> SignalReceived;
 
+    /// <summary>A hotkey to register: key code, modifier flags, beep, and the signal it sends.</summary>
+    public class HotkeyConfig
+    {
+        public int Key { get; set; }
+        public int[] ModifierKeys { get; set; }
+        public bool Beep { get; set; }
+        public string Signal { get; set; }
+    }
+
+    public HotkeyConfig[] CustomConfigs { get; private set; } = [];
+
     public HotKeyHttpStartServerMini()
     {
         Instance = this;
+    }
+
+    public void SetCustomConfigs(HotkeyConfig[] configs)
+    {
+        CustomConfigs = configs;
     }
 
     public Task StartServerAsync()

@@ -69,7 +69,7 @@ namespace bosxixi.Toolkit14
         /// <summary>Reads the JSON into an object shaped like the template (an anonymous type).</summary>
         public static T FromJSONObject<T>(this string json, T template) => JsonConvert.DeserializeAnonymousType(json, template)!;
 
-        public static string ToJSONString(this object? value, bool indented, bool ignoreNulls)
+        public static string ToJSONString(this object? value, bool indented, bool ignoreNulls = false)
             => JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None,
                 new JsonSerializerSettings { NullValueHandling = ignoreNulls ? NullValueHandling.Ignore : NullValueHandling.Include });
 

@@ -268,3 +268,262 @@ public class VoiceCloneTests
         Assert.Null(CLIToolBox.ConverToPCMAsync(Path.Combine(dir, "missing.wav"), Path.Combine(dir, "x.wav")).Result);
     }
 }
+
+public class TextToSpeechTests
+{
+    sealed class Progress : IRelativeProgressBar
+    {
+        public TimeSpan? MinDuration { get; set; }
+        public void Start() { }
+        public void Stop() { }
+        public void Cancel() { }
+    }
+
+    /// <summary>The engines' model files and espeak-ng data folder beside the program; the stand-ins only check they exist.</summary>
+    static void PlaceModels()
+    {
+        foreach (var model in new[] { "jenny_model_clean.pth", "xtts_model.pth", "vocab.json" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        Directory.CreateDirectory(Path.Combine(NativeResource.appxFolder, "espeak-ng-data"));
+    }
+
+    /// <summary>The block control's view model on a block of the text, speaking into a new project folder.</summary>
+    static TTSBlockControlViewModel NewViewModel(string text, string model, string dir)
+    {
+        PlaceModels();
+        AppGlobalSettings.TTSVoiceModelName = model;
+        IOC.Container.GetInstance<ChatTTSPageViewModel>().SelectedItem = new TTSProjectItem { Name = "test", Folder = dir };
+        var vm = IOC.Container.GetInstance<TTSBlockControlViewModel>();
+        vm.RelativeProgress = new Progress();
+        vm.SelectedItem = new TTSMessageBlock { Message = text };
+        vm.LoadAsync().Wait();
+        return vm;
+    }
+
+    [Fact]
+    public void TextIsSpokenWithTheChosenVoiceIntoTheProjectAndPlayed()
+    {
+        Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+        var dir = TestAudio.NewFolder();
+        var reference = Path.Combine(dir, "reference.wav");
+        TestAudio.Run("espeak-ng", "-p", "95", "-w", reference, "this is the voice to clone");
+        AppGlobalSettings.TTSVoiceCloningFilePath = reference;
+        try
+        {
+            var vm = NewViewModel("the weather is nice today", string.Empty, dir);
+
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+
+            var wav = vm.SelectedItem.ActiveFileName;
+            Assert.NotNull(wav);
+            Assert.Equal(Path.Combine(dir, "segments"), Path.GetDirectoryName(wav));
+            Assert.Contains("24000", TestAudio.Run("soxi", "-r", wav));
+            Assert.Equal(TestAudio.Duration(wav), vm.SelectedItem.Duration.TotalSeconds, 1);
+
+            vm.SelectedItem.Duration = TimeSpan.Zero;
+            vm.PlayCommand.Execute(null);
+            TestAudio.WaitFor(() => vm.SelectedItem.Duration > TimeSpan.Zero, 30);
+            Assert.Equal(wav, vm.SelectedItem.ActiveFileName);
+            vm.PauseCommand.Execute(null);
+            TestAudio.WaitFor(() => !vm.IsBusy);
+        }
+        finally
+        {
+            AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+            AppGlobalSettings.TTSVoiceModelName = string.Empty;
+        }
+    }
+
+    [Fact]
+    public void JennySpeaksOnlyWithItsModelAndEmptyTextMakesNothing()
+    {
+        var dir = TestAudio.NewFolder();
+        try
+        {
+            var vm = NewViewModel(string.Empty, "jenny", dir);
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.Null(vm.SelectedItem.ActiveFileName);
+
+            JennyTTSInterop.Unload();
+            File.Delete(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"));
+            vm.SelectedItem.Message = "good morning";
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.Null(vm.SelectedItem.ActiveFileName);
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "segments")));
+
+            PlaceModels();
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.NotNull(vm.SelectedItem.ActiveFileName);
+            Assert.Contains("22050", TestAudio.Run("soxi", "-r", vm.SelectedItem.ActiveFileName));
+        }
+        finally
+        {
+            AppGlobalSettings.TTSVoiceModelName = string.Empty;
+        }
+    }
+}
+
+public class VoiceLibraryTests
+{
+    static TTSVoicePageViewModel NewViewModel()
+    {
+        // The FreeVC stand-in doesn't read its model files; they only have to exist.
+        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
+            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        var vm = IOC.Container.GetInstance<TTSVoicePageViewModel>();
+        vm.GetXamlRootCallback = () => null!;
+        vm.LoadAsync().Wait();
+        return vm;
+    }
+
+    [Fact]
+    public void VoiceMadeFromASampleIsChosenAndSpeechIsConvertedToIt()
+    {
+        var dir = TestAudio.NewFolder();
+        var sample = Path.Combine(dir, "sample.flac");
+        TestAudio.Run("sox", TestAudio.Speech(dir, "this is the voice to clone"), sample, "pitch", "600");
+        var name = "bright-" + Guid.NewGuid().ToString("N")[..8];
+        var create = new TTSCreateVoiceControlViewModel { Name = name, SamplePath = sample };
+        var voice = create.TryCreateVoiceAsync().Result;
+        try
+        {
+            Assert.Equal(Path.Combine(FileSystemService.TTSProjectsFolderVoiceClone, name + ".wav"), voice);
+            var vm = NewViewModel();
+            var item = vm.Messages.Single(c => c.Name == name);
+            vm.SelectedItem = item;
+            Assert.Equal(voice, AppGlobalSettings.TTSVoiceCloningFilePath);
+
+            var source = TestAudio.Speech(dir, "the weather is nice today", "source.wav");
+            var wav = vm.TryConvertToWavAsync(source).Result;
+            var converted = (string)Newtonsoft.Json.Linq.JObject.Parse(vm.AskAsync(wav).Result!)["path"]!;
+
+            Assert.True(File.Exists(converted));
+            Assert.Equal(TestAudio.Duration(source), TestAudio.Duration(converted), 0);
+            Assert.NotEqual(File.ReadAllBytes(wav), File.ReadAllBytes(converted));
+            Assert.False(vm.IsResponding);
+
+            vm.ClearSelectionCommand.Execute(null);
+            Assert.Equal(string.Empty, AppGlobalSettings.TTSVoiceCloningFilePath);
+        }
+        finally
+        {
+            File.Delete(voice);
+            AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+        }
+    }
+
+    [Fact]
+    public void MissingOrUnreadableSamplesAndSourcesGiveNothing()
+    {
+        var dir = TestAudio.NewFolder();
+        var text = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(text, "not audio");
+
+        var create = new TTSCreateVoiceControlViewModel { Name = "none" };
+        Assert.Null(create.TryCreateVoiceAsync().Result);
+        Assert.Equal("No audio sample chosen.", create.Status);
+        create.SamplePath = text;
+        Assert.Null(create.TryCreateVoiceAsync().Result);
+        Assert.Equal("The sample is not audio that can be read.", create.Status);
+
+        var vm = NewViewModel();
+        Assert.Null(vm.TryConvertToWavAsync(text).Result);
+        // No voice chosen, then a voice but a source the engine can't read.
+        Assert.Null(vm.AskAsync(TestAudio.Speech(dir, "hello")).Result);
+        vm.SelectedItem = new TTSVoiceCloneViewModel { Name = "x", Path = TestAudio.Speech(dir, "voice", "voice.wav") };
+        Assert.Null(vm.AskAsync(Path.Combine(dir, "missing.wav")).Result);
+        Assert.False(vm.IsResponding);
+        AppGlobalSettings.TTSVoiceCloningFilePath = string.Empty;
+    }
+}
+
+[Collection("AI services")]
+public class AIVoiceTypingTests
+{
+    /// <summary>A recorder that, when stopped, hands over the recording the test made.</summary>
+    sealed class FileRecorder(string file) : global::Apps.ChatGPT.Services.IRecordClient
+    {
+        Func<string, Task>? callback;
+        public bool IsRecording => callback != null;
+        public Task StartRecordingAsync(Func<string, Task> recordedCallback) { callback = recordedCallback; return Task.CompletedTask; }
+        public Task StopRecordingAsync() { var c = callback!; callback = null; return c(file); }
+    }
+
+    static AIVoiceTypingPageViewModel NewViewModel(global::Apps.ChatGPT.Services.IRecordClient recorder, global::Apps.ChatGPT.Services.IListenClient? listener = null)
+    {
+        // The whisper.cpp stand-in doesn't read its model; it only has to exist.
+        File.WriteAllText(NativeResource.whispercppmodel, string.Empty);
+        AppGlobalSettings.TextCorrectionServiceUrl = AppGlobalSettings.ChatbotServiceUrl + "/api/SystemPrompt/Chat";
+        var vm = new AIVoiceTypingPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.INavigation>(), IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>(),
+            IOC.Container.GetInstance<bosxixi.Toolkit14.IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
+            listener ?? IOC.Container.GetInstance<global::Apps.ChatGPT.Services.LocalWhisperListenClient>());
+        vm.LoadAsync().Wait();
+        vm.AutoCorrect = false;
+        vm.ClearOnNewRecording = false;
+        return vm;
+    }
+
+    static void Record(AIVoiceTypingPageViewModel vm)
+    {
+        var before = vm.TranscribedText;
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.IsRecording);
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.TranscribedText != before && !vm.IsProcessing && !vm.IsCorrecting);
+    }
+
+    [Fact]
+    public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
+    {
+        var speech = TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today");
+        var vm = NewViewModel(new FileRecorder(speech));
+        vm.AutoCorrect = true;
+        vm.TranscribedText = "Earlier text.";
+
+        Record(vm);
+
+        var parts = vm.TranscribedText.Split("\n\n");
+        Assert.Equal("Earlier text.", parts[0]);
+        Assert.Contains("weather", parts[1]);
+        Assert.True(char.IsUpper(parts[1][0]) && parts[1].EndsWith('.'), parts[1]);
+        Assert.False(vm.IsRecording);
+        vm.AutoCorrect = false;
+    }
+
+    [Fact]
+    public void CorrectionFixesSpacingCapitalsAndTheEndOrLeavesTheTextWhenTheServiceIsDown()
+    {
+        var vm = NewViewModel(new FileRecorder("unused.wav"));
+        vm.TranscribedText = "hello  , i am here.how are you";
+        vm.CorrectTextCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.TranscribedText != "hello  , i am here.how are you" && !vm.IsCorrecting);
+        Assert.Equal("Hello, I am here. How are you.", vm.TranscribedText);
+
+        AppGlobalSettings.TextCorrectionServiceUrl = "http://127.0.0.1:9/api/SystemPrompt/Chat";
+        vm.TranscribedText = "no service here";
+        vm.CorrectTextCommand.Execute(null);
+        TestAudio.WaitFor(() => !vm.IsCorrecting);
+        Thread.Sleep(200);
+        Assert.Equal("no service here", vm.TranscribedText);
+    }
+
+    [Fact]
+    public void UnreadableRecordingRemoteServiceAndMissingMicrophoneAreReported()
+    {
+        var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
+        File.WriteAllText(text, "not audio");
+        var vm = NewViewModel(new FileRecorder(text));
+        vm.ClearOnNewRecording = true;
+        Record(vm);
+        Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
+
+        var remote = NewViewModel(new FileRecorder(text), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
+        Record(remote);
+        Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
+
+        var noMicrophone = NewViewModel(new global::Apps.ChatGPT.Services.NoMicrophoneRecordClient());
+        noMicrophone.ToggleRecordingCommand.Execute(null);
+        Thread.Sleep(200);
+        Assert.False(noMicrophone.IsRecording);
+    }
+}

@@ -6,4 +6,7 @@ public interface IRecordClient
     bool IsRecording { get; }
     Task StartRecordingAsync(Func<string, Task> recordedCallback);
     Task StopRecordingAsync();
+
+    /// <summary>The same, for a recording that the token ends.</summary>
+    Task StartRecordingAsync(Func<string, Task> recordedCallback, CancellationToken cancellationToken) => StartRecordingAsync(recordedCallback);
 }

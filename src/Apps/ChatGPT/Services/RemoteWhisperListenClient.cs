@@ -1,6 +1,6 @@
 namespace Apps.ChatGPT.Services;
 
-/// <summary>No transcription engine is set up here: no session is created.</summary>
+/// <summary>The remote transcription service, which this program can't reach: it says so.</summary>
 public class RemoteWhisperListenClient : IListenClient
 {
     public RemoteWhisperListenClient(ICustomEvent customEvent)
@@ -14,7 +14,7 @@ public class RemoteWhisperListenClient : IListenClient
 
     public Task<string> TranscribeAsync(string file)
     {
-        return Task.FromResult<string>(null);
+        throw new InvalidOperationException("The remote transcription service is not available.");
     }
 
     public void Dispose()
