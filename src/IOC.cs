@@ -36,6 +36,9 @@ public static class IOC
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
+        container.RegisterSingleton<IUnkownFunctions, UnkownFunctions>();
+        container.RegisterSingleton<IAppSettings, AppSettings>();
+        container.RegisterSingleton<IWebView2Hub, WebView2Hub>();
         return container;
     }
 

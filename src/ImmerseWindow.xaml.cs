@@ -1,8 +1,8 @@
 /*
  * Creates a borderless window, 1280 by 180, hidden from the task switchers, with an invisible
  * title bar and a transparent or acrylic backdrop. Its on-top, resize and transparency options
- * follow AppGlobalSettings while it is open. On the first visibility change it navigates its frame
- * to LiveDictationPage. Moves are recorded in a static position that RestorePosition reuses,
+ * follow AppGlobalSettings while it is open. Its frame stays empty: the live dictation page it
+ * showed is not part of this program. Moves are recorded in a static position that RestorePosition reuses,
  * minimizing raises RequestRestore for the owner to handle, and IsClosed reports that the window
  * has closed.
  */
@@ -22,7 +22,6 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using Windows.UI;
 using WinRT;
-using CommunityToolkit.WinUI.Animations;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Graphics.DirectX;
@@ -134,11 +133,7 @@ public sealed partial class ImmerseWindow : Window
 
     private void FloatWindow_VisibilityChanged(object sender, WindowVisibilityChangedEventArgs args)
     {
-        // Unsubscribing first makes the navigation happen once, on the first visibility change,
-        // and not each time the window is shown again.
         VisibilityChanged -= FloatWindow_VisibilityChanged;
-
-        rootFrame.Navigate(typeof(LiveDictationPage), null, new SuppressNavigationTransitionInfo());
     }
 
     public void RestorePosition()
@@ -166,9 +161,7 @@ public sealed partial class ImmerseWindow : Window
 
     public void GetAppWindowAndPresenter()
     {
-        IntPtr hWnd = WinRT.Interop.WindowNative.GetWindowHandle(this);
-        var id = Win32Interop.GetWindowIdFromWindow(hWnd);
-        _apw = AppWindow.GetFromWindowId(id);
+        _apw = AppWindow;
         _presenter = _apw.Presenter as OverlappedPresenter;
     }
 }

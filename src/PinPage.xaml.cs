@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using PasswordHello.Services;
 using Windows.UI;
-using IOC = DRAMFileVault.IOC;
 
 namespace WhisperUI
 {
@@ -37,9 +36,7 @@ namespace WhisperUI
         }
         private async Task SignInPassportAsync()
         {
-            if (await MicrosoftPassportHelper.CreatePassportKeyAsync())
-                Frame.Navigate(typeof(PassMainPage));
-            else
+            if (!await MicrosoftPassportHelper.CreatePassportKeyAsync())
                 ErrorMessage.Text = "PasswordHello_InvalidCredentials".Translate();
         }
     }

@@ -4,7 +4,6 @@
  * view model's Frame and then re-raises CanGoBack. The back button follows the first Button inside
  * the menu, and is realigned on resize and whenever CanGoBack turns true.
  */
-using CommunityToolkit.WinUI.Animations;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Composition.SystemBackdrops;
@@ -19,7 +18,6 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Xaml.Shapes;
-using Microsoft.UI.Xaml.Media.Playback;
 using Microsoft.Win32;
 using Orientation = Microsoft.UI.Xaml.Controls.Orientation;
 using ParallaxGalleryControl;
@@ -35,7 +33,6 @@ using bosxixi.Toolkit14;
 using WinRT;
 using WhisperUI.Utilities;
 
-using TextStyle = Microsoft.UI.Xaml.Documents.TextStyle;
 
 namespace WhisperUI;
 

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using bosxixi.Toolkit14;
 using WhisperUI.Apps.WhisperUI;
-using static SMA.NC;
 namespace WhisperUI;
 
 public sealed partial class ShellMainPage : Page

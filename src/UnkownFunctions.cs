@@ -1,4 +1,3 @@
-using Microsoft.Psi;
 using Microsoft.Psi.Audio;
 using Windows.Services.Store;
 

@@ -94,7 +94,7 @@ namespace System
 }
 
 /// <summary>Stand-in for the maker's toolkit: values shared for the whole run.</summary>
-public static class ConstantValues
+public static partial class ConstantValues
 {
     public static string SessionId { get; set; } = Guid.NewGuid().ToString();
 }

@@ -19,6 +19,12 @@ namespace WinUIEx
             {
                 if (args.DidPositionChange) PositionChanged?.Invoke(this, sender.Position);
                 if (args.DidSizeChange) KeepMinSize();
+                if (args.DidPresenterChange && Presenter is { } p) WindowStateChanged?.Invoke(this, p.State switch
+                {
+                    OverlappedPresenterState.Minimized => WindowState.Minimized,
+                    OverlappedPresenterState.Maximized => WindowState.Maximized,
+                    _ => WindowState.Normal,
+                });
             };
         }
 
@@ -58,17 +64,51 @@ namespace WinUIEx
             set { _minHeight = value; KeepMinSize(); }
         }
 
+        double _maxWidth, _maxHeight;
+
+        public double MaxWidth
+        {
+            get => _maxWidth;
+            set { _maxWidth = value; KeepMinSize(); }
+        }
+
+        public double MaxHeight
+        {
+            get => _maxHeight;
+            set { _maxHeight = value; KeepMinSize(); }
+        }
+
+        public bool IsResizable
+        {
+            get => Presenter?.IsResizable ?? false;
+            set { if (Presenter is { } p) p.IsResizable = value; }
+        }
+
+        public event EventHandler<WindowState>? WindowStateChanged;
+
+        /// <summary>Windows messages: there are none here, so it is never raised.</summary>
+        public event EventHandler<Messaging.WindowMessageEventArgs>? WindowMessageReceived;
+
         void KeepMinSize()
         {
             var size = _window.AppWindow.Size;
-            var width = Math.Max(size.Width, (int)_minWidth);
-            var height = Math.Max(size.Height, (int)_minHeight);
+            var width = Math.Max(Math.Min(size.Width, _maxWidth > 0 ? (int)_maxWidth : int.MaxValue), (int)_minWidth);
+            var height = Math.Max(Math.Min(size.Height, _maxHeight > 0 ? (int)_maxHeight : int.MaxValue), (int)_minHeight);
             if (width != size.Width || height != size.Height) _window.AppWindow.Resize(new SizeInt32(width, height));
         }
     }
 
+    public enum WindowState { Normal, Minimized, Maximized }
+
     /// <summary>A backdrop that lets what is behind the window show: the window's default here.</summary>
     public class TransparentTintBackdrop : Microsoft.UI.Xaml.Media.SystemBackdrop
+    {
+    }
+}
+
+namespace WinUIEx.Messaging
+{
+    public class WindowMessageEventArgs : EventArgs
     {
     }
 }
