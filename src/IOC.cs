@@ -31,7 +31,13 @@ public static class IOC
         container.RegisterSingleton<Services.IAIPhotoOpsService, Services.AIPhotoOpsService>();
         container.RegisterSingleton<IMediaPlayerInstance, MediaPlayerInstance>();
         container.RegisterSingleton<IWindowAccessor, WindowAccessor>();
-        container.RegisterSingleton<IHttpStartServer, HttpStartServers.LlamaCppHttpStartServer>();
+        container.RegisterSingleton<HttpStartServers.LlamaCppHttpStartServer>();
+        container.RegisterSingleton<HttpStartServers.LlamaChatHttpStartServer>();
+        // The coding agent and the translator talk to llama.cpp's own server; the chat pages to the chat server.
+        container.Register<IHttpStartServer>(() =>
+            AppGlobalSettings.IsIxrevikCodeApp || AppGlobalSettings.IsAIBulkFileRenamerApp || AppGlobalSettings.IsAIQuickTranslatorApp
+                ? container.GetInstance<HttpStartServers.LlamaCppHttpStartServer>()
+                : container.GetInstance<HttpStartServers.LlamaChatHttpStartServer>());
         container.Register<Services.IAIDesktopOrganizerService, Services.AIDesktopOrganizerService>();
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
@@ -39,6 +45,7 @@ public static class IOC
         container.RegisterSingleton<IUnkownFunctions, UnkownFunctions>();
         container.RegisterSingleton<IAppSettings, AppSettings>();
         container.RegisterSingleton<IWebView2Hub, WebView2Hub>();
+        container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
         return container;
     }
 

@@ -22,6 +22,7 @@ using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using Windows.UI;
 using WinRT;
+using CommunityToolkit.WinUI.Animations;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.Graphics.DirectX;

@@ -4,6 +4,7 @@
  * view model's Frame and then re-raises CanGoBack. The back button follows the first Button inside
  * the menu, and is realigned on resize and whenever CanGoBack turns true.
  */
+using CommunityToolkit.WinUI.Animations;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Composition.SystemBackdrops;

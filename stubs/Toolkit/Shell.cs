@@ -1,7 +1,7 @@
 // Stand-in for the maker's toolkit and the libraries the start and the shells call: the audio
 // capture of Microsoft.Psi (no capture device here), ComputeSharp's GPU buffer and the window
-// backgrounds' shaders (nothing is drawn), the store review prompt (no store here), the settings
-// navigation control, and values shared for the whole run.
+// backgrounds' shaders (nothing is drawn), the store review prompt (no store here), and values
+// shared for the whole run.
 using Microsoft.UI.Xaml.Controls;
 
 /// <summary>Values shared for the whole run: the sound wave background's state.</summary>
@@ -10,7 +10,7 @@ public static partial class ConstantValues
     /// <summary>True while an audio session feeds the sound wave background.</summary>
     public static bool SoundSinusWave { get; set; }
     public static float[] HeightBufferBytes { get; set; } = [];
-    public static bosxixi.Toolkit14.SettingsUINavigationController? NetworkNavController { get; set; }
+    public static ParallaxGalleryControl.SettingsUINavigationController? NetworkNavController { get; set; }
 }
 
 namespace bosxixi.Toolkit14
@@ -29,21 +29,6 @@ namespace bosxixi.Toolkit14
             group.Settings = group.Settings?.Where(g => g.Items?.Count > 0 || g.Settings?.Count > 0).Select(Clean).ToList();
             return group;
         }
-    }
-
-    /// <summary>Shows a settings group: its title and the keys of its items.</summary>
-    public class SettingsUINavigationController : UserControl
-    {
-        public SettingsUINavigationController(SetttingsGroup group)
-        {
-            Group = group;
-            var panel = new StackPanel { Spacing = 8 };
-            panel.Children.Add(new TextBlock { Text = (group.Title ?? group.Key ?? string.Empty).Translate() });
-            foreach (var item in group.Items ?? []) panel.Children.Add(new TextBlock { Text = (item.Key ?? string.Empty).Translate() });
-            Content = panel;
-        }
-
-        public SetttingsGroup Group { get; }
     }
 
     /// <summary>The media server's assists for its parameter fields; set by its shell.</summary>
