@@ -18,8 +18,7 @@ public partial class App : Application
     protected override void OnLaunched(LaunchActivatedEventArgs args)
     {
         AppGlobalSettings.IsUno5App = true;
-        MainWindow = new Window { Content = new Microsoft.UI.Xaml.Controls.Frame() };
-        ((Microsoft.UI.Xaml.Controls.Frame)MainWindow.Content).Navigate(typeof(HelloWorldPage));
+        MainWindow = new WhisperUI.MainWindow();
         MainWindow.Activate();
     }
 }

@@ -2,7 +2,7 @@ using System;
 using Windows.Graphics;
 using Windows.System;
 using WhisperUI.Apps.WhisperUI;
-using WhisperUI.Extensions;
+using WhisperUI.Apps.ChatGPT;
 
 using ComputeSharp;
 using ComputeSharp.WinUI;
@@ -15,7 +15,6 @@ using WinUIEx;
 
 using WinUIEx.Messaging;
 
-using SoftwareHouse_X.Views;
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -23,15 +22,8 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Animation;
 using bosxixi.Toolkit14;
 using Microsoft.UI.Xaml.Media;
-using bosxixi.Toolkit13;
 using SCORPIOXINC.Toolkit.Std;
-using AnyInput;
 using WhisperUI.HttpStartServers;
-using WhisperUI.Serivces;
-using WhisperUI.Helpers.WhisperUI;
-using WhisperUI.Helpers;
-using WhisperUI.Views.WhisperUI;
-using WhisperUI.Services.WhisperUI;
 
 #if !CROSS
 using Windows.ApplicationModel.Core;
@@ -198,9 +190,7 @@ public sealed partial class MainWindow : Window
 
     private Microsoft.UI.Windowing.AppWindow GetAppWindowForCurrentWindow()
     {
-        IntPtr hWnd = WindowNative.GetWindowHandle(this);
-        WindowId wndId = Microsoft.UI.Win32Interop.GetWindowIdFromWindow(hWnd);
-        return Microsoft.UI.Windowing.AppWindow.GetFromWindowId(wndId);
+        return AppWindow;
     }
 
     private ImmerseWindow _immerseWindow = null!;
@@ -329,47 +319,14 @@ public sealed partial class MainWindow : Window
         }
     }
     private void NavigateToRootPage()
-    { 
-        if(AppGlobalSettings.IsDownloaderApp)
-        {
-            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAudioGrabberProApp 
-            || AppGlobalSettings.IsYtDlpApp 
-            || AppGlobalSettings.IsYtDlpMusicApp 
-            || AppGlobalSettings.IsPodcastDLApp 
-            || AppGlobalSettings.IsFRPCUIApp
-            || AppGlobalSettings.IsSubtitleDownloaderApp)
-        {
-            var _wm = WindowManager.Get(this);
-            _wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            _wm.Height = 720d;
-            _wm.Width = 720d;
-            if(AppGlobalSettings.IsSubtitleDownloaderApp)
-            {
-                _wm.Height = 960d;
-            }
-            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsMediaInfoProbeApp)
+    {
+        if (AppGlobalSettings.IsMediaInfoProbeApp)
         {
             WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             MediaInfoPageViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
             MediaInfoPageViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
 
             root.Navigate(typeof(MediaInfoPagePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsYouTubeNextApp)
-        {
-            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsTranslateProApp)
-        { 
-            root.Navigate(typeof(TranslateProPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsTranslatorGPTApp)
-        {
-            root.Navigate(typeof(TranslateGPTPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsChatGPTApp)
         {
@@ -388,22 +345,9 @@ public sealed partial class MainWindow : Window
         {
             root.Navigate(typeof(GPTShellPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsLLaVAApp)
-        {
-            root.Navigate(typeof(LLaVAChatPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsJustNotepadApp)
-        {
-            WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            NPStatusBarControlViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            NPStatusBarControlViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
-            root.Navigate(typeof(NotepadPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsPasswordHello2App)
         {
             WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            NPStatusBarControlViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            NPStatusBarControlViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
 
             root.Navigate(typeof(PinPage), default, new SuppressNavigationTransitionInfo());
         }
@@ -434,111 +378,6 @@ public sealed partial class MainWindow : Window
             wm.MinWidth = 960d;
             root.Navigate(typeof(AIPhotoOpsPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsImagineItApp)
-        {
-            var _wm = WindowManager.Get(this);
-            _wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            _wm.Height = 720d;
-            _wm.MinWidth = 720d;
-            if (AppGlobalSettings.IsSubtitleDownloaderApp)
-            {
-                _wm.Height = 960d;
-            }
-            NPStatusBarControlViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            NPStatusBarControlViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
-            root.Navigate(typeof(ImagineItPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsStableDiffusionApp)
-        {
-            root.Navigate(typeof(StableDiffusionPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsSoftDeckApp)
-        {
-            root.Navigate(typeof(SoftDeckPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsConvertCaseApp)
-        {
-            WindowManager.Get(this).IsAlwaysOnTop = true;
-            SubtitleGeneratorViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            SubtitleGeneratorViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
-            root.Navigate(typeof(ConvertCasePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsBase64DecodeEncodeApp)
-        {
-            WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(Base64DecodeEncodePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsDownloadStationForSynologyApp)
-        {
-            WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(DownloadStationForSynologyPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsMagnetIOApp)
-        {
-            WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(MagnetIOPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsPhotoMakerAIApp)
-        {
-            root.Navigate(typeof(PhotoMakerPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsMegaZoomApp)
-        {
-            root.Navigate(typeof(MegaZoomPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsPixelPioneerApp)
-        {
-            root.Navigate(typeof(ImageUpscalerPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIVideoUpscalerApp)
-        {
-            if (AppGlobalSettings.IsAIPhotoVideoUpscalerApp)
-            {
-                NavigateRootCallback = t =>
-                {
-                    root.BackStack.Clear();
-                    root.Navigate(t, default, new SuppressNavigationTransitionInfo());
-                    NavigateRootChanged?.Invoke(t, EventArgs.Empty);
-                };
-                root.Navigate(typeof(AppSelectionPage), default, new SuppressNavigationTransitionInfo());
-            }
-            else
-            {
-                root.Navigate(typeof(VideoUpscalerPage), default, new SuppressNavigationTransitionInfo());
-            }
-        }
-        else if (AppGlobalSettings.IsAIFaceCloneApp)
-        {
-            root.Navigate(typeof(FaceClonePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsBatchPhotoColorizerApp)
-        {
-            root.Navigate(typeof(BatchPhotoPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsBatchPhotoFaceChangerApp)
-        {
-            root.Navigate(typeof(BatchPhotoFacePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIFaceStudioApp)
-        {
-            root.Navigate(typeof(FaceSwapPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsFaceSwapStudioApp)
-        {
-            root.Navigate(typeof(FaceSwapPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsFaceFusionApp)
-        {
-            root.Navigate(typeof(FaceFusionPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsVideoMakerApp)
-        {
-            root.Navigate(typeof(VideoMakerPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsSubtitleTranslatorApp)
-        {
-            root.Navigate(typeof(TranslatePage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsCodeLlamaApp)
         {
             root.Navigate(typeof(Llama2ChatPage), default, new SuppressNavigationTransitionInfo());
@@ -547,16 +386,11 @@ public sealed partial class MainWindow : Window
         {
             root.Navigate(typeof(ShellMainPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if(AppGlobalSettings.IsMistral7BApp || AppGlobalSettings.IsGemma7BChatApp)
+        else if (AppGlobalSettings.IsMistral7BApp || AppGlobalSettings.IsGemma7BChatApp)
         {
             root.Navigate(typeof(Llama2ChatPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsTTSApp
-            || AppGlobalSettings.IsFasterSpeechStudioApp)
-        {
-            root.Navigate(typeof(TTSShellPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if(AppGlobalSettings.IsHeicStudioApp)
+        else if (AppGlobalSettings.IsHeicStudioApp)
         {
             var wm = WindowManager.Get(this);
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
@@ -607,111 +441,17 @@ public sealed partial class MainWindow : Window
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(AIPowerShellPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsAISSHApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AISSHPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsAIAskTubeApp)
         {
             var wm = WindowManager.Get(this);
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(AIAskTubePage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsAIPDFQnAApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIPDFQnAPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAITextTranslatorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AITextTranslatorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIPDFGeneratorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIPDFGeneratorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIDOCXGeneratorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIDOCXGeneratorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIXLSXGeneratorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIXLSXGeneratorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIPPTXGeneratorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIPPTXGeneratorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIDOCXQnAApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIDOCXQnAPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIXLSXQnAApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIXLSXQnAPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIPPTXQnAApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIPPTXQnAPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAICurrencyApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AICurrencyPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAICocktailsEssentialsApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            wm.Height = 720d;
-            wm.Width = 1280d;
-            wm.MinHeight = 600d;
-            wm.MinWidth = 960d;
-            root.Navigate(typeof(AICocktailsEssentialsPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsUTCNowApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(UTCNowPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsTSQLFormatterApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(Views.TSQLFormatterPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsAssistantMaxApp)
         {
             var wm = WindowManager.Get(this);
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(AssistantMaxChatPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsSQLDatabaseExporterApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(SQLDatabaseExporterPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsBatchPhotoEXIFRemoverApp)
         {
@@ -795,16 +535,6 @@ public sealed partial class MainWindow : Window
             wm.MinWidth = 560d;
             root.Navigate(typeof(SwapShotPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsSpeedDownloadManagerApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            wm.Height = 720d;
-            wm.Width = 1280d;
-            wm.MinHeight = 600d;
-            wm.MinWidth = 960d;
-            root.Navigate(typeof(SpeedDownloadManagerPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsAIAudioCleanerApp)
         {
             var wm = WindowManager.Get(this);
@@ -877,18 +607,6 @@ public sealed partial class MainWindow : Window
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(VoiceClonePage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsFasterTTSApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(FasterTTSPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsVoiceMakerApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(VoiceMakerPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsAIFastTranscriberApp)
         {
             var wm = WindowManager.Get(this);
@@ -901,52 +619,6 @@ public sealed partial class MainWindow : Window
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(FasterWhisperPage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsSRTGenApp)
-        {
-            var twm = WindowManager.Get(this);
-            twm.IsAlwaysOnTop = true;
-            twm.IsResizable = false;
-            twm.MaxHeight = 360d;
-            twm.MaxWidth = 720d;
-            SubtitleGeneratorViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            SubtitleGeneratorViewModel.AlwaysOnTopSetCallback = value =>
-            {
-                WindowManager.Get(this).IsAlwaysOnTop = value;
-                WindowManager.Get(this).IsResizable = !value;
-                if (WindowManager.Get(this).IsResizable)
-                {
-                    twm.MaxHeight = 540d;
-                    twm.MaxWidth = 1080d;
-                }
-            };
-            root.Navigate(typeof(SubtitleGeneratorPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsInstantMicToTextApp)
-        {
-            var twm = WindowManager.Get(this);
-            twm.IsAlwaysOnTop = true;
-            twm.IsResizable = false;
-            twm.MaxHeight = 360d;
-            twm.MaxWidth = 960d;
-            LiveHomePageViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            LiveHomePageViewModel.AlwaysOnTopSetCallback = value =>
-            {
-                WindowManager.Get(this).IsAlwaysOnTop = value;
-                WindowManager.Get(this).IsResizable = !value;
-                if (WindowManager.Get(this).IsResizable)
-                {
-                    twm.MaxHeight = 540d;
-                    twm.MaxWidth = 1440d;
-                }
-            };
-            root.Navigate(typeof(LiveHomePage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIVideoCreatorApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIVideoCreatorPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsAIVideoFrameRateEnhancherApp)
         {
             var wm = WindowManager.Get(this);
@@ -956,12 +628,6 @@ public sealed partial class MainWindow : Window
             wm.MinHeight = 600d;
             wm.MinWidth = 960d;
             root.Navigate(typeof(AIVideoFrameRateEnhancherPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIVoiceTypingApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIVoiceTypingPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsAIDesktopOrganizerApp)
         {
@@ -978,12 +644,6 @@ public sealed partial class MainWindow : Window
             var wm = WindowManager.Get(this);
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(GemmaAIChatPage), default, new SuppressNavigationTransitionInfo());
-        }
-        else if (AppGlobalSettings.IsAIMeetingNotesApp)
-        {
-            var wm = WindowManager.Get(this);
-            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
-            root.Navigate(typeof(AIMeetingNotesPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsAIQuickTranslatorApp)
         {
@@ -1003,7 +663,7 @@ public sealed partial class MainWindow : Window
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             root.Navigate(typeof(ScorpioxCodePage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsScorpioxCodeApp)
+        else if (AppGlobalSettings.IsIxrevikCodeApp)
         {
             var wm = WindowManager.Get(this);
             wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
@@ -1013,10 +673,6 @@ public sealed partial class MainWindow : Window
             wm.MinWidth = 960d;
             root.Navigate(typeof(ScorpioxCodePage), default, new SuppressNavigationTransitionInfo());
         }
-        else if (AppGlobalSettings.IsAIDictationProApp)
-        {
-            root.Navigate(typeof(ShellPage), default, new SuppressNavigationTransitionInfo());
-        }
         else if (AppGlobalSettings.IsDesktopOTPAuthenticatorApp)
         {
             var wm = WindowManager.Get(this);
@@ -1025,21 +681,7 @@ public sealed partial class MainWindow : Window
         }
         else
         {
-            #region "WhisperUIAI"
-            LiveHomePageViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
-            LiveHomePageViewModel.AlwaysOnTopSetCallback = value =>
-            {
-                WindowManager.Get(this).IsAlwaysOnTop = value;
-                WindowManager.Get(this).IsResizable = !value;
-                if (WindowManager.Get(this).IsResizable)
-                {
-                    var wm = WindowManager.Get(this);
-                    wm.MaxHeight = 540d;
-                    wm.MaxWidth = 1440d;
-                }
-            };
-            #endregion
-            root.Navigate(AppGlobalSettings.IsTranscribeProApp ? typeof(ShellPSPage) : typeof(ShellPage), default, new SuppressNavigationTransitionInfo());
+            root.Navigate(typeof(HelloWorldPage), default, new SuppressNavigationTransitionInfo());
         }
     }
     public static Action<Type> NavigateRootCallback;

@@ -81,10 +81,15 @@ public class ShellIWPageViewModel : ShellPageViewModelBase
     ];
 }
 
-/// <summary>The chat apps' shell (ChatGPT, ChatPDF).</summary>
+/// <summary>The chat apps' shell (ChatGPT, ChatPDF); its page doesn't load it, so it loads itself.</summary>
 [Singleton]
 public class GPTShellPageViewModel : ShellPageViewModelBase
 {
+    public GPTShellPageViewModel()
+    {
+        _ = LoadAsync();
+    }
+
     protected override IEnumerable<MenuItem> CreateMenuItems() =>
     [
         new MenuItem { Title = AppGlobalSettings.IsChatPDFApp ? "ChatPDF" : "Chat" },

@@ -48,4 +48,17 @@ public class StartAndShellsTests
     {
         Assert.Null(IOC.Container.GetInstance<IUnkownFunctions>().GetAudioCaptureDevices());
     }
+
+    [Theory]
+    [InlineData("DesktopOTPAuthenticator", typeof(DesktopOTPAuthenticatorPage))]
+    [InlineData("PersonalDNSServer", typeof(PersonalDNSServerPage))]
+    [InlineData("AISQLQueryBuilder", typeof(AISQLQueryBuilderPage))]
+    [InlineData("HeicStudio", typeof(HeicShellPage))]
+    [InlineData("", typeof(HelloWorldPage))]
+    public void IdentityPicksItsRootPage(string identity, Type page)
+    {
+        AppInfo.PackageFamilyName = identity;
+
+        Assert.Equal(page, AppGlobalSettings.GetRootPage);
+    }
 }
