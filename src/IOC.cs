@@ -37,8 +37,10 @@ public static class IOC
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
+        container.RegisterSingleton<IUnkownFunctions, UnkownFunctions>();
+        container.RegisterSingleton<IAppSettings, AppSettings>();
+        container.RegisterSingleton<IWebView2Hub, WebView2Hub>();
         container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
-        container.RegisterSingleton<IUnkownFunctions, NoAudioCaptureFunctions>();
         container.RegisterSingleton<IDownloadManager, Aria2DownloadManager>();
         container.RegisterSingleton<HttpStartServers.DownloaderHttpStartServer>();
         // The app's own server: aria2 for the downloader, llama.cpp's server for the coding agent and

@@ -19,7 +19,6 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using Microsoft.UI.Xaml.Shapes;
-using Microsoft.UI.Xaml.Media.Playback;
 using Microsoft.Win32;
 using Orientation = Microsoft.UI.Xaml.Controls.Orientation;
 using ParallaxGalleryControl;
@@ -35,7 +34,6 @@ using bosxixi.Toolkit14;
 using WinRT;
 using WhisperUI.Utilities;
 
-using TextStyle = Microsoft.UI.Xaml.Documents.TextStyle;
 
 namespace WhisperUI;
 

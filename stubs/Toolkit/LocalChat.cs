@@ -166,10 +166,18 @@ namespace ParallaxGalleryControl
     /// <summary>The gallery's media size names (imported statically by the chat page, nothing used).</summary>
     public static class MediaSize { }
 
-    /// <summary>Drives the settings dialog of the maker's settings UI.</summary>
-    public class SettingsUINavigationController
+    /// <summary>Drives the settings dialog of the maker's settings UI; shown, it lists the group's title and item keys.</summary>
+    public class SettingsUINavigationController : Microsoft.UI.Xaml.Controls.UserControl
     {
-        public SettingsUINavigationController(bosxixi.Toolkit14.SetttingsGroup settings) => Settings = settings;
+        public SettingsUINavigationController(bosxixi.Toolkit14.SetttingsGroup settings)
+        {
+            Settings = settings;
+            var panel = new Microsoft.UI.Xaml.Controls.StackPanel { Spacing = 8 };
+            panel.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = bosxixi.Toolkit14.Extension.Translate(settings.Title ?? settings.Key ?? string.Empty) });
+            foreach (var item in settings.Items ?? []) panel.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = bosxixi.Toolkit14.Extension.Translate(item.Key ?? string.Empty) });
+            Content = panel;
+        }
+
         public bosxixi.Toolkit14.SetttingsGroup Settings { get; }
         public int Version { get; set; }
         public event EventHandler<object>? GotFocusableControl;
