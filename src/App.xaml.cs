@@ -18,6 +18,7 @@ public partial class App : Application
     protected override void OnLaunched(LaunchActivatedEventArgs args)
     {
         AppGlobalSettings.IsUno5App = true;
+        FuncConverterX.InitConverter(() => Visibility.Collapsed, () => Visibility.Visible);
         MainWindow = new Window { Content = new Microsoft.UI.Xaml.Controls.Frame() };
         ((Microsoft.UI.Xaml.Controls.Frame)MainWindow.Content).Navigate(typeof(HelloWorldPage));
         MainWindow.Activate();

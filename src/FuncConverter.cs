@@ -28,4 +28,6 @@ public class FuncConverter : IValueConverter
 public class SimpleConverter(Func<object?, object?, object?> convert)
 {
     public object? Convert(object? value, object? parameter) => convert(value, parameter);
+
+    public object? Convert(object? value, Type? targetType, object? parameter, string? language) => convert(value, parameter);
 }

@@ -1362,7 +1362,7 @@ public static class FuncConverterX
                         return new IconCellControl(item);;
                     }
 
-                    return new DefaultCellControl(item);
+                    return new DefaultCellControl(item, true);
                 }
                 
                 return null;

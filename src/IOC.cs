@@ -36,6 +36,7 @@ public static class IOC
         container.Register<Services.IOCRService, Services.AIOCRService>();
         container.Register<Services.IAISQLQueryBuilderService, Services.AISQLQueryBuilderService>();
         container.Register<Services.IAIAskTubeService, Services.AIAskTubeService>();
+        container.RegisterSingleton<IDeviceInfoProvider, DeviceInfoProvider>();
         return container;
     }
 

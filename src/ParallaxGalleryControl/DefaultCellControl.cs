@@ -1,5 +1,4 @@
 using bosxixi.Toolkit14;
-using Plugin.InAppBilling;
 using System;
 using System.ComponentModel;
 using Microsoft.UI.Xaml;

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Media;
 
 namespace ParallaxGalleryControl
 {
-    public class InitializerOption
+    public partial class InitializerOption
     {
         public Func<string, Brush?>? BrushRequester { get; set; }
         public event Action<string, Brush?>? BrushChanged;

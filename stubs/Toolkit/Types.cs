@@ -73,7 +73,7 @@ namespace bosxixi.Toolkit14
         public List<Item>? Items { get; set; }
 
         /// <summary>One entry of a settings group.</summary>
-        public class Item
+        public partial class Item
         {
             public string? Key { get; set; }
             public string? DefaultValue { get; set; }
@@ -81,9 +81,9 @@ namespace bosxixi.Toolkit14
         }
 
         /// <summary>Per-platform values of an item.</summary>
-        public class PlatformExtension
+        public partial class PlatformExtension
         {
-            public string? iOS { get; set; }
+            public iOSExtension? iOS { get; set; }
         }
     }
 }

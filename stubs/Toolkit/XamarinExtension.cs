@@ -1,7 +1,7 @@
 // Stand-in for the maker's toolkit: its cross-platform UI helpers.
 namespace bosxixi.Toolkit14
 {
-    public static class XamarinExtension
+    public static partial class XamarinExtension
     {
         public static string Translate(ITranslatable? translatable) => translatable.Translate();
     }
