@@ -35,6 +35,21 @@ namespace bosxixi.Toolkit14
         }
     }
 
+    /// <summary>The settings pages the maker ships as JSON files beside the program.</summary>
+    public static class SettingsUIHelper
+    {
+        /// <summary>The page of that file name, or null when the file isn't there.</summary>
+        public static async Task<SetttingsGroup?> GetByNameAsync(string name)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, name);
+            if (!File.Exists(path)) return null;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<SetttingsGroup>(await File.ReadAllTextAsync(path));
+        }
+
+        /// <summary>Drops the items the installed app doesn't offer: none are marked here.</summary>
+        public static void CleanGroupInApp(SetttingsGroup? group, Func<SetttingsGroup.Item, bool>? caseLogic) { }
+    }
+
     /// <summary>An item's settings for the iOS-style cells.</summary>
     public class iOSExtension
     {
