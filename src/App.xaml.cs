@@ -18,6 +18,7 @@ public partial class App : Application
     protected override void OnLaunched(LaunchActivatedEventArgs args)
     {
         AppGlobalSettings.IsUno5App = true;
+        FuncConverterX.InitConverter(() => Visibility.Collapsed, () => Visibility.Visible);
         MainWindow = new WhisperUI.MainWindow();
         MainWindow.Activate();
     }

@@ -51,6 +51,7 @@ public static class IOC
                 ? container.GetInstance<HttpStartServers.LlamaCppHttpStartServer>()
                 : container.GetInstance<HttpStartServers.LlamaChatHttpStartServer>());
         container.Register<global::Apps.ChatGPT.Services.IListenClient, global::Apps.ChatGPT.Services.LocalWhisperListenClient>();
+        container.RegisterSingleton<IDeviceInfoProvider, DeviceInfoProvider>();
         return container;
     }
 

@@ -9,6 +9,8 @@ public class TTSVoiceCloneViewModel : ViewModelBase
 
     public string Path { get; set; }
 
+    public SpeakerWAV SpeakerWAV { get; set; }
+
     public event EventHandler DeleteClicked;
 
     /// <summary>The voice was clicked (plays its sample).</summary>
@@ -17,4 +19,12 @@ public class TTSVoiceCloneViewModel : ViewModelBase
     public void Delete() => DeleteClicked?.Invoke(this, EventArgs.Empty);
 
     public void Click() => Clicked?.Invoke(this, EventArgs.Empty);
+}
+
+/// <summary>A speaker's voice sample: its short name and language.</summary>
+public class SpeakerWAV
+{
+    public string ShortName { get; set; }
+    public string Locale { get; set; }
+    public string LocaleName { get; set; }
 }

@@ -66,8 +66,12 @@ namespace bosxixi.Toolkit14
             catch (Exception) { return null; }
         }
 
-        /// <summary>Reads the JSON into an object shaped like the template (an anonymous type).</summary>
-        public static T FromJSONObject<T>(this string json, T template) => JsonConvert.DeserializeAnonymousType(json, template)!;
+        /// <summary>Reads the JSON into an object shaped like the template (an anonymous type); the template itself when the text isn't that JSON.</summary>
+        public static T FromJSONObject<T>(this string? json, T template)
+        {
+            try { return (json == null ? default : JsonConvert.DeserializeAnonymousType(json, template)) ?? template; }
+            catch (JsonException) { return template; }
+        }
 
         public static string ToJSONString(this object? value, bool indented, bool ignoreNulls = false)
             => JsonConvert.SerializeObject(value, indented ? Formatting.Indented : Formatting.None,
@@ -141,21 +145,18 @@ namespace bosxixi.Toolkit14
 
     public static class SettingsUIHelper
     {
-        /// <summary>The settings group of the named settings file; the maker's files can't be had, so the group is empty.</summary>
-        public static Task<SetttingsGroup> GetByNameAsync(string name) => Task.FromResult(new SetttingsGroup());
-
-        /// <summary>Drops the entries that don't apply inside the app; the stand-in groups have none.</summary>
-        public static void CleanGroupInApp(SetttingsGroup group, Func<SetttingsGroup.Item, bool>? caseLogic) { }
-    }
-
-    public partial class SetttingsGroup
-    {
-        /// <summary>The values an item has on one platform.</summary>
-        public class PlatformValues
+        /// <summary>The page of that file name, or null when the file isn't there.</summary>
+        public static async Task<SetttingsGroup?> GetByNameAsync(string name)
         {
-            public string? Enabled { get; set; }
+            var path = Path.Combine(AppContext.BaseDirectory, name);
+            if (!File.Exists(path)) return null;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<SetttingsGroup>(await File.ReadAllTextAsync(path));
         }
+
+        /// <summary>Drops the items the installed app doesn't offer: none are marked here.</summary>
+        public static void CleanGroupInApp(SetttingsGroup? group, Func<SetttingsGroup.Item, bool>? caseLogic) { }
     }
+
 }
 
 namespace ParallaxGalleryControl
@@ -167,7 +168,7 @@ namespace ParallaxGalleryControl
     public static class MediaSize { }
 
     /// <summary>Drives the settings dialog of the maker's settings UI; shown, it lists the group's title and item keys.</summary>
-    public class SettingsUINavigationController : Microsoft.UI.Xaml.Controls.UserControl
+    public class SettingsUINavigationController : Microsoft.UI.Xaml.Controls.UserControl, IHasLoading
     {
         public SettingsUINavigationController(bosxixi.Toolkit14.SetttingsGroup settings)
         {
@@ -181,6 +182,18 @@ namespace ParallaxGalleryControl
         public bosxixi.Toolkit14.SetttingsGroup Settings { get; }
         public int Version { get; set; }
         public event EventHandler<object>? GotFocusableControl;
+
+        readonly Stack<bosxixi.Toolkit14.SetttingsGroup> pages = new();
+
+        public bosxixi.Toolkit14.SetttingsGroup? CurrentGroup => pages.Count > 0 ? pages.Peek() : Settings;
+
+        public object? GetIndicator => null;
+
+        public void NavToGroup(bosxixi.Toolkit14.SetttingsGroup group)
+        {
+            pages.Push(group);
+            SettingsViewController.EditGroup = group;
+        }
     }
 }
 
