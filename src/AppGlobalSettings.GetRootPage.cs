@@ -15,6 +15,7 @@ public static partial class AppGlobalSettings
 
             
             if (IsChatVideoApp) return typeof(Llama2ChatPage);
+            if (IsFasterSpeechStudioApp) return typeof(TTSShellPage);
             if (IsAIVideoFrameRateEnhancherApp) return typeof(AIVideoFrameRateEnhancherPage);
             if (IsHevcStudioApp || IsAacStudioApp || IsHeicStudioApp || IsImageConversionStudioApp) return typeof(HeicShellPage);
             if (IsAIFormatConverterApp) return typeof(HeicShellPage);
@@ -35,7 +36,10 @@ public static partial class AppGlobalSettings
             if (IsPersonalTunnelApp) return typeof(PersonalTunnelPage);
             if (IsPersonalVpnServerApp) return typeof(PersonalVpnServerPage);
             if (IsAssistantMaxApp) return typeof(AssistantMaxChatPage);
+            if (IsAudioGrabberProApp) return typeof(TPlayer.Views.YtDlpPage);
+            if (IsYtDlpApp) return typeof(TPlayer.Views.YtDlpPage);
             if (IsScorpioMediaServerApp) return typeof(ShellMainPage);
+            if (IsSubtitleDownloaderApp) return typeof(TPlayer.Views.SubhubPage);
             if (IsAIQuickTranslatorApp) return typeof(AIQuickTranslatorPage);
             if (IsAITinyBananaApp) return typeof(AITinyBananaPage);
             if (IsAIPhotoGeneratorApp) return typeof(AIPhotoGeneratorPage);
@@ -49,6 +53,7 @@ public static partial class AppGlobalSettings
             if (IsAISmartBackgroundRemoveApp) return typeof(AISmartBackgroundRemovePage);
             if (IsAIFaceBlendApp) return typeof(AIFaceBlendPage);
             if (IsSwapShotApp) return typeof(SwapShotPage);
+            if (IsSpeedDownloadManagerApp) return typeof(SpeedDownloadManagerPage);
             if (IsAIAudioCleanerApp) return typeof(AIAudioCleanerPage);
             if (IsAISQLQueryBuilderApp) return typeof(AISQLQueryBuilderPage);
             if (IsAIVoiceCloneApp) return typeof(VoiceClonePage);
@@ -59,6 +64,7 @@ public static partial class AppGlobalSettings
                 return typeof(Llama2ChatPage);
             }
             if (IsAIBatchImageResizerApp) return typeof(AIBatchImageResizerPage);
+            if (IsAIVoiceTypingApp) return typeof(AIVoiceTypingPage);
             if (IsDesktopOTPAuthenticatorApp) return typeof(DesktopOTPAuthenticatorPage);
             return typeof(HelloWorldPage);
         }

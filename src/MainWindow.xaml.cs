@@ -319,14 +319,39 @@ public sealed partial class MainWindow : Window
         }
     }
     private void NavigateToRootPage()
-    {
-        if (AppGlobalSettings.IsMediaInfoProbeApp)
+    { 
+        if(AppGlobalSettings.IsDownloaderApp)
+        {
+            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
+        }
+        else if (AppGlobalSettings.IsAudioGrabberProApp 
+            || AppGlobalSettings.IsYtDlpApp 
+            || AppGlobalSettings.IsYtDlpMusicApp 
+            || AppGlobalSettings.IsPodcastDLApp 
+            || AppGlobalSettings.IsFRPCUIApp
+            || AppGlobalSettings.IsSubtitleDownloaderApp)
+        {
+            var _wm = WindowManager.Get(this);
+            _wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
+            _wm.Height = 720d;
+            _wm.Width = 720d;
+            if(AppGlobalSettings.IsSubtitleDownloaderApp)
+            {
+                _wm.Height = 960d;
+            }
+            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
+        }
+        else if (AppGlobalSettings.IsMediaInfoProbeApp)
         {
             WindowManager.Get(this).IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
             MediaInfoPageViewModel.AlwaysOnTopGetCallback = () => WindowManager.Get(this).IsAlwaysOnTop;
             MediaInfoPageViewModel.AlwaysOnTopSetCallback = value => WindowManager.Get(this).IsAlwaysOnTop = value;
 
             root.Navigate(typeof(MediaInfoPagePage), default, new SuppressNavigationTransitionInfo());
+        }
+        else if (AppGlobalSettings.IsYouTubeNextApp)
+        {
+            root.Navigate(typeof(DLShellPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsChatGPTApp)
         {
@@ -389,6 +414,11 @@ public sealed partial class MainWindow : Window
         else if (AppGlobalSettings.IsMistral7BApp || AppGlobalSettings.IsGemma7BChatApp)
         {
             root.Navigate(typeof(Llama2ChatPage), default, new SuppressNavigationTransitionInfo());
+        }
+        else if (AppGlobalSettings.IsTTSApp
+            || AppGlobalSettings.IsFasterSpeechStudioApp)
+        {
+            root.Navigate(typeof(TTSShellPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsHeicStudioApp)
         {
@@ -535,6 +565,16 @@ public sealed partial class MainWindow : Window
             wm.MinWidth = 560d;
             root.Navigate(typeof(SwapShotPage), default, new SuppressNavigationTransitionInfo());
         }
+        else if (AppGlobalSettings.IsSpeedDownloadManagerApp)
+        {
+            var wm = WindowManager.Get(this);
+            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
+            wm.Height = 720d;
+            wm.Width = 1280d;
+            wm.MinHeight = 600d;
+            wm.MinWidth = 960d;
+            root.Navigate(typeof(SpeedDownloadManagerPage), default, new SuppressNavigationTransitionInfo());
+        }
         else if (AppGlobalSettings.IsAIAudioCleanerApp)
         {
             var wm = WindowManager.Get(this);
@@ -628,6 +668,12 @@ public sealed partial class MainWindow : Window
             wm.MinHeight = 600d;
             wm.MinWidth = 960d;
             root.Navigate(typeof(AIVideoFrameRateEnhancherPage), default, new SuppressNavigationTransitionInfo());
+        }
+        else if (AppGlobalSettings.IsAIVoiceTypingApp)
+        {
+            var wm = WindowManager.Get(this);
+            wm.IsAlwaysOnTop = AppGlobalSettings.WindowAlwaysOnTop;
+            root.Navigate(typeof(AIVoiceTypingPage), default, new SuppressNavigationTransitionInfo());
         }
         else if (AppGlobalSettings.IsAIDesktopOrganizerApp)
         {

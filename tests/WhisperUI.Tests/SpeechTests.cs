@@ -455,7 +455,7 @@ public class AIVoiceTypingTests
         File.WriteAllText(NativeResource.whispercppmodel, string.Empty);
         AppGlobalSettings.TextCorrectionServiceUrl = AppGlobalSettings.ChatbotServiceUrl + "/api/SystemPrompt/Chat";
         var vm = new AIVoiceTypingPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.INavigation>(), IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>(),
-            IOC.Container.GetInstance<bosxixi.Toolkit14.IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
+            IOC.Container.GetInstance<IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
             listener ?? IOC.Container.GetInstance<global::Apps.ChatGPT.Services.LocalWhisperListenClient>());
         vm.LoadAsync().Wait();
         vm.AutoCorrect = false;
