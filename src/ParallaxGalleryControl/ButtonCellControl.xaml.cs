@@ -16,7 +16,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using System;
 using System.Runtime.InteropServices.WindowsRuntime;
-using System.SystemExtension;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Foundation.Collections;

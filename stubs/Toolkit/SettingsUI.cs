@@ -29,6 +29,16 @@ namespace bosxixi.Toolkit14
         }
     }
 
+    public static class UIHelper
+    {
+        public static T? FindParent<T>(this DependencyObject child) where T : class
+        {
+            var parent = VisualTreeHelper.GetParent(child);
+            while (parent != null && parent is not T) parent = VisualTreeHelper.GetParent(parent);
+            return parent as T;
+        }
+    }
+
     /// <summary>An item's settings for the iOS-style cells.</summary>
     public class iOSExtension
     {
@@ -63,10 +73,12 @@ namespace ParallaxGalleryControl
     }
 
     /// <summary>What a native handler asks of the page when it is done.</summary>
-    public class NativeHandlerResult
+    public class NativeHandlerInvokeResult
     {
         public bool DismissViewController { get; set; }
         public SetttingsGroup? NewPage { get; set; }
+        /// <summary>A follow-up item; a "NativeHandler" one is run next.</summary>
+        public SetttingsGroup.Item? Item { get; set; }
     }
 
     public partial class InitializerOption
@@ -74,23 +86,13 @@ namespace ParallaxGalleryControl
         /// <summary>Lets the program see each cell control as it is made.</summary>
         public Action<string, object, SetttingsGroupEventArgs>? UIElementPassthrough { get; set; }
         /// <summary>Runs a "NativeHandler" item's command.</summary>
-        public Func<string?, SetttingsGroupEventArgs, Task<NativeHandlerResult?>?>? NativeHandlerExecutor { get; set; }
+        public Func<string?, SetttingsGroupEventArgs, Task<NativeHandlerInvokeResult?>?>? NativeHandlerExecutor { get; set; }
     }
 
     public static class SettingsViewController
     {
         /// <summary>The settings page being shown.</summary>
         public static SetttingsGroup? EditGroup { get; set; }
-    }
-
-    public static class UIHelper
-    {
-        public static T? FindParent<T>(this DependencyObject child) where T : class
-        {
-            var parent = VisualTreeHelper.GetParent(child);
-            while (parent != null && parent is not T) parent = VisualTreeHelper.GetParent(parent);
-            return parent as T;
-        }
     }
 
     /// <summary>A cell's state: its item and the values of its switch or slider.</summary>
