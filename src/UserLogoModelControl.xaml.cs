@@ -6,7 +6,6 @@ using bosxixi.Toolkit14;
 using ComputeSharp;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using WhisperUI.LLaMA.Client;
 
 namespace WhisperUI
 {
