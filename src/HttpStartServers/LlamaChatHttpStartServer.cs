@@ -50,7 +50,11 @@ public class LlamaChatHttpStartServer : IHttpStartServer, ICanUseGPU
     public async Task StartServerAsync()
     {
         if (_app != null)
+        {
+            // Already running: the chat pages talk to it, whatever server set the host since.
+            GlobalApp.Host = _app.Urls.First();
             return;
+        }
 
         var builder = WebApplication.CreateSlimBuilder();
         builder.WebHost.UseUrls("http://127.0.0.1:0");
