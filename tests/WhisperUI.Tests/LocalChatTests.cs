@@ -18,6 +18,8 @@ public class LocalChatTests
 
     static Llama2ChatPageViewModel NewViewModel()
     {
+        // Other tests start the program as other apps: the chat page is tested as the program started without one.
+        AppInfo.PackageFamilyName = string.Empty;
         var vm = IOC.Container.GetInstance<Llama2ChatPageViewModel>();
         vm.GetXamlRootCallback = () => null;
         return vm;
