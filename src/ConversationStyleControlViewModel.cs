@@ -9,6 +9,7 @@ public class ConversationStyleMenuItem : ViewModelBase, ITranslatable
     public string DisplayName { get; set; }
     public object Params { get; set; }
     public string Subtitle { get; set; }
+    public int ColorProfile { get; set; }
     public bool HasSubtitle => Subtitle.IsNotEmptyItems();
 
     private bool _selected;
@@ -42,4 +43,12 @@ public class ConversationStyleControlViewModel : ViewModelBase
             }
         });
     }
+}
+
+/// <summary>The model styles (colour profiles) ModelStyleControl offers; it sets the window's accent.</summary>
+public class ModelStyleControlViewModel : ViewModelBase
+{
+    public ObservableCollection<ConversationStyleMenuItem> MenuItems { get; } = new ObservableCollection<ConversationStyleMenuItem>();
+
+    public IWindowAccessor WindowAccessor { get; } = IOC.Container.GetInstance<IWindowAccessor>();
 }

@@ -22,7 +22,7 @@ namespace WhisperUI
         {
             var uiSettings = new Windows.UI.ViewManagement.UISettings();
             uiSettings.GetColorValue(Windows.UI.ViewManagement.UIColorType.AccentDark1);
-            var mycolor = e.ColorProfile switch
+            Action mycolor = e.ColorProfile switch
             {
                 0 => () =>
                 {

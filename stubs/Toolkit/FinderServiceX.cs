@@ -11,10 +11,27 @@ namespace MoviesFinder
 
         public static FinderServiceX Create(string? userId = null, int profileId = 0) => new($"{userId}_{profileId}");
 
-        public Task SetValueAsync(string key, string value)
+        public Task<bool> SetValueAsync(string key, string value)
         {
             _store.SetValue(key, value);
-            return Task.CompletedTask;
+            return Task.FromResult(true);
         }
+
+        /// <summary>The value under the key and those under keys that extend it with "_".</summary>
+        public Task<List<string>> GetValuesAsync(string key, bool useCache)
+            => Task.FromResult(_store.GetValues(key));
+
+        /// <summary>The key of the devices linked to this user; each device's name lies under DevicesKeyFull.</summary>
+        public string DevicesKey => "SMF_LinkedDevices";
+
+        public string DevicesKeyFull(string deviceCode) => $"{DevicesKey}_{deviceCode}";
+    }
+
+    /// <summary>One choice of a selection list: its label, the item it stands for, and what picking it does.</summary>
+    public class SelectionItem
+    {
+        public string? DisplayName { get; set; }
+        public object? Payload { get; set; }
+        public Action<object>? Action { get; set; }
     }
 }

@@ -37,6 +37,13 @@ namespace bosxixi.Toolkit14
             lock (_lock) return _values.TryGetValue(key, out var v) && v != null ? v : defaultValue;
         }
 
+        public List<string> GetValues(string key)
+        {
+            lock (_lock)
+                return _values.Where(p => p.Value != null && (p.Key == key || p.Key.StartsWith(key + "_")))
+                    .Select(p => p.Value!).ToList();
+        }
+
         public bool GetBool(string key, bool defaultValue)
             => bool.TryParse(GetValue(key), out var b) ? b : defaultValue;
 
