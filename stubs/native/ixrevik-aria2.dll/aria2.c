@@ -21,7 +21,7 @@
 #include <sys/wait.h>
 #include <time.h>
 #include <unistd.h>
-#include "proc.h"
+#include "../common/proc.h"
 
 enum { S_QUEUED = 0, S_ACTIVE = 1, S_PAUSED = 2, S_COMPLETE = 3, S_ERROR = 4, S_SEEDING = 5, S_NOTFOUND = -1 };
 

@@ -14,7 +14,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
-#include "proc.h"
+#include "../common/proc.h"
 
 #define AN_RATE 16000
 #define FRAME 400   /* 25 ms at 16 kHz */

@@ -16,7 +16,7 @@
 #include <sys/stat.h>
 #include <time.h>
 #include <unistd.h>
-#include "proc.h"
+#include "../common/proc.h"
 
 enum { ST_IDLE = 0, ST_RUNNING = 2, ST_DONE = 3, ST_CANCELLED = 4, ST_ERROR = 5 };
 #define MAX_SESS 64

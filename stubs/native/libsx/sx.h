@@ -1,6 +1,6 @@
 #ifndef SX_H
 #define SX_H
-#include "proc.h"
+#include "../common/proc.h"
 
 HIDDEN void cfg_set_exe_dir(const char *dir);
 HIDDEN const char *home_dir(void);

@@ -11,8 +11,8 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
-#include "pitch.h"
-#include "proc.h"
+#include "../common/pitch.h"
+#include "../common/proc.h"
 
 typedef struct {
     char archive[1024];

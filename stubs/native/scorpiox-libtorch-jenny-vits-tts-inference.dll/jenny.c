@@ -9,7 +9,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
-#include "proc.h"
+#include "../common/proc.h"
 
 static int g_loaded;
 

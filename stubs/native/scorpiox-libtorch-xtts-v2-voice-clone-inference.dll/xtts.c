@@ -14,8 +14,8 @@
 #include <strings.h>
 #include <sys/stat.h>
 #include <unistd.h>
-#include "pitch.h"
-#include "proc.h"
+#include "../common/pitch.h"
+#include "../common/proc.h"
 
 static int g_loaded;
 

@@ -13,7 +13,7 @@
 #include <strings.h>
 #include <sys/stat.h>
 #include <unistd.h>
-#include "proc.h"
+#include "../common/proc.h"
 
 #define PS_MODEL "/usr/share/pocketsphinx/model/en-us"
 #define SPLIT_SIL 0.6
