@@ -28,44 +28,6 @@
 #define MAX_PEERS 1024
 #define NAT_T_PORT 4500
 
-/* ---------- JSON input ---------- */
-
-/* Value of a top-level "key" in a flat JSON object: a bare literal, or a string
-   (escapes other than \" and \\ are not needed for the keys read here). */
-static int json_get_raw(const char *js, const char *key, char *out, size_t n)
-{
-    if (!js) return 0;
-    size_t kl = strlen(key);
-    for (const char *p = js; (p = strchr(p, '"')); ) {
-        const char *k = p + 1, *e = k;
-        while (*e && *e != '"') e += (*e == '\\' && e[1]) ? 2 : 1;
-        if (!*e) return 0;
-        const char *v = e + 1;
-        while (isspace((unsigned char)*v)) v++;
-        if (*v != ':') { p = e + 1; continue; }
-        v++;
-        while (isspace((unsigned char)*v)) v++;
-        int match = (size_t)(e - k) == kl && !strncmp(k, key, kl);
-        size_t w = 0;
-        if (*v == '"') {
-            for (v++; *v && *v != '"'; v++) {
-                if (*v == '\\' && v[1]) v++;
-                if (w + 1 < n) out[w++] = *v;
-            }
-            if (*v) v++;
-        } else {
-            while (*v && *v != ',' && *v != '}' && !isspace((unsigned char)*v)) {
-                if (w + 1 < n) out[w++] = *v;
-                v++;
-            }
-        }
-        out[w] = 0;
-        if (match) return 1;
-        p = v;
-    }
-    return 0;
-}
-
 /* ---------- state ---------- */
 
 typedef struct {
@@ -190,9 +152,9 @@ EXPORT int vpn_start(const char *configJson)
     pthread_mutex_lock(&g_ctl);
     if (g_running) { set_error("server is already running"); pthread_mutex_unlock(&g_ctl); return -3; }
     set_error("%s", "");
-    int port = json_get_raw(configJson, "listen_port", v, sizeof v) ? atoi(v) : 500;
+    int port = json_get(configJson, "listen_port", v, sizeof v) ? atoi(v) : 500;
     if (port <= 0 || port > 65535) { set_error("listen_port must be 1-65535"); pthread_mutex_unlock(&g_ctl); return -1; }
-    if (!json_get_raw(configJson, "psk", v, sizeof v) || !v[0]) { set_error("a pre-shared key is required"); pthread_mutex_unlock(&g_ctl); return -1; }
+    if (!json_get(configJson, "psk", v, sizeof v) || !v[0]) { set_error("a pre-shared key is required"); pthread_mutex_unlock(&g_ctl); return -1; }
     int fd = open_udp(port);
     if (fd < 0) {
         set_error("bind UDP port %d: %s", port, strerror(-fd));
