@@ -290,6 +290,7 @@ public class AIBatchImageResizerTests
         Assert.Equal((10, 50, "Webp"), Inspect(Path.Combine(output, "tall.webp")));
         Assert.Equal((40, 30, "Webp"), Inspect(Path.Combine(output, "small.webp")));
         Assert.All(vm.ImageItems, i => Assert.Equal("\uE73E", i.StatusIcon));
+        Assert.Equal("Done! 3 resized successfully, 0 failed", vm.StatusText);
     }
 
     [Fact]

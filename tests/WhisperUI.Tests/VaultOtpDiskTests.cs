@@ -60,7 +60,8 @@ public class OtpAuthenticatorTests
             var vm = new DesktopOTPAuthenticatorPageViewModel();
             Assert.False(vm.HasAccounts);
 
-            vm.AddAccount("ACME", "alice@example.com", Sha1Secret, 8, 30, "SHA1");
+            // The page's timer walks the accounts on the UI thread: change them there too.
+            IOC.RunAtUI(() => vm.AddAccount("ACME", "alice@example.com", Sha1Secret, 8, 30, "SHA1"));
 
             var added = Assert.Single(vm.Accounts);
             long step;
@@ -85,7 +86,7 @@ public class OtpAuthenticatorTests
             Assert.Equal("94287082", stored.CurrentCode);
             Assert.Equal("9428 7082", stored.FormattedCode);
 
-            stored.DeleteCommand.Execute(null);
+            IOC.RunAtUI(() => stored.DeleteCommand.Execute(null));
             Assert.Empty(reloaded.Accounts);
             Assert.Empty(new DesktopOTPAuthenticatorPageViewModel().Accounts);
         }
