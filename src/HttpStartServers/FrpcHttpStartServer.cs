@@ -6,7 +6,6 @@
  * cancelled, and CancelAsync waits for exit.
  */
 using bosxixi.Toolkit14;
-using WhisperUI.Models.Settings;
 
 namespace WhisperUI.HttpStartServers;
 
