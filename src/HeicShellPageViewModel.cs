@@ -1,7 +1,3 @@
-using System.Collections.ObjectModel;
-using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Controls;
-
 namespace WhisperUI;
 
 /// <summary>
@@ -9,44 +5,26 @@ namespace WhisperUI;
 /// the HEIC studio opens on its home page, the other studios go straight to the converter.
 /// </summary>
 [Singleton]
-public class HeicShellPageViewModel : ViewModelBase
+public class HeicShellPageViewModel : ShellPageViewModelBase
 {
     public HeicShellPageViewModel()
     {
         _ = LoadAsync();
     }
 
-    Frame? _frame;
-
-    public Frame Frame => _frame ??= new Frame();
-
-    /// <summary>The frame each menu entry shows its page in, by the entry's title.</summary>
-    public Dictionary<string, Frame> Frames { get; } = [];
-
-    public ObservableCollection<MenuItem> MenuItems { get; } = [];
-
-    public bool CanGoBack => Frame.CanGoBack;
-
-    public Action<UIElement>? AddNewCallback { get; set; }
-
-    public Grid? AddNewGrid { get; set; }
-
-    public void BackRequested()
+    protected override IEnumerable<MenuItem> CreateMenuItems()
     {
-        if (Frame.CanGoBack) Frame.GoBack();
-        RaisePropertyChanged(nameof(CanGoBack));
-    }
-
-    public override Task LoadAsync()
-    {
-        MenuItems.Clear();
-        Frames.Clear();
         if (AppGlobalSettings.IsHeicStudioApp)
         {
-            MenuItems.Add(new MenuItem { Title = "Home", PageType = typeof(HeicHomePage) });
+            yield return new MenuItem { Title = "Home", PageType = typeof(HeicHomePage) };
         }
-        MenuItems.Add(new MenuItem { Title = "Convert", PageType = typeof(HeicConversionPage) });
-        foreach (var item in MenuItems) Frames[item.Title] = Frame;
+        yield return new MenuItem { Title = "Convert", PageType = typeof(HeicConversionPage) };
+    }
+
+    /// <summary>Fills the menu only: the page opens the entry the user picks.</summary>
+    public override Task LoadAsync()
+    {
+        FillMenu();
         return Task.CompletedTask;
     }
 }

@@ -36,17 +36,23 @@ public abstract class ShellPageViewModelBase : ViewModelBase
     /// <summary>The app's menu entries; an entry whose page isn't part of this program has no page type.</summary>
     protected abstract IEnumerable<MenuItem> CreateMenuItems();
 
+    /// <summary>Puts the app's menu entries in the menu, each shown in the one frame.</summary>
+    protected void FillMenu()
+    {
+        MenuItems.Clear();
+        Frames.Clear();
+        foreach (var item in CreateMenuItems())
+        {
+            MenuItems.Add(item);
+            Frames[item.Title] = Frame;
+        }
+    }
+
     public override Task LoadAsync()
     {
         using (MakeBusy())
         {
-            MenuItems.Clear();
-            Frames.Clear();
-            foreach (var item in CreateMenuItems())
-            {
-                MenuItems.Add(item);
-                Frames[item.Title] = Frame;
-            }
+            FillMenu();
             if (Frame.Content is null && MenuItems.FirstOrDefault(m => m.PageType is not null) is { } first)
             {
                 first.Selected = true;
