@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.UI;
-using Microsoft.UI.Xaml.Media;
 using WhisperUI.Services;
 
 namespace WhisperUI;
@@ -190,18 +189,7 @@ public partial class AIPowerShellPageViewModel : ViewModelBase
     {
         IOC.RunAtUI(() =>
         {
-            ChatMessages.Add(new PowerShellChatMessage
-            {
-                Header = header,
-                Content = content,
-                Icon = icon,
-                IconColor = new SolidColorBrush(color),
-                ContentColor = new SolidColorBrush(role == "error" ? color : Colors.White),
-                Timestamp = DateTime.Now.ToString("HH:mm:ss"),
-                FontFamily = fontFamily,
-                FontSize = fontSize,
-                Role = role,
-            });
+            ChatMessages.Add(PowerShellChatMessage.Create<PowerShellChatMessage>(header, content, icon, color, role, fontFamily, fontSize));
             ScrollToBottomCallback?.Invoke();
         });
     }

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Media;
 using Platform.Shared.Views;
 using WhisperUI.HttpStartServers;
 
@@ -127,17 +126,7 @@ public partial class AssistantMaxPageViewModel : ViewModelBase
     {
         IOC.RunAtUI(() =>
         {
-            ChatMessages.Add(new AssistantMaxChatMessage
-            {
-                Header = header,
-                Content = content,
-                Icon = icon,
-                IconColor = new SolidColorBrush(color),
-                ContentColor = new SolidColorBrush(role == "error" ? color : Colors.White),
-                FontFamily = fontFamily,
-                FontSize = fontSize,
-                Role = role,
-            });
+            ChatMessages.Add(PowerShellChatMessage.Create<AssistantMaxChatMessage>(header, content, icon, color, role, fontFamily, fontSize));
             ScrollToBottomCallback?.Invoke();
         });
     }

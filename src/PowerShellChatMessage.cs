@@ -13,6 +13,21 @@ public class PowerShellChatMessage
     public string Timestamp { get; set; } = DateTime.Now.ToString("HH:mm:ss");
     public string FontFamily { get; set; } = "Segoe UI";
     public double FontSize { get; set; } = 14;
+    /// <summary>user, thinking, assistant, html, info or error.</summary>
     public string Role { get; set; } = "assistant";
     public string? ImagePath { get; set; }
+
+    /// <summary>A bubble whose icon takes the colour; its text is white, or the colour for an error.</summary>
+    public static T Create<T>(string header, string content, string icon, Windows.UI.Color color, string role, string fontFamily, double fontSize)
+        where T : PowerShellChatMessage, new() => new T
+    {
+        Header = header,
+        Content = content,
+        Icon = icon,
+        IconColor = new SolidColorBrush(color),
+        ContentColor = new SolidColorBrush(role == "error" ? color : Microsoft.UI.Colors.White),
+        FontFamily = fontFamily,
+        FontSize = fontSize,
+        Role = role,
+    };
 }
