@@ -887,6 +887,23 @@ out:
     free(sys);
 }
 
+static void job_free(job *j)
+{
+    free(j->text);
+    free(j->image);
+    free(j);
+}
+
+/* Drops every queued job; the caller holds g_mu. */
+static void drop_jobs_locked(void)
+{
+    while (g_jobs) {
+        job *j = g_jobs;
+        g_jobs = j->next;
+        job_free(j);
+    }
+}
+
 static void *worker(void *arg)
 {
     int gen = (int)(intptr_t)arg;
@@ -900,9 +917,7 @@ static void *worker(void *arg)
         g_working = 1;
         pthread_mutex_unlock(&g_mu);
         do_turn(jb);
-        free(jb->text);
-        free(jb->image);
-        free(jb);
+        job_free(jb);
         if (stale()) return NULL;
         pthread_mutex_lock(&g_mu);
         g_working = 0;
@@ -926,9 +941,7 @@ static int enqueue(const char *text, const char *image)
     pthread_mutex_lock(&g_mu);
     if (!g_init) {
         pthread_mutex_unlock(&g_mu);
-        free(jb->text);
-        free(jb->image);
-        free(jb);
+        job_free(jb);
         return -1;
     }
     job **pp = &g_jobs;
@@ -967,13 +980,7 @@ static void stop_engine(void)
     pthread_mutex_lock(&g_mu);
     g_has_worker = 0;
     g_working = 0;
-    while (g_jobs) {
-        job *j = g_jobs;
-        g_jobs = j->next;
-        free(j->text);
-        free(j->image);
-        free(j);
-    }
+    drop_jobs_locked();
     if (joined) {
         cJSON_Delete(g_hist);
         g_hist = NULL;
@@ -1123,13 +1130,7 @@ int sx_interrupt(void)
 {
     pthread_mutex_lock(&g_mu);
     int busy = g_working || g_jobs;
-    while (g_jobs) {
-        job *j = g_jobs;
-        g_jobs = j->next;
-        free(j->text);
-        free(j->image);
-        free(j);
-    }
+    drop_jobs_locked();
     if (g_working) {
         atomic_store(&g_interrupt, 1);
         if (g_tool_pid > 0) kill(-g_tool_pid, SIGKILL);
