@@ -178,13 +178,15 @@ public class OtpAuthenticatorTests
         {
             File.Delete(StorageFile);
             var vm = new DesktopOTPAuthenticatorPageViewModel();
-            vm.AddAccount("GitHub", "dev", Sha1Secret);
-            vm.AddAccount("Google", "mail", Sha1Secret);
-            vm.AddAccount("Bank", "github-user", Sha1Secret);
-
-            vm.SearchText = "git";
+            IOC.RunAtUI(() =>
+            {
+                vm.AddAccount("GitHub", "dev", Sha1Secret);
+                vm.AddAccount("Google", "mail", Sha1Secret);
+                vm.AddAccount("Bank", "github-user", Sha1Secret);
+                vm.SearchText = "git";
+            });
             Assert.Equal(new[] { "GitHub", "Bank" }, vm.Accounts.Select(a => a.Issuer));
-            vm.SearchText = "";
+            IOC.RunAtUI(() => vm.SearchText = "");
             Assert.Equal(3, vm.Accounts.Count);
             File.Delete(StorageFile);
         }
