@@ -1,8 +1,8 @@
 /*
- * Pieces the PostgreSQL, MySQL and SQLite providers share: running SQL text as given over an open
- * ADO.NET connection, running catalog queries with their values as parameters, and writing one
- * column as a line of the schema text, in the MSSQL provider's format
- * ("Name VARCHAR(50) PRIMARY KEY NOT NULL DEFAULT x [FK -> schema.table.column]").
+ * Pieces the providers share: running SQL text as given over an open ADO.NET connection (all
+ * four); for the PostgreSQL, MySQL and SQLite providers, running catalog queries with their values
+ * as parameters and writing one column as a line of the schema text, in the MSSQL provider's
+ * format ("Name VARCHAR(50) PRIMARY KEY NOT NULL DEFAULT x [FK -> schema.table.column]").
  */
 using System.Data.Common;
 
@@ -23,6 +23,8 @@ internal static class DatabaseProviderCommon
 
         for (int i = 0; i < reader.FieldCount; i++)
         {
+            // Column names are captured before any rows are read, so a query that returns no rows
+            // still reports its columns.
             columns.Add(reader.GetName(i));
         }
 
@@ -31,6 +33,9 @@ internal static class DatabaseProviderCommon
             var row = new Dictionary<string, object?>();
             for (int i = 0; i < reader.FieldCount; i++)
             {
+                // SQL NULL arrives as DBNull.Value, not null. When two columns share a name, the
+                // later column's value overwrites the earlier one in the row, while columns keeps
+                // both names.
                 row[columns[i]] = reader.GetValue(i);
             }
             rows.Add(row);

@@ -502,38 +502,8 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
     /// </summary>
     public async Task<(List<string> Columns, List<Dictionary<string, object?>> Rows)> ExecuteQueryAsync(string connectionString, string sql)
     {
-        var columns = new List<string>();
-        var rows = new List<Dictionary<string, object?>>();
-
         using var connection = new SqlConnection(connectionString);
-        await connection.OpenAsync();
-
-        using var command = new SqlCommand(sql, connection);
-        using var reader = await command.ExecuteReaderAsync();
-
-        // Get column names
-        for (int i = 0; i < reader.FieldCount; i++)
-        {
-            // Column names are captured before any rows are read, so a query that returns no rows
-            // still reports its columns.
-            columns.Add(reader.GetName(i));
-        }
-
-        // Get rows
-        while (await reader.ReadAsync())
-        {
-            var row = new Dictionary<string, object?>();
-            for (int i = 0; i < reader.FieldCount; i++)
-            {
-                // SQL NULL arrives as DBNull.Value, not null. When two columns share a name, the
-                // later column's value overwrites the earlier one in the row, while columns keeps
-                // both names.
-                row[columns[i]] = reader.GetValue(i);
-            }
-            rows.Add(row);
-        }
-
-        return (columns, rows);
+        return await DatabaseProviderCommon.ExecuteQueryAsync(connection, sql);
     }
 
     /// <summary>
@@ -543,10 +513,7 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
     public async Task<int> ExecuteNonQueryAsync(string connectionString, string sql)
     {
         using var connection = new SqlConnection(connectionString);
-        await connection.OpenAsync();
-
-        using var command = new SqlCommand(sql, connection);
-        return await command.ExecuteNonQueryAsync();
+        return await DatabaseProviderCommon.ExecuteNonQueryAsync(connection, sql);
     }
 
     /// <summary>
