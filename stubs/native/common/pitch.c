@@ -86,3 +86,11 @@ out:
     sb_free(&pcm);
     return res;
 }
+
+void pitch_shift_cents(double from_hz, double to_hz, char *out, size_t n)
+{
+    double c = from_hz > 0 && to_hz > 0 ? 1200.0 * log2(to_hz / from_hz) : 0;
+    if (c > 1200) c = 1200;
+    if (c < -1200) c = -1200;
+    snprintf(out, n, "%.0f", c);
+}

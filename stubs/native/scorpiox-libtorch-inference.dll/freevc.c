@@ -5,7 +5,6 @@
  * pitch and formants by their ratio, keeping the timing. Output: 16 kHz mono 16-bit WAV.
  */
 #define _GNU_SOURCE
-#include <math.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -53,14 +52,8 @@ int freevc_convert(void *model, const char *source_wav, const char *target_wav, 
                          "-vn", "-ac", "1", "-ar", "16000", "-c:a", "pcm_s16le", src, NULL};
     if (proc_run(dec, NULL, 0, NULL, NULL) != 0) { unlink(src); rmdir(dir); return -4; }
 
-    double fs = median_pitch_hz(src), ft = median_pitch_hz(target_wav);
-    char cents[32] = "0";
-    if (fs > 0 && ft > 0) {
-        double c = 1200.0 * log2(ft / fs);
-        if (c > 1200) c = 1200;
-        if (c < -1200) c = -1200;
-        snprintf(cents, sizeof cents, "%.0f", c);
-    }
+    char cents[32];
+    pitch_shift_cents(median_pitch_hz(src), median_pitch_hz(target_wav), cents, sizeof cents);
     const char *sx[] = {"sox", "-q", "-G", src, "-r", "16000", "-c", "1", "-b", "16", "-e", "signed-integer",
                         "-t", "wav", output_wav, "pitch", cents, NULL};
     int rc = proc_run(sx, NULL, 0, NULL, NULL);

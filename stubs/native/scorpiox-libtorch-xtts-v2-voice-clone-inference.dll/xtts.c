@@ -79,15 +79,7 @@ int xtts_tts_to_file(const char *text, const char *speaker_wav, const char *lang
     if (rc != 0 || stat(raw, &st) != 0 || st.st_size <= 44) { unlink(raw); rmdir(dir); return -4; }
 
     char cents[32] = "0";
-    if (ref > 0) {
-        double syn = median_pitch_hz(raw);
-        if (syn > 0) {
-            double c = 1200.0 * log2(ref / syn);
-            if (c > 1200) c = 1200;
-            if (c < -1200) c = -1200;
-            snprintf(cents, sizeof cents, "%.0f", c);
-        }
-    }
+    if (ref > 0) pitch_shift_cents(median_pitch_hz(raw), ref, cents, sizeof cents);
     const char *sx[] = {"sox", "-q", "-G", raw, "-r", "24000", "-c", "1", "-b", "16", "-e", "signed-integer",
                         "-t", "wav", output_wav, "pitch", cents, NULL};
     rc = proc_run(sx, NULL, 0, NULL, NULL);
