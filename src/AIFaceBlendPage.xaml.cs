@@ -49,10 +49,15 @@ public sealed partial class AIFaceBlendPage : Page
     /// Load a bitmap for a large result image. Image Source gets cached aggressively,
     /// so appending a timestamp query keeps the preview from showing stale frames.
     /// </summary>
-    private static BitmapImage LoadBitmap(string path) => new()
+    private static BitmapImage LoadBitmap(string path)
     {
-        UriSource = new Uri($"file:///{path.Replace('\\', '/')}?t={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}")
-    };
+        if (!OperatingSystem.IsLinux())
+            return new() { UriSource = new Uri($"file:///{path.Replace('\\', '/')}?t={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}") };
+        // On Linux (Skia) the file's bytes are read anew each time, so no cached frame shows.
+        var bitmap = new BitmapImage();
+        _ = bitmap.SetSourceAsync(new MemoryStream(File.ReadAllBytes(path)).AsRandomAccessStream());
+        return bitmap;
+    }
 
     private void ModeBar_SelectionChanged(SelectorBar sender, SelectorBarSelectionChangedEventArgs args)
     {

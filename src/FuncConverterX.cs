@@ -485,10 +485,10 @@ public static class FuncConverterX
 
                     be.UriSource = uri;
 
-                    // On the Skia macOS build the file's bytes are read fully into memory and set
-                    // as the stream source. The bitmap is returned while that asynchronous load is
+                    // On the Skia builds (macOS, Linux) the file's bytes are read fully into memory and
+                    // set as the stream source. The bitmap is returned while that asynchronous load is
                     // still running.
-                    if (AppGlobalSettings.IsSkiaMacOSApp)
+                    if (AppGlobalSettings.IsSkiaMacOSApp || OperatingSystem.IsLinux())
                     {
                         if (File.Exists(path))
                         {
@@ -519,9 +519,9 @@ public static class FuncConverterX
                     CreateOptions = BitmapCreateOptions.IgnoreImageCache,
                 };
 
-                // On Skia macOS a path to an existing local file is loaded from its bytes. Any
-                // other URI falls back to UriSource, just as on the other platforms.
-                if (AppGlobalSettings.IsSkiaMacOSApp)
+                // On Skia (macOS, Linux) a path to an existing local file is loaded from its bytes.
+                // Any other URI falls back to UriSource, just as on the other platforms.
+                if (AppGlobalSettings.IsSkiaMacOSApp || OperatingSystem.IsLinux())
                 {
                     if (File.Exists(path))
                     {

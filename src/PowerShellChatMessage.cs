@@ -17,7 +17,7 @@ public class PowerShellChatMessage
     public string Role { get; set; } = "assistant";
     public string? ImagePath { get; set; }
 
-    /// <summary>A bubble whose icon takes the colour; its text is white, or the colour for an error.</summary>
+    /// <summary>A bubble whose icon takes the colour; its text takes the theme's text colour, or the colour for an error.</summary>
     public static T Create<T>(string header, string content, string icon, Windows.UI.Color color, string role, string fontFamily, double fontSize)
         where T : PowerShellChatMessage, new() => new T
     {
@@ -25,7 +25,7 @@ public class PowerShellChatMessage
         Content = content,
         Icon = icon,
         IconColor = new SolidColorBrush(color),
-        ContentColor = new SolidColorBrush(role == "error" ? color : Microsoft.UI.Colors.White),
+        ContentColor = role == "error" ? new SolidColorBrush(color) : Microsoft.UI.Xaml.Application.Current?.Resources["TextFillColorPrimaryBrush"] as Brush,
         FontFamily = fontFamily,
         FontSize = fontSize,
         Role = role,

@@ -33,6 +33,13 @@ public sealed partial class SwapShotPage : Page
 
     private static BitmapImage? LoadBitmap(string path)
     {
+        // On Linux (Skia) a local file is loaded from its bytes, read anew each time.
+        if (OperatingSystem.IsLinux() && File.Exists(path))
+        {
+            var bitmap = new BitmapImage();
+            _ = bitmap.SetSourceAsync(new MemoryStream(File.ReadAllBytes(path)).AsRandomAccessStream());
+            return bitmap;
+        }
         // Cache-bust: append a timestamp so the decoder never uses a stale cache.
         try { return new BitmapImage(new Uri(path + "?t=" + DateTime.Now.Ticks)); }
         catch { try { return new BitmapImage(new Uri(path)); } catch { return null; } }

@@ -3,8 +3,8 @@ using Microsoft.UI.Xaml.Media;
 namespace WhisperUI;
 
 /// <summary>
-/// Gives a page its background brush for the current theme: the page sets its dark and light
-/// colours and a callback that takes the brush.
+/// Gives a page its background brush for the theme it shows: the page sets its dark and light
+/// colours, a callback that takes the brush and one that gives its XamlRoot.
 /// </summary>
 public class ThemeColorViewModel : ViewModelBase
 {
@@ -15,7 +15,12 @@ public class ThemeColorViewModel : ViewModelBase
 
     public void ReloadThemeColor()
     {
-        var (r, g, b) = AppGlobalSettings.UseLightTheme ? LightThemeColor : DarkThemeColor;
+        // The theme the page shows, or before it is shown the app's (which may follow the system's).
+        var shown = (GetXamlRootCallback?.Invoke()?.Content as Microsoft.UI.Xaml.FrameworkElement)?.ActualTheme;
+        var light = shown is { } theme ? theme == Microsoft.UI.Xaml.ElementTheme.Light
+            : Microsoft.UI.Xaml.Application.Current is { } app ? app.RequestedTheme == Microsoft.UI.Xaml.ApplicationTheme.Light
+            : AppGlobalSettings.UseLightTheme;
+        var (r, g, b) = light ? LightThemeColor : DarkThemeColor;
         BrushCallback?.Invoke(new SolidColorBrush(Windows.UI.Color.FromArgb(255, r, g, b)));
     }
 
