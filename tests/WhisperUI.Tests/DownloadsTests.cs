@@ -123,9 +123,13 @@ public class DownloadsTests : IDisposable
         return file;
     }
 
-    static async Task<PodcastExplorePageViewModel> PodcastSearch(string query)
+    /// <summary>The messages the page's error dialog was shown with.</summary>
+    readonly List<string> dialogs = new();
+
+    async Task<PodcastExplorePageViewModel> PodcastSearch(string query)
     {
         var vm = new PodcastExplorePageViewModel(IOC.Container.GetInstance<ICustomEvent>());
+        vm.GetXamlRootCallback = () => { dialogs.Add(vm.ErrorMessage!); return null!; };
         vm.QueryText = query;
         vm.DownloadNowCommand.Execute(null);
         await WaitUntil(() => !vm.IsBusy);
@@ -195,6 +199,7 @@ public class DownloadsTests : IDisposable
             var missingFeed = await PodcastSearch(server.Address + "/missing.xml");
             Assert.Empty(missingFeed.Messages);
             Assert.NotNull(missingFeed.ErrorMessage);
+            Assert.Equal(new[] { none.ErrorMessage, failed.ErrorMessage, missingFeed.ErrorMessage }, dialogs);
         }
         finally
         {

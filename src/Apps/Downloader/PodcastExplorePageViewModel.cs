@@ -109,10 +109,10 @@ public class PodcastExplorePageViewModel : ViewModelBase
             customEvent.TrackError(ex);
             ErrorMessage = ex.Message;
         }
-
-        if (ErrorMessage != null && GetXamlRootCallback?.Invoke() is { } root)
+        finally
         {
-            await new ContentDialog { XamlRoot = root, Content = ErrorMessage, CloseButtonText = "OK" }.ShowAsync();
+            if (ErrorMessage != null && GetXamlRootCallback?.Invoke() is { } root)
+                await new ContentDialog { XamlRoot = root, Content = ErrorMessage, CloseButtonText = "OK" }.ShowAsync();
         }
     }
 
