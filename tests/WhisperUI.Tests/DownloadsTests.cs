@@ -261,6 +261,29 @@ public class DownloadsTests : IDisposable
     }
 
     [Fact]
+    public async Task SubhubSavesASubtitleFoundByWordsIntoADownloadFolderNotYetMade()
+    {
+        var (vm, app) = await NewSubhubPage("Other.Film.mp4");
+        try
+        {
+            var downloads = Path.Combine(folder, "Downloads");
+            AppGlobalSettings.CurrentSettingsAccessor.SetValue("FutureAccessList_UseSaveLocation", downloads);
+            vm.CloseCommand.Execute(null);
+            vm.QueryText = "Big Buck Bunny";
+            await Search(vm);
+
+            var item = Assert.Single(vm.Messages);
+            item.DownloadCommand.Execute(null);
+            await WaitUntil(() => !item.IsBusy);
+            Assert.Contains("Hello rabbit", File.ReadAllText(Path.Combine(downloads, "Big Buck Bunny.eng.srt")));
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
     public async Task SubhubSearchFailuresLeaveAMessage()
     {
         var (vm, app) = await NewSubhubPage("Unknown.Movie.mp4");

@@ -63,6 +63,7 @@ public class SubhubPageItemViewModel : ViewModelBase
         Status = "Downloading";
         try
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(SavePath)!);
             await client.DownloadSubtitleAsync(Result, SavePath);
             FilePath = SavePath;
             Status = SavePath;
