@@ -125,6 +125,7 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
         {
             using var op = customEvent.StartOp("AIBatchImageResizerPageViewModel_ResizeAllCommand");
             await ResizeAllImagesAsync();
+            RaisePropertyChanged(nameof(CanResize));
         });
     }
 
@@ -368,7 +369,6 @@ public partial class AIBatchImageResizerPageViewModel : ViewModelBase
         finally
         {
             RelativeProgress?.Stop();
-            RaisePropertyChanged(nameof(CanResize));
             customEvent.TrackEvent("AIBatchImageResizer_ResizeAll", dict);
         }
     }

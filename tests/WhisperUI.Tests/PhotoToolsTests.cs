@@ -305,7 +305,10 @@ public class AIBatchImageResizerTests
 
         vm.SelectedFormatIndex = 0;
         Assert.True(vm.ShowQualitySlider);
+        var offeredAgain = false;
+        vm.PropertyChanged += (_, e) => offeredAgain |= e.PropertyName == nameof(vm.CanResize) && vm.CanResize;
         ResizeAll(vm);
+        TestPhotos.WaitFor(() => offeredAgain);
         vm.SelectedFormatIndex = 1;
         Assert.False(vm.ShowQualitySlider);
         ResizeAll(vm);
