@@ -587,7 +587,7 @@ public static partial class AppGlobalSettings
     {
         get
         {
-            var val = CurrentSettingsAccessor.GetValue("VideoEncoder").IfEmptyUse(IsAIVideoUpscalerApp ? "libx264" : IsSkiaMacOSApp ? "h264_videotoolbox" : "hevc_nvenc");
+            var val = CurrentSettingsAccessor.GetValue("VideoEncoder").IfEmptyUse(IsAIVideoUpscalerApp ? "libx264" : IsSkiaMacOSApp ? "h264_videotoolbox" : OperatingSystem.IsLinux() ? "libx265" : "hevc_nvenc");
             return val;
         }
     }

@@ -156,12 +156,11 @@ public class FormatStudioTests
     }
 
     [Fact]
-    public void VideoIsTranscodedWithTheChosenEncoderAndScaledByWidth()
+    public void FormatConverterTranscodesVideoToHevcByDefaultAndScalesByWidth()
     {
         var dir = TestPhotos.NewFolder();
         var clip = MakeClip(dir, "movie.mp4", size: "128x96");
-        var vm = Studio("HevcStudio", clip);
-        Set("VideoEncoder", "libx265");
+        var vm = Studio("AIFormatConverter", clip);
         Set("VideoResolution", "64:32");
         Set("UpScaleToMode", "widthratio");
 

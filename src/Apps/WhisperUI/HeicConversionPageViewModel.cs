@@ -220,7 +220,7 @@ public class HeicConversionPageViewModel : ViewModelBase {
                             }
                         }
                     }
-                    if (AppGlobalSettings.IsHevcStudioApp) {//HEVC
+                    if (IsHevcStudioApp) {//HEVC
                         var extension = AppGlobalSettings.TranscodeVideoFormat;
 
                         if (extension is not null && extension.IsNotEmptyItems()) {
