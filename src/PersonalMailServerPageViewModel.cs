@@ -132,7 +132,7 @@ namespace WhisperUI
         public string SMTPPort
         {
             get => _smtpPort;
-            set => Set(nameof(SMTPPort), ref _smtpPort, value);
+            set { Set(nameof(SMTPPort), ref _smtpPort, value); RaisePropertyChanged(nameof(SmtpPortDisplay)); }
         }
 
         public string IMAPServer
@@ -144,7 +144,7 @@ namespace WhisperUI
         public string IMAPPort
         {
             get => _imapPort;
-            set => Set(nameof(IMAPPort), ref _imapPort, value);
+            set { Set(nameof(IMAPPort), ref _imapPort, value); RaisePropertyChanged(nameof(ImapPortDisplay)); }
         }
 
         public string Username
