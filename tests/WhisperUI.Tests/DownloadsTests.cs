@@ -123,9 +123,13 @@ public class DownloadsTests : IDisposable
         return file;
     }
 
-    static async Task<PodcastExplorePageViewModel> PodcastSearch(string query)
+    /// <summary>The messages the page's error dialog was shown with.</summary>
+    readonly List<string> dialogs = new();
+
+    async Task<PodcastExplorePageViewModel> PodcastSearch(string query)
     {
         var vm = new PodcastExplorePageViewModel(IOC.Container.GetInstance<ICustomEvent>());
+        vm.GetXamlRootCallback = () => { dialogs.Add(vm.ErrorMessage!); return null!; };
         vm.QueryText = query;
         vm.DownloadNowCommand.Execute(null);
         await WaitUntil(() => !vm.IsBusy);
@@ -195,6 +199,7 @@ public class DownloadsTests : IDisposable
             var missingFeed = await PodcastSearch(server.Address + "/missing.xml");
             Assert.Empty(missingFeed.Messages);
             Assert.NotNull(missingFeed.ErrorMessage);
+            Assert.Equal(new[] { none.ErrorMessage, failed.ErrorMessage, missingFeed.ErrorMessage }, dialogs);
         }
         finally
         {
@@ -248,6 +253,29 @@ public class DownloadsTests : IDisposable
             item.DeleteCommand.Execute(null);
             Assert.False(File.Exists(item.FilePath));
             Assert.Empty(vm.Messages);
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task SubhubSavesASubtitleFoundByWordsIntoADownloadFolderNotYetMade()
+    {
+        var (vm, app) = await NewSubhubPage("Other.Film.mp4");
+        try
+        {
+            var downloads = Path.Combine(folder, "Downloads");
+            AppGlobalSettings.CurrentSettingsAccessor.SetValue("FutureAccessList_UseSaveLocation", downloads);
+            vm.CloseCommand.Execute(null);
+            vm.QueryText = "Big Buck Bunny";
+            await Search(vm);
+
+            var item = Assert.Single(vm.Messages);
+            item.DownloadCommand.Execute(null);
+            await WaitUntil(() => !item.IsBusy);
+            Assert.Contains("Hello rabbit", File.ReadAllText(Path.Combine(downloads, "Big Buck Bunny.eng.srt")));
         }
         finally
         {
