@@ -40,14 +40,21 @@ public class AgentTests
         setenv(key, value, 1);
     }
 
+    /// <summary>Waits for condition; a list the dispatcher changed while it was read counts as not yet.</summary>
     static async Task Until(Func<bool> condition, int seconds = 30)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
-        while (!condition())
+        while (!Met(condition))
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("condition not met in time");
             await Task.Delay(50);
         }
+    }
+
+    static bool Met(Func<bool> condition)
+    {
+        try { return condition(); }
+        catch (InvalidOperationException) { return false; }
     }
 
     static async Task<AIQuickTranslatorViewModel> StartTranslatorAsync(string serverUrl)
@@ -139,7 +146,7 @@ public class AgentTests
         int before = vm.ChatMessages.Count;
         vm.UserInput = text;
         vm.SendMessageCommand.Execute(null);
-        await Until(() => vm.ChatMessages.Count > before && vm.ChatMessages.Skip(before).Any(m => m.Role == "assistant" || m.Role == "error") && !vm.IsBusy);
+        await Until(() => vm.ChatMessages.Count > before && vm.ChatMessages.Skip(before).Any(m => (m.Role == "assistant" && m.Header != "Usage") || m.Role == "error") && !vm.IsBusy);
     }
 
     [Fact]
@@ -210,6 +217,7 @@ public class AgentTests
             vm.ExecuteSlashCommand("/usage");
             await Until(() => vm.ChatMessages.Any(m => m.Header == "Usage" && m.Content.StartsWith("Session tokens:")));
             vm.ExecuteSlashCommand("/profile off");
+            await Until(() => vm.ChatMessages.Any(m => m.Content == "Profile turned off."));
             vm.RefreshActiveProfile();
             Assert.Equal("", vm.ActiveProfile);
             Assert.Null(ScorpioxProfileHelper.GetActiveProfile());
