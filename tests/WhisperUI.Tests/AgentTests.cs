@@ -197,6 +197,12 @@ public class AgentTests
             Assert.Contains(vm.ChatMessages, m => m.Role == "info" && m.Content.StartsWith("Permission denied: touch"));
             Assert.False(File.Exists(Path.Combine(Home, "made-by-agent")));
 
+            // The dialog's reject: the command is not run and the model is told why.
+            vm.ShowPermissionDialogHandler = (command, tool) => Task.FromResult("{\"action\":\"reject\",\"reason\":\"not in my home\"}");
+            await SendAsync(vm, "run touch " + Path.Combine(Home, "made-by-agent"));
+            Assert.False(File.Exists(Path.Combine(Home, "made-by-agent")));
+            Assert.Contains("denied permission to run this command. Reason: not in my home", vm.ChatMessages.Last(m => m.Role == "assistant").Content);
+
             // An ask-user request reaches the handler with its questions; the answer goes back to the model.
             string? questions = null;
             vm.ShowAskUserDialogHandler = json => { questions = json; return Task.FromResult("{\"cancelled\":false,\"answers\":[\"blue\"]}"); };

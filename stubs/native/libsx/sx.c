@@ -480,6 +480,7 @@ static int deny_answer(const char *r)
             if (!a) a = cJSON_GetObjectItem(j, "approved");
             cJSON *d = cJSON_GetObjectItem(j, "decision");
             if (!d) d = cJSON_GetObjectItem(j, "result");
+            if (!d) d = cJSON_GetObjectItem(j, "action");
             if (cJSON_IsBool(a)) deny = cJSON_IsFalse(a);
             else if (cJSON_IsString(d)) deny = deny_answer(d->valuestring);
             cJSON_Delete(j);
@@ -494,7 +495,8 @@ static int deny_answer(const char *r)
     return !*r;
 }
 
-static int ask_permission(const char *tool, const char *command)
+/* Asks the host; on a denial with a reason, *reason gets a copy of it for the model. */
+static int ask_permission(const char *tool, const char *command, char **reason)
 {
     if (!cfg_true("PERMISSIONS_BASH", 1)) return 1;
     pthread_mutex_lock(&g_mu);
@@ -512,6 +514,9 @@ static int ask_permission(const char *tool, const char *command)
     char *r = cb(js);
     free(js);
     int ok = !deny_answer(r);
+    cJSON *j = ok || !r ? NULL : cJSON_Parse(r), *why = cJSON_GetObjectItem(j, "reason");
+    if (cJSON_IsString(why) && *why->valuestring) *reason = strdup(why->valuestring);
+    cJSON_Delete(j);
     free(r);
     return ok;
 }
@@ -579,11 +584,13 @@ static char *run_tool(const char *name, const char *args_json)
     if (!strcmp(name, "Bash")) {
         cJSON *c = cJSON_GetObjectItem(args, "command");
         const char *cmd = cJSON_IsString(c) ? c->valuestring : NULL;
+        char *why = NULL;
         if (!is_set(cmd)) result = strdup("error: missing command");
-        else if (!ask_permission("Bash", cmd) || stale() || atomic_load(&g_interrupt)) {
-            if (stale() || atomic_load(&g_interrupt)) { cJSON_Delete(args); return strdup("Interrupted"); }
+        else if (!ask_permission("Bash", cmd, &why) || stale() || atomic_load(&g_interrupt)) {
+            if (stale() || atomic_load(&g_interrupt)) { free(why); cJSON_Delete(args); return strdup("Interrupted"); }
             emitf("info", "Permission denied: %s", cmd);
-            result = strdup("The user denied permission to run this command.");
+            if (asprintf(&result, "The user denied permission to run this command.%s%s", why ? " Reason: " : "", why ? why : "") < 0) result = NULL;
+            free(why);
         } else {
             emit("bash_start", cmd);
             int code;
