@@ -26,7 +26,7 @@ static class TestEnvironment
     {
         var dispatcher = typeof(Microsoft.UI.Dispatching.DispatcherQueue).Assembly.GetType("Uno.UI.Dispatching.NativeDispatcher")!;
         const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-        dispatcher.GetField("HasThreadAccessOverride", flags)!.SetValue(null, new Func<bool>(() => true));
+        dispatcher.GetField("HasThreadAccessOverride", flags)!.SetValue(null, new Func<bool>(() => !offUiThread));
         var dispatch = dispatcher.GetField("DispatchOverride", flags)!;
         var run = typeof(TestEnvironment).GetMethod(nameof(RunOnPool), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!;
         dispatch.SetValue(null, Delegate.CreateDelegate(dispatch.FieldType, run.MakeGenericMethod(dispatch.FieldType.GetGenericArguments()[1])));
@@ -40,6 +40,24 @@ static class TestEnvironment
 
     static readonly object DispatchGate = new();
     static Task lastDispatched = Task.CompletedTask;
+    [ThreadStatic] static bool offUiThread;
+
+    /// <summary>
+    /// Runs work as a page's Task.Run does, on a thread that is not the UI thread while the program's
+    /// dispatcher is set, so what it hands to IOC.RunAtUI runs on another thread; waits for that too.
+    /// </summary>
+    internal static void OffTheUiThread(Action work)
+    {
+        var accessor = IOC.Container.GetInstance<bosxixi.Toolkit14.IDispatcherAccessor>();
+        accessor.Dispatcher = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
+        var thread = new Thread(() => { offUiThread = true; work(); });
+        thread.Start();
+        thread.Join();
+        accessor.Dispatcher = null;
+        Task queued;
+        lock (DispatchGate) queued = lastDispatched;
+        queued.Wait();
+    }
 
     /// <summary>Runs dispatcher work on the pool one item at a time, in the order queued, as the UI thread would.</summary>
     static void RunOnPool<TPriority>(Action work, TPriority priority)

@@ -348,14 +348,17 @@ public class DramFileVaultTests
     }
 
     [Fact]
-    public void ExportOfAnUnknownEntryFails()
+    public void ExportOfAnUnknownEntryFailsWithTheReason()
     {
         var vm = new DRAMFileVaultPageViewModel();
         vm.StartVault();
         try
         {
-            Assert.NotEqual(0, vm.ExportEntry(9999, Path.Combine(VaultOtpDiskEnvironment.NewFolder(), "x")));
-            Assert.StartsWith(string.Format("DRAMFileVault_ExportFailed".Translate(), ""), vm.StatusText);
+            // The page exports off the UI thread and shows the reason on it.
+            int rc = 0;
+            TestEnvironment.OffTheUiThread(() => rc = vm.ExportEntry(9999, Path.Combine(VaultOtpDiskEnvironment.NewFolder(), "x")));
+            Assert.NotEqual(0, rc);
+            Assert.Equal(string.Format("DRAMFileVault_ExportFailed".Translate(), "no entry with id 9999"), vm.StatusText);
         }
         finally { vm.ShutdownVault(); }
     }

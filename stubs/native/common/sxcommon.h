@@ -15,7 +15,8 @@
  *              machine; shutdown_and_wait closes a server's connections.
  *   jbuf       growable byte buffer that stops and sets oom when memory runs
  *              out; jb_jstr writes a JSON string, invalid UTF-8 as U+FFFD.
- *   set_err    per-thread error text in t_err.
+ *   set_err    the library's last error text, set on any thread; last_err
+ *              hands a copy of it out to a caller on any other.
  */
 #ifndef SXCOMMON_H
 #define SXCOMMON_H
@@ -305,16 +306,21 @@ static inline void jb_jstr(jbuf *b, const char *s)
     jb_put(b, "\"", 1);
 }
 
-/* ---------- per-thread error text ---------- */
+/* ---------- last error text ---------- */
 
-static __thread char t_err[512] __attribute__((unused));
+static char g_err[512] __attribute__((unused));
+static pthread_mutex_t g_err_lock __attribute__((unused)) = PTHREAD_MUTEX_INITIALIZER;
 
 SX_PRINTF(1, 2) static inline void set_err(const char *fmt, ...)
 {
     va_list ap;
     va_start(ap, fmt);
-    vsnprintf(t_err, sizeof t_err, fmt, ap);
+    pthread_mutex_lock(&g_err_lock);
+    vsnprintf(g_err, sizeof g_err, fmt, ap);
+    pthread_mutex_unlock(&g_err_lock);
     va_end(ap);
 }
+
+static inline const char *last_err(void) { return hand_out_locked(&g_err_lock, g_err); }
 
 #endif

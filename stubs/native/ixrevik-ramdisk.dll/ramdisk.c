@@ -290,7 +290,7 @@ const char *ramdisk_version(void)
 
 const char *ramdisk_last_error(void)
 {
-    return t_err;
+    return last_err();
 }
 
 int ramdisk_start(int64_t sizeBytes, int port)

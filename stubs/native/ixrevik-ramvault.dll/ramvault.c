@@ -176,7 +176,7 @@ const char *ramvault_version(void)
 
 const char *ramvault_last_error(void)
 {
-    return t_err;
+    return last_err();
 }
 
 int ramvault_create(int backend, int64_t capacityBytes)
@@ -192,7 +192,7 @@ int ramvault_create(int backend, int64_t capacityBytes)
     g_created = 1;
     g_capacity = capacityBytes;
     pthread_mutex_unlock(&g_lock);
-    t_err[0] = 0;
+    set_err("%s", "");
     return 0;
 }
 
