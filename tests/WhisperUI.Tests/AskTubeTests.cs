@@ -39,8 +39,22 @@ public class AIAskTubeTests(AIToolsStandIn standIn)
 
         Assert.Equal("", vm.StatusMessage);
         Assert.Equal(4, vm.Messages.Count);
-        Assert.Contains("can't open " + Url, vm.Messages[1].Content);
+        Assert.Contains("nothing in the subtitles of " + Url, vm.Messages[1].Content);
         Assert.Equal(new AskTubeMessage("AI", "Remember: the speaker says the bridge opened in 1932."), vm.Messages[3]);
+    }
+
+    [Fact]
+    public void QuestionIsAnsweredFromTheVideosSubtitles()
+    {
+        using var server = new LoopbackFileServer();
+        server.Add("talk.vtt", "WEBVTT\n\n00:00:00.000 --> 00:00:04.000\nThe lighthouse was built in 1874.\n\n00:00:04.000 --> 00:00:08.000\nIts lamp burns oil.\n"u8.ToArray(), "youtube.com/talk.vtt");
+        var vm = NewViewModel();
+        vm.VideoUrl = server.Add("talk.html", "<html><body><video src=\"talk.mp4\"><track kind=\"subtitles\" srclang=\"en\" src=\"talk.vtt\"></video></body></html>"u8.ToArray(), "youtube.com/talk.html");
+        Run(vm, vm.LoadVideoCommand);
+
+        Ask(vm, "When was the lighthouse built?");
+
+        Assert.Equal(new AskTubeMessage("AI", "The lighthouse was built in 1874."), vm.Messages[1]);
     }
 
     [Fact]

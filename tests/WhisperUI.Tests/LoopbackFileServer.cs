@@ -79,7 +79,7 @@ sealed class LoopbackFileServer : IDisposable
                 response.AddHeader("Content-Range", $"bytes {start}-{end}/{content.Length}");
             }
             response.AddHeader("Accept-Ranges", "bytes");
-            response.ContentType = path.EndsWith(".xml") ? "application/rss+xml" : path.EndsWith(".srt") ? "text/plain" : "video/mp4";
+            response.ContentType = path.EndsWith(".xml") ? "application/rss+xml" : path.EndsWith(".srt") ? "text/plain" : path.EndsWith(".html") ? "text/html" : "video/mp4";
             response.ContentLength64 = end - start + 1;
             if (context.Request.HttpMethod == "HEAD") { response.Close(); return; }
             for (var offset = start; offset <= end && !_stop.IsCancellationRequested; offset += ChunkSize)
