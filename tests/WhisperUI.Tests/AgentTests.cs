@@ -40,14 +40,21 @@ public class AgentTests
         setenv(key, value, 1);
     }
 
+    /// <summary>Waits for condition; a list the dispatcher changed while it was read counts as not yet.</summary>
     static async Task Until(Func<bool> condition, int seconds = 30)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
-        while (!condition())
+        while (!Met(condition))
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("condition not met in time");
             await Task.Delay(50);
         }
+    }
+
+    static bool Met(Func<bool> condition)
+    {
+        try { return condition(); }
+        catch (InvalidOperationException) { return false; }
     }
 
     static async Task<AIQuickTranslatorViewModel> StartTranslatorAsync(string serverUrl)
@@ -139,7 +146,7 @@ public class AgentTests
         int before = vm.ChatMessages.Count;
         vm.UserInput = text;
         vm.SendMessageCommand.Execute(null);
-        await Until(() => vm.ChatMessages.Count > before && vm.ChatMessages.Skip(before).Any(m => m.Role == "assistant" || m.Role == "error") && !vm.IsBusy);
+        await Until(() => vm.ChatMessages.Count > before && vm.ChatMessages.Skip(before).Any(m => (m.Role == "assistant" && m.Header != "Usage") || m.Role == "error") && !vm.IsBusy);
     }
 
     [Fact]
@@ -190,6 +197,12 @@ public class AgentTests
             Assert.Contains(vm.ChatMessages, m => m.Role == "info" && m.Content.StartsWith("Permission denied: touch"));
             Assert.False(File.Exists(Path.Combine(Home, "made-by-agent")));
 
+            // The dialog's reject: the command is not run and the model is told why.
+            vm.ShowPermissionDialogHandler = (command, tool) => Task.FromResult("{\"action\":\"reject\",\"reason\":\"not in my home\"}");
+            await SendAsync(vm, "run touch " + Path.Combine(Home, "made-by-agent"));
+            Assert.False(File.Exists(Path.Combine(Home, "made-by-agent")));
+            Assert.Contains("denied permission to run this command. Reason: not in my home", vm.ChatMessages.Last(m => m.Role == "assistant").Content);
+
             // An ask-user request reaches the handler with its questions; the answer goes back to the model.
             string? questions = null;
             vm.ShowAskUserDialogHandler = json => { questions = json; return Task.FromResult("{\"cancelled\":false,\"answers\":[\"blue\"]}"); };
@@ -210,6 +223,7 @@ public class AgentTests
             vm.ExecuteSlashCommand("/usage");
             await Until(() => vm.ChatMessages.Any(m => m.Header == "Usage" && m.Content.StartsWith("Session tokens:")));
             vm.ExecuteSlashCommand("/profile off");
+            await Until(() => vm.ChatMessages.Any(m => m.Content == "Profile turned off."));
             vm.RefreshActiveProfile();
             Assert.Equal("", vm.ActiveProfile);
             Assert.Null(ScorpioxProfileHelper.GetActiveProfile());
