@@ -210,9 +210,6 @@ public class VoiceCloneTests
 
     static WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel NewViewModel()
     {
-        // The FreeVC stand-in doesn't read its model files; they only have to exist.
-        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
         var vm = IOC.Container.GetInstance<WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel>();
         vm.GetXamlRootCallback = () => null!;
         vm.RelativeProgress = new Progress();
@@ -279,11 +276,10 @@ public class TextToSpeechTests
         public void Cancel() { }
     }
 
-    /// <summary>The engines' model files and espeak-ng data folder beside the program; the stand-ins only check they exist.</summary>
+    /// <summary>Jenny's model file and espeak-ng data folder beside the program; the stand-in only checks they exist.</summary>
     static void PlaceModels()
     {
-        foreach (var model in new[] { "jenny_model_clean.pth", "xtts_model.pth", "vocab.json" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        File.WriteAllText(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"), string.Empty);
         Directory.CreateDirectory(Path.Combine(NativeResource.appxFolder, "espeak-ng-data"));
     }
 
@@ -367,9 +363,6 @@ public class VoiceLibraryTests
 {
     static TTSVoicePageViewModel NewViewModel()
     {
-        // The FreeVC stand-in doesn't read its model files; they only have to exist.
-        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
         var vm = IOC.Container.GetInstance<TTSVoicePageViewModel>();
         vm.GetXamlRootCallback = () => null!;
         vm.LoadAsync().Wait();
