@@ -40,7 +40,7 @@ public static class IOC
         container.RegisterSingleton<IUnkownFunctions, UnkownFunctions>();
         container.RegisterSingleton<IAppSettings, AppSettings>();
         container.RegisterSingleton<IWebView2Hub, WebView2Hub>();
-        container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.NoMicrophoneRecordClient>();
+        container.RegisterSingleton<global::Apps.ChatGPT.Services.IRecordClient, global::Apps.ChatGPT.Services.MicrophoneRecordClient>();
         container.RegisterSingleton<IDownloadManager, Aria2DownloadManager>();
         container.RegisterSingleton<HttpStartServers.DownloaderHttpStartServer>();
         // The app's own server: aria2 for the downloader, llama.cpp's server for the coding agent and

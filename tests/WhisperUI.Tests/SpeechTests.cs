@@ -433,22 +433,13 @@ public class VoiceLibraryTests
 [Collection("AI services")]
 public class AIVoiceTypingTests
 {
-    /// <summary>A recorder that, when stopped, hands over the recording the test made.</summary>
-    sealed class FileRecorder(string file) : global::Apps.ChatGPT.Services.IRecordClient
+    /// <summary>The page's view model on the program's microphone, whose recording is the file the setting names.</summary>
+    static AIVoiceTypingPageViewModel NewViewModel(string recording, global::Apps.ChatGPT.Services.IListenClient? listener = null)
     {
-        Func<string, Task>? callback;
-        public bool IsRecording => callback != null;
-        public Task StartRecordingAsync(Func<string, Task> recordedCallback) { callback = recordedCallback; return Task.CompletedTask; }
-        public Task StopRecordingAsync() { var c = callback!; callback = null; return c(file); }
-    }
-
-    static AIVoiceTypingPageViewModel NewViewModel(global::Apps.ChatGPT.Services.IRecordClient recorder, global::Apps.ChatGPT.Services.IListenClient? listener = null)
-    {
-        // The whisper.cpp stand-in doesn't read its model; it only has to exist.
-        File.WriteAllText(NativeResource.whispercppmodel, string.Empty);
+        AppGlobalSettings.MicrophoneAudioFile = recording;
         AppGlobalSettings.TextCorrectionServiceUrl = AppGlobalSettings.ChatbotServiceUrl + "/api/SystemPrompt/Chat";
         var vm = new AIVoiceTypingPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.INavigation>(), IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>(),
-            IOC.Container.GetInstance<IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
+            IOC.Container.GetInstance<IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.IRecordClient>(),
             listener ?? IOC.Container.GetInstance<global::Apps.ChatGPT.Services.LocalWhisperListenClient>());
         vm.LoadAsync().Wait();
         vm.AutoCorrect = false;
@@ -469,7 +460,7 @@ public class AIVoiceTypingTests
     public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
     {
         var speech = TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today");
-        var vm = NewViewModel(new FileRecorder(speech));
+        var vm = NewViewModel(speech);
         vm.AutoCorrect = true;
         vm.TranscribedText = "Earlier text.";
 
@@ -486,7 +477,7 @@ public class AIVoiceTypingTests
     [Fact]
     public void CorrectionFixesSpacingCapitalsAndTheEndOrLeavesTheTextWhenTheServiceIsDown()
     {
-        var vm = NewViewModel(new FileRecorder("unused.wav"));
+        var vm = NewViewModel(string.Empty);
         vm.TranscribedText = "hello  , i am here.how are you";
         vm.CorrectTextCommand.Execute(null);
         TestAudio.WaitFor(() => vm.TranscribedText != "hello  , i am here.how are you" && !vm.IsCorrecting);
@@ -505,16 +496,17 @@ public class AIVoiceTypingTests
     {
         var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
         File.WriteAllText(text, "not audio");
-        var vm = NewViewModel(new FileRecorder(text));
+        var vm = NewViewModel(text);
         vm.ClearOnNewRecording = true;
         Record(vm);
         Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
 
-        var remote = NewViewModel(new FileRecorder(text), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
+        var remote = NewViewModel(text, IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
         Record(remote);
         Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
 
-        var noMicrophone = NewViewModel(new global::Apps.ChatGPT.Services.NoMicrophoneRecordClient());
+        // No file named and no capture device on this machine.
+        var noMicrophone = NewViewModel(string.Empty);
         noMicrophone.ToggleRecordingCommand.Execute(null);
         Thread.Sleep(200);
         Assert.False(noMicrophone.IsRecording);
