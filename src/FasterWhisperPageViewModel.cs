@@ -277,7 +277,7 @@ public class FasterWhisperPageViewModel : ViewModelBase
                         .ExecuteAsync(forceToken.Token, cancelToken);
                     stdOutBuffer.ToString();
                     buffer.ToString();
-                    await Windows.System.Launcher.LaunchFolderPathAsync(outputFolder);
+                    await (OperatingSystem.IsWindows() ? Windows.System.Launcher.LaunchFolderPathAsync(outputFolder) : Windows.System.Launcher.LaunchUriAsync(new Uri(outputFolder)));
                 }
                 catch (Exception e)
                 {

@@ -160,6 +160,8 @@ public class FasterWhisperTests
         Assert.Contains("--task transcribe", Messages(vm));
         Assert.Contains("-->", File.ReadAllText(Path.Combine(folder, name + ".srt")));
         Assert.StartsWith("WEBVTT", File.ReadAllText(Path.Combine(folder, name + ".vtt")));
+        // Opening the output folder ends the run without an exception's stack trace in the log.
+        Assert.DoesNotContain("   at ", Messages(vm));
     }
 
     [Fact]
