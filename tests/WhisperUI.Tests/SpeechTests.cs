@@ -160,6 +160,8 @@ public class FasterWhisperTests
         Assert.Contains("--task transcribe", Messages(vm));
         Assert.Contains("-->", File.ReadAllText(Path.Combine(folder, name + ".srt")));
         Assert.StartsWith("WEBVTT", File.ReadAllText(Path.Combine(folder, name + ".vtt")));
+        // Opening the output folder ends the run without an exception's stack trace in the log.
+        Assert.DoesNotContain("   at ", Messages(vm));
     }
 
     [Fact]
@@ -210,9 +212,6 @@ public class VoiceCloneTests
 
     static WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel NewViewModel()
     {
-        // The FreeVC stand-in doesn't read its model files; they only have to exist.
-        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
         var vm = IOC.Container.GetInstance<WhisperUI.Apps.ChatGPT.VoiceClonePageViewModel>();
         vm.GetXamlRootCallback = () => null!;
         vm.RelativeProgress = new Progress();
@@ -279,11 +278,10 @@ public class TextToSpeechTests
         public void Cancel() { }
     }
 
-    /// <summary>The engines' model files and espeak-ng data folder beside the program; the stand-ins only check they exist.</summary>
+    /// <summary>Jenny's model file and espeak-ng data folder beside the program; the stand-in only checks they exist.</summary>
     static void PlaceModels()
     {
-        foreach (var model in new[] { "jenny_model_clean.pth", "xtts_model.pth", "vocab.json" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
+        File.WriteAllText(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"), string.Empty);
         Directory.CreateDirectory(Path.Combine(NativeResource.appxFolder, "espeak-ng-data"));
     }
 
@@ -367,9 +365,6 @@ public class VoiceLibraryTests
 {
     static TTSVoicePageViewModel NewViewModel()
     {
-        // The FreeVC stand-in doesn't read its model files; they only have to exist.
-        foreach (var model in new[] { "freevc.pth", "WavLM-Large.pt" })
-            File.WriteAllText(Path.Combine(NativeResource.appxFolder, model), string.Empty);
         var vm = IOC.Container.GetInstance<TTSVoicePageViewModel>();
         vm.GetXamlRootCallback = () => null!;
         vm.LoadAsync().Wait();
@@ -440,22 +435,13 @@ public class VoiceLibraryTests
 [Collection("AI services")]
 public class AIVoiceTypingTests
 {
-    /// <summary>A recorder that, when stopped, hands over the recording the test made.</summary>
-    sealed class FileRecorder(string file) : global::Apps.ChatGPT.Services.IRecordClient
+    /// <summary>The page's view model on the program's microphone, whose recording is the file the setting names.</summary>
+    static AIVoiceTypingPageViewModel NewViewModel(string recording, global::Apps.ChatGPT.Services.IListenClient? listener = null)
     {
-        Func<string, Task>? callback;
-        public bool IsRecording => callback != null;
-        public Task StartRecordingAsync(Func<string, Task> recordedCallback) { callback = recordedCallback; return Task.CompletedTask; }
-        public Task StopRecordingAsync() { var c = callback!; callback = null; return c(file); }
-    }
-
-    static AIVoiceTypingPageViewModel NewViewModel(global::Apps.ChatGPT.Services.IRecordClient recorder, global::Apps.ChatGPT.Services.IListenClient? listener = null)
-    {
-        // The whisper.cpp stand-in doesn't read its model; it only has to exist.
-        File.WriteAllText(NativeResource.whispercppmodel, string.Empty);
+        AppGlobalSettings.MicrophoneAudioFile = recording;
         AppGlobalSettings.TextCorrectionServiceUrl = AppGlobalSettings.ChatbotServiceUrl + "/api/SystemPrompt/Chat";
         var vm = new AIVoiceTypingPageViewModel(IOC.Container.GetInstance<bosxixi.Toolkit14.INavigation>(), IOC.Container.GetInstance<bosxixi.Toolkit14.ICustomEvent>(),
-            IOC.Container.GetInstance<IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), recorder,
+            IOC.Container.GetInstance<IWindowAccessor>(), IOC.Container.GetInstance<IMediaPlayerInstance>(), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.IRecordClient>(),
             listener ?? IOC.Container.GetInstance<global::Apps.ChatGPT.Services.LocalWhisperListenClient>());
         vm.LoadAsync().Wait();
         vm.AutoCorrect = false;
@@ -476,7 +462,7 @@ public class AIVoiceTypingTests
     public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
     {
         var speech = TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today");
-        var vm = NewViewModel(new FileRecorder(speech));
+        var vm = NewViewModel(speech);
         vm.AutoCorrect = true;
         vm.TranscribedText = "Earlier text.";
 
@@ -493,7 +479,7 @@ public class AIVoiceTypingTests
     [Fact]
     public void CorrectionFixesSpacingCapitalsAndTheEndOrLeavesTheTextWhenTheServiceIsDown()
     {
-        var vm = NewViewModel(new FileRecorder("unused.wav"));
+        var vm = NewViewModel(string.Empty);
         vm.TranscribedText = "hello  , i am here.how are you";
         vm.CorrectTextCommand.Execute(null);
         TestAudio.WaitFor(() => vm.TranscribedText != "hello  , i am here.how are you" && !vm.IsCorrecting);
@@ -512,16 +498,17 @@ public class AIVoiceTypingTests
     {
         var text = Path.Combine(TestAudio.NewFolder(), "notes.txt");
         File.WriteAllText(text, "not audio");
-        var vm = NewViewModel(new FileRecorder(text));
+        var vm = NewViewModel(text);
         vm.ClearOnNewRecording = true;
         Record(vm);
         Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
 
-        var remote = NewViewModel(new FileRecorder(text), IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
+        var remote = NewViewModel(text, IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
         Record(remote);
         Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
 
-        var noMicrophone = NewViewModel(new global::Apps.ChatGPT.Services.NoMicrophoneRecordClient());
+        // No file named and no capture device on this machine.
+        var noMicrophone = NewViewModel(string.Empty);
         noMicrophone.ToggleRecordingCommand.Execute(null);
         Thread.Sleep(200);
         Assert.False(noMicrophone.IsRecording);
