@@ -51,7 +51,7 @@ public sealed partial class AIFaceBlendPage : Page
     /// </summary>
     private static BitmapImage LoadBitmap(string path)
     {
-        if (!OperatingSystem.IsLinux())
+        if (!OperatingSystem.IsLinux() || !File.Exists(path))
             return new() { UriSource = new Uri($"file:///{path.Replace('\\', '/')}?t={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}") };
         // On Linux (Skia) the file's bytes are read anew each time, so no cached frame shows.
         var bitmap = new BitmapImage();
