@@ -774,8 +774,9 @@ namespace WhisperUI
             // Capture the foreground window when the hotkey is pressed
             IntPtr capturedWindow = IntPtr.Zero;
             // The foreground window is read on the signal's own thread before the UI dispatch, and
-            // only when a recording is about to start; a stop press leaves it as IntPtr.Zero.
-            if (!IsRecording)
+            // only when a recording is about to start, and only on Windows (user32); a stop press
+            // and other systems leave it as IntPtr.Zero.
+            if (!IsRecording && OperatingSystem.IsWindows())
             {
                 capturedWindow = GetForegroundWindow();
             }

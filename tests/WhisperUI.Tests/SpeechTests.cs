@@ -477,6 +477,23 @@ public class AIVoiceTypingTests
     }
 
     [Fact]
+    public void HotkeyTogglesTheRecordingUntilItIsUnticked()
+    {
+        var vm = NewViewModel(TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today"));
+        vm.HotkeyEnabled = true;
+        Thread.Sleep(500);
+        TestAudio.Run("xdotool", "key", "ctrl+alt+a");
+        TestAudio.WaitFor(() => vm.IsRecording);
+        TestAudio.Run("xdotool", "key", "ctrl+alt+a");
+        TestAudio.WaitFor(() => vm.TranscribedText?.Contains("weather") == true && !vm.IsProcessing);
+
+        vm.HotkeyEnabled = false;
+        TestAudio.Run("xdotool", "key", "ctrl+alt+a");
+        Thread.Sleep(500);
+        Assert.False(vm.IsRecording);
+    }
+
+    [Fact]
     public void CorrectionFixesSpacingCapitalsAndTheEndOrLeavesTheTextWhenTheServiceIsDown()
     {
         var vm = NewViewModel(string.Empty);
