@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Apps.ChatGPT.Services;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Platform.Shared.Views;
@@ -15,14 +16,18 @@ public partial class AssistantMaxPageViewModel : ViewModelBase
 {
     AgenticTerminalHttpStartServer? server;
     int askVersion;
+    readonly IRecordClient recordClient;
+    readonly IListenClient listenClient;
 
-    public AssistantMaxPageViewModel()
+    public AssistantMaxPageViewModel(IRecordClient recordClient, IListenClient listenClient)
     {
+        this.recordClient = recordClient;
+        this.listenClient = listenClient;
         SendMessageCommand = new SimpleCommand(async _ => await SendMessageAsync());
         StopRespondingCommand = new SimpleCommand(_ => StopResponding());
         ClearChatCommand = new SimpleCommand(_ => { ChatMessages.Clear(); Templates.Clear(); });
         AddAttachmentCommand = new SimpleCommand(async _ => await PickAttachmentAsync());
-        RecordCommand = new SimpleCommand(_ => AddMessage("System", "Speech input isn't available; type the message.", "\uE946", Colors.CornflowerBlue, "info"));
+        RecordCommand = new SimpleCommand(async _ => await RecordAsync());
         AgenticTerminalHttpStartServer.HtmlChanged += (_, html) => AddMessage("Page", html, "\uE774", Colors.CornflowerBlue, "html");
     }
 
@@ -48,7 +53,7 @@ public partial class AssistantMaxPageViewModel : ViewModelBase
     bool _isResponding;
     public bool IsResponding { get => _isResponding; set => Set(ref _isResponding, value); }
 
-    public bool IsRecording => false;
+    public bool IsRecording => recordClient.IsRecording;
     public bool IsNotRecording => !IsRecording;
     public bool HasDictationPageViewModel => false;
 
@@ -96,6 +101,30 @@ public partial class AssistantMaxPageViewModel : ViewModelBase
             AddMessage("Error", "The terminal service didn't answer.", "\uE783", Colors.Red, "error");
         IsResponding = false;
         RelativeProgress?.Stop();
+    }
+
+    /// <summary>Starts a recording, or stops the running one: its words become the message and are sent.</summary>
+    async Task RecordAsync()
+    {
+        try
+        {
+            if (recordClient.IsRecording)
+                await recordClient.StopRecordingAsync();
+            else
+                await recordClient.StartRecordingAsync(async file =>
+                {
+                    RaisePropertyChanged(nameof(IsRecording));
+                    RaisePropertyChanged(nameof(IsNotRecording));
+                    CurrentMessage = await listenClient.TranscribeAsync(file);
+                    await SendMessageAsync();
+                });
+        }
+        catch (Exception ex)
+        {
+            AddMessage("Error", ex.Message, "\uE783", Colors.Red, "error");
+        }
+        RaisePropertyChanged(nameof(IsRecording));
+        RaisePropertyChanged(nameof(IsNotRecording));
     }
 
     void StopResponding()

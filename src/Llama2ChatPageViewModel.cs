@@ -496,7 +496,10 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
 
         RecordCommand = new XamlCommand<string>(async signal =>
         {
-            _recordingSignal = signal;
+            // The microphone button sends no signal: it starts a recording when none runs and
+            // stops the running one, whose words are then sent.
+            if (signal == null && !IsRecording) signal = "signal received";
+            _recordingSignal = signal ?? _recordingSignal;
 
             _currentMessageCancellationSource?.Cancel();
             mediaPlayerInstance.Stop();

@@ -1,6 +1,6 @@
 // Stand-in for the microphone: records from the system's default capture device (ALSA "default")
 // with ffmpeg into a 16 kHz mono WAV. Where the MicrophoneAudioFile setting names an audio file,
-// that file is the recording instead (for machines without a microphone).
+// a copy of that file is the recording instead (for machines without a microphone).
 namespace Apps.ChatGPT.Services;
 
 public class MicrophoneRecordClient : IRecordClient
@@ -13,10 +13,12 @@ public class MicrophoneRecordClient : IRecordClient
 
     public async Task StartRecordingAsync(Func<string, Task> recordedCallback)
     {
-        recording = AppGlobalSettings.MicrophoneAudioFile;
-        if (recording.IsEmptyItems())
+        var audioFile = AppGlobalSettings.MicrophoneAudioFile;
+        recording = Path.Combine(Path.GetTempPath(), $"recording-{Guid.NewGuid():N}{(audioFile.IsEmptyItems() ? ".wav" : Path.GetExtension(audioFile))}");
+        // A copy of the file, as each recording is a new file that its page may delete.
+        if (audioFile.IsNotEmptyItems()) File.Copy(audioFile, recording);
+        else
         {
-            recording = Path.Combine(Path.GetTempPath(), $"recording-{Guid.NewGuid():N}.wav");
             var psi = new ProcessStartInfo(NativeResource.FFmpegExecutable) { RedirectStandardInput = true, UseShellExecute = false };
             foreach (var arg in new[] { "-hide_banner", "-loglevel", "error", "-f", "alsa", "-i", "default", "-ac", "1", "-ar", "16000", "-y", recording })
                 psi.ArgumentList.Add(arg);

@@ -149,6 +149,32 @@ public class ChatTests
         Assert.Empty(vm.Conversation);
     }
 
+    static AssistantMaxPageViewModel NewAssistantMax() => new(IOC.Container.GetInstance<global::Apps.ChatGPT.Services.IRecordClient>(),
+        IOC.Container.GetInstance<global::Apps.ChatGPT.Services.IListenClient>());
+
+    [Fact]
+    public async Task AssistantMaxSendsTheRecordedWords()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.AgenticTerminalApiUrl = app.Address();
+            AppGlobalSettings.MicrophoneAudioFile = TestAudio.Speech(NewFolder(), "the weather is nice today");
+            var vm = NewAssistantMax();
+            await vm.LoadAsync();
+
+            vm.RecordCommand.Execute(null);
+            TestAudio.WaitFor(() => vm.IsRecording);
+            vm.RecordCommand.Execute(null);
+            TestAudio.WaitFor(() => vm.ChatMessages.Any(m => m.Role == "assistant"));
+
+            Assert.Equal("user", vm.ChatMessages[0].Role);
+            Assert.Contains("weather", vm.ChatMessages[0].Content);
+            Assert.False(vm.IsRecording);
+        }
+        finally { AppGlobalSettings.MicrophoneAudioFile = string.Empty; await app.StopAsync(); }
+    }
+
     [Fact]
     public async Task AssistantMaxAsksTheTerminalAgentAndShowsItsReplies()
     {
@@ -158,7 +184,7 @@ public class ChatTests
             AppGlobalSettings.AgenticTerminalApiUrl = app.Address();
             var dir = NewFolder();
             File.WriteAllText(Path.Combine(dir, "notes.md"), "n");
-            var vm = new AssistantMaxPageViewModel();
+            var vm = NewAssistantMax();
             await vm.LoadAsync();
             Assert.True(vm.IsReady);
 
@@ -179,7 +205,7 @@ public class ChatTests
     {
         // Service not reachable: not ready, the error shown, and a message isn't sent.
         AppGlobalSettings.AgenticTerminalApiUrl = "http://127.0.0.1:9";
-        var down = new AssistantMaxPageViewModel();
+        var down = NewAssistantMax();
         await down.LoadAsync();
         Assert.False(down.IsReady);
         Assert.Equal("error", down.ChatMessages.Single().Role);
@@ -191,7 +217,7 @@ public class ChatTests
         try
         {
             AppGlobalSettings.AgenticTerminalApiUrl = app.Address();
-            var vm = new AssistantMaxPageViewModel();
+            var vm = NewAssistantMax();
             await vm.LoadAsync();
 
             // Empty message: nothing is asked.

@@ -76,6 +76,30 @@ public class LocalChatTests
     }
 
     [Fact]
+    public async Task MicrophoneButtonRecordsAndSendsTheSpokenWords()
+    {
+        var app = await StandInServer.StartAsync();
+        try
+        {
+            AppGlobalSettings.ChatbotServiceUrl = app.Address();
+            AppGlobalSettings.ModelFilePathForLLM = await NewModelFileAsync();
+            AppGlobalSettings.MicrophoneAudioFile = TestAudio.Speech(TestAudio.NewFolder(), "the weather is nice today");
+            var vm = NewViewModel();
+            await vm.LoadAsync();
+
+            vm.RecordCommand.Execute(null);
+            await WaitUntil(() => vm.IsRecording);
+            vm.RecordCommand.Execute(null);
+            await WaitUntil(() => vm.Messages.Count == 2 && vm.Messages[1].MessageGenerator == null, 60);
+
+            Assert.Contains("weather", vm.Messages[0].Message);
+            Assert.Contains("weather", vm.Messages[1].Message);
+            Assert.False(vm.IsRecording);
+        }
+        finally { AppGlobalSettings.MicrophoneAudioFile = string.Empty; await app.StopAsync(); }
+    }
+
+    [Fact]
     public async Task LocalChatBranches()
     {
         var app = await StandInServer.StartAsync();
