@@ -20,4 +20,20 @@ public static partial class CLIToolBox
             .WithValidation(CommandResultValidation.None).ExecuteAsync();
         return result.ExitCode == 0 && File.Exists(output) ? output : null;
     }
+
+    /// <summary>
+    /// Speaks the text with Piper and the voice file, as the speaker id when one is given, into a
+    /// new WAV in the temp folder. Returns its path, or null when Piper fails.
+    /// </summary>
+    public static async Task<string> SpeakWithPiperAsync(string text, string voice, string speakerId = null, CancellationToken token = default)
+    {
+        var output = Path.Combine(Path.GetTempPath(), $"piper-{Guid.NewGuid():N}.wav");
+        var args = new List<string> { "--model", voice ?? string.Empty, "--output_file", output };
+        if (speakerId.IsNotEmptyItems()) args.AddRange(new[] { "--speaker", speakerId });
+        var result = await Cli.Wrap(NativeResource.piperexe).WithArguments(args)
+            .WithStandardInputPipe(PipeSource.FromString(text))
+            .WithStandardErrorPipe(PipeTarget.ToDelegate(line => SxDebugLog.Log("Piper", line)))
+            .WithValidation(CommandResultValidation.None).ExecuteAsync(token);
+        return result.ExitCode == 0 && File.Exists(output) ? output : null;
+    }
 }

@@ -1,8 +1,8 @@
 namespace WhisperUI;
 
 /// <summary>
-/// The Faster Speech Studio edition's speech maker. That edition's voice engine is not part of
-/// this program: no voice is made (the caller then reports no output).
+/// The Faster Speech Studio edition's speech maker: Piper speaks PromptText (for a JSON prompt:
+/// its prompt, by its speaker_id) with the voice file at ModelPath.
 /// </summary>
 [Singleton]
 public class FasterTTSPageViewModel : ViewModelBase
@@ -12,5 +12,10 @@ public class FasterTTSPageViewModel : ViewModelBase
     public string ModelPath { get; set; }
 
     /// <summary>The WAV made for PromptText with the voice at ModelPath, or null.</summary>
-    public Task<string> TryCreateVoiceAsync(bool promptIsJson) => Task.FromResult<string>(null);
+    public Task<string> TryCreateVoiceAsync(bool promptIsJson)
+    {
+        if (!promptIsJson) return CLIToolBox.SpeakWithPiperAsync(PromptText, ModelPath);
+        var prompt = Newtonsoft.Json.Linq.JObject.Parse(PromptText);
+        return CLIToolBox.SpeakWithPiperAsync((string)prompt["prompt"], ModelPath, (string)prompt["speaker_id"]);
+    }
 }

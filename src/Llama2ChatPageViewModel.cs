@@ -725,6 +725,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                         Messages.RemoveAt(Messages.Count - 1);
                         AddToMessage(new MessageItem { Message = finalMsg, IsSystemMessage = true });
                         dict["Response"] = finalMsg;
+                        _ = SpeakTextMessageAsync(finalMsg, token);
                     };
 
                     AddToMessage(new MessageItem { Message = msg });

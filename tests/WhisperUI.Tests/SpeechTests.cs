@@ -278,17 +278,9 @@ public class TextToSpeechTests
         public void Cancel() { }
     }
 
-    /// <summary>Jenny's model file and espeak-ng data folder beside the program; the stand-in only checks they exist.</summary>
-    static void PlaceModels()
-    {
-        File.WriteAllText(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"), string.Empty);
-        Directory.CreateDirectory(Path.Combine(NativeResource.appxFolder, "espeak-ng-data"));
-    }
-
     /// <summary>The block control's view model on a block of the text, speaking into a new project folder.</summary>
     static TTSBlockControlViewModel NewViewModel(string text, string model, string dir)
     {
-        PlaceModels();
         AppGlobalSettings.TTSVoiceModelName = model;
         IOC.Container.GetInstance<ChatTTSPageViewModel>().SelectedItem = new TTSProjectItem { Name = "test", Folder = dir };
         var vm = IOC.Container.GetInstance<TTSBlockControlViewModel>();
@@ -342,14 +334,16 @@ public class TextToSpeechTests
             vm.SelectedItem.RequestGenerateAsync().Wait();
             Assert.Null(vm.SelectedItem.ActiveFileName);
 
+            // Without the model the build places beside the program, then with it.
+            var model = Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth");
             JennyTTSInterop.Unload();
-            File.Delete(Path.Combine(NativeResource.appxFolder, "jenny_model_clean.pth"));
+            File.Move(model, model + ".aside");
             vm.SelectedItem.Message = "good morning";
             vm.SelectedItem.RequestGenerateAsync().Wait();
             Assert.Null(vm.SelectedItem.ActiveFileName);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "segments")));
 
-            PlaceModels();
+            File.Move(model + ".aside", model);
             vm.SelectedItem.RequestGenerateAsync().Wait();
             Assert.NotNull(vm.SelectedItem.ActiveFileName);
             Assert.Contains("22050", TestAudio.Run("soxi", "-r", vm.SelectedItem.ActiveFileName));
@@ -357,6 +351,76 @@ public class TextToSpeechTests
         finally
         {
             AppGlobalSettings.TTSVoiceModelName = string.Empty;
+        }
+    }
+
+    [Fact]
+    public void FasterSpeechStudioSpeaksWithItsPiperVoiceAndNothingWithoutIt()
+    {
+        var dir = TestAudio.NewFolder();
+        // The voice the program ships, copied into the picked model's folder as the README says.
+        foreach (var file in Directory.GetFiles(Path.Combine(NativeResource.appxFolder, "piper-voices")))
+            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+        AppGlobalSettings.ModelFilePathForLLM = Path.Combine(dir, "chat.gguf");
+        File.WriteAllText(AppGlobalSettings.ModelFilePathForLLM, "GGUF");
+        var before = AppInfo.PackageFamilyName;
+        AppInfo.PackageFamilyName = "com.dortarel.fss";
+        try
+        {
+            var vm = NewViewModel("Hello there, this is a test of speech.", string.Empty, dir);
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            var first = vm.SelectedItem.ActiveFileName;
+            vm.SelectedItem.Message = "The quick brown fox jumps over the lazy dog, and then it runs far away into the green forest.";
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.True(TestAudio.Duration(vm.SelectedItem.ActiveFileName) > TestAudio.Duration(first) + 1);
+
+            File.Delete(Path.Combine(dir, "en_GB-alan-medium.onnx"));
+            vm.SelectedItem.Message = "there is no voice";
+            vm.SelectedItem.RequestGenerateAsync().Wait();
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dir, "segments")).Length);
+        }
+        finally
+        {
+            AppInfo.PackageFamilyName = before;
+            AppGlobalSettings.ModelFilePathForLLM = string.Empty;
+        }
+    }
+}
+
+[Collection("Chat service")]
+public class VoiceAssistantSpeechTests
+{
+    [Fact]
+    public async Task EachSentenceOfTheAnswerIsSpokenByPiper()
+    {
+        Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+        var app = await ServiceStandIns.StandInServer.StartAsync();
+        var before = AppInfo.PackageFamilyName;
+        try
+        {
+            AppGlobalSettings.ChatbotServiceUrl = ServiceStandIns.StandInServer.Address(app);
+            AppGlobalSettings.ModelFilePathForLLM = Path.Combine(TestAudio.NewFolder(), "tiny-chat-q4.gguf");
+            File.WriteAllText(AppGlobalSettings.ModelFilePathForLLM, "GGUF");
+            AppInfo.PackageFamilyName = "AIVoiceGPT";
+            AppGlobalSettings.XChatGPTHotkeyEnabled = false;
+            var vm = IOC.Container.GetInstance<Llama2ChatPageViewModel>();
+            vm.GetXamlRootCallback = () => null!;
+            await vm.LoadAsync();
+
+            var start = DateTime.Now;
+            string[] Spoken() => Directory.GetFiles(Path.GetTempPath(), "piper-*.wav").Where(f => File.GetCreationTime(f) >= start).ToArray();
+            vm.InputMessage = "how are the tides made? tell me";
+            vm.SendCommand.Execute(null);
+            // "I am a stand-in ... words: "how are the tides made" and " tell me"": two sentences, two WAVs.
+            TestAudio.WaitFor(() => Spoken().Length == 2);
+            Assert.Contains("tell me", vm.Messages.Last().Message);
+            Assert.All(Spoken(), wav => Assert.True(TestAudio.Duration(wav) > 0.3));
+        }
+        finally
+        {
+            AppInfo.PackageFamilyName = before;
+            AppGlobalSettings.ModelFilePathForLLM = string.Empty;
+            await app.StopAsync();
         }
     }
 }
