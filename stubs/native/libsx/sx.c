@@ -468,7 +468,8 @@ static cJSON *tool_defs(void)
     return arr;
 }
 
-static int deny_answer(const char *r)
+/* Whether the host's answer denies; a JSON denial's "reason" goes to *reason (a copy) when asked for. */
+static int deny_answer(const char *r, char **reason)
 {
     if (!r) return 1;
     while (isspace((unsigned char)*r)) r++;
@@ -482,7 +483,9 @@ static int deny_answer(const char *r)
             if (!d) d = cJSON_GetObjectItem(j, "result");
             if (!d) d = cJSON_GetObjectItem(j, "action");
             if (cJSON_IsBool(a)) deny = cJSON_IsFalse(a);
-            else if (cJSON_IsString(d)) deny = deny_answer(d->valuestring);
+            else if (cJSON_IsString(d)) deny = deny_answer(d->valuestring, NULL);
+            cJSON *why = cJSON_GetObjectItem(j, "reason");
+            if (deny && reason && cJSON_IsString(why) && *why->valuestring) *reason = strdup(why->valuestring);
             cJSON_Delete(j);
         }
         return deny;
@@ -513,10 +516,7 @@ static int ask_permission(const char *tool, const char *command, char **reason)
     cJSON_Delete(o);
     char *r = cb(js);
     free(js);
-    int ok = !deny_answer(r);
-    cJSON *j = ok || !r ? NULL : cJSON_Parse(r), *why = cJSON_GetObjectItem(j, "reason");
-    if (cJSON_IsString(why) && *why->valuestring) *reason = strdup(why->valuestring);
-    cJSON_Delete(j);
+    int ok = !deny_answer(r, reason);
     free(r);
     return ok;
 }
