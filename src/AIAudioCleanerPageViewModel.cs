@@ -118,18 +118,18 @@ namespace WhisperUI
                         var err = result != 0 ? RnnoiseInterop.GetError() : "";
                         long outSize = 0;
                         try { if (File.Exists(outputPath)) outSize = new FileInfo(outputPath).Length; } catch { }
-                        _debugTcpServer?.BroadcastEvent($"{{\"type\":\"clean\",\"result\":{result},\"out_size\":{outSize},\"error\":\"{(err ?? "").Replace("\"", "'")}\"}}");
+                        _debugTcpServer?.BroadcastEvent($"{{\"type\":\"clean\",\"result\":{result},\"out_size\":{outSize},\"error\":{JsonConvert.ToString((err ?? "").Replace("\"", "'"))}}}");
                     }
                     return;
                 }
 
                 var filePath = msg;
                 IOC.RunAtUI(() => SetInputFile(filePath));
-                _debugTcpServer?.BroadcastEvent($"{{\"type\":\"loaded\",\"file\":\"{Path.GetFileName(filePath).Replace("\"", "'")}\"}}");
+                _debugTcpServer?.BroadcastEvent($"{{\"type\":\"loaded\",\"file\":{JsonConvert.ToString(Path.GetFileName(filePath).Replace("\"", "'"))}}}");
             }
             catch (Exception ex)
             {
-                _debugTcpServer?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"{ex.Message.Replace("\"", "'")}\"}}");
+                _debugTcpServer?.BroadcastEvent($"{{\"type\":\"error\",\"content\":{JsonConvert.ToString(ex.Message.Replace("\"", "'"))}}}");
             }
         }
 
