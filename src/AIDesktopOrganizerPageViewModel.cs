@@ -36,7 +36,12 @@ public class PlannedOperation : ViewModelBase
     public string Status
     {
         get => _status;
-        set => Set(nameof(Status), ref _status, value);
+        set
+        {
+            Set(nameof(Status), ref _status, value);
+            RaisePropertyChanged(nameof(StatusIcon));
+            RaisePropertyChanged(nameof(StatusColor));
+        }
     }
 
     public string StatusIcon => Status switch
@@ -381,7 +386,7 @@ public class AIDesktopOrganizerPageViewModel : ViewModelBase
                         {
                             SourcePath = plannedOp.SourcePath,
                             DestinationPath = destPath,
-                            OperationType = plannedOp.Operation == "copy" ? FileOperationType.Copy : FileOperationType.Move,
+                            OperationType = string.Equals(plannedOp.Operation, "copy", StringComparison.OrdinalIgnoreCase) ? FileOperationType.Copy : FileOperationType.Move,
                             Category = plannedOp.DestinationFolder
                         };
 
@@ -391,7 +396,7 @@ public class AIDesktopOrganizerPageViewModel : ViewModelBase
                         {
                             plannedOp.Status = "Done";
                             successCount++;
-                            undoBatch.Add((result.Operation.DestinationPath, result.Operation.SourcePath));
+                            undoBatch.Add((result.Operation.DestinationPath, operation.OperationType == FileOperationType.Copy ? null : result.Operation.SourcePath));
                         }
                         else
                         {
@@ -488,6 +493,13 @@ public class AIDesktopOrganizerPageViewModel : ViewModelBase
                     {
                         if (File.Exists(currentPath))
                         {
+                            if (originalPath is null)
+                            {
+                                File.Delete(currentPath);
+                                undoCount++;
+                                continue;
+                            }
+
                             var originalDir = Path.GetDirectoryName(originalPath);
                             if (!Directory.Exists(originalDir))
                                 Directory.CreateDirectory(originalDir);
@@ -505,10 +517,10 @@ public class AIDesktopOrganizerPageViewModel : ViewModelBase
                 // Clean up empty category folders
                 try
                 {
-                    var rootDirs = Directory.GetDirectories(SelectedFolderPath);
+                    var rootDirs = batch.Select(b => Path.GetDirectoryName(b.CurrentPath)).Distinct(StringComparer.OrdinalIgnoreCase);
                     foreach (var dir in rootDirs)
                     {
-                        if (Directory.GetFiles(dir).Length == 0 && Directory.GetDirectories(dir).Length == 0)
+                        if (Directory.Exists(dir) && Directory.GetFiles(dir).Length == 0 && Directory.GetDirectories(dir).Length == 0)
                             Directory.Delete(dir);
                     }
                 }
