@@ -655,7 +655,7 @@ namespace WhisperUI
                     : Extension.Translate("FaceBlend_StatusProcessing");
 
                 // Video handling
-                if (IsVideoFile(target) && _firstFrameOnly && (mode == ModeSwap || mode == ModeBlend))
+                if (IsVideoFile(target) && (_firstFrameOnly || !(mode == ModeSwap || mode == ModeBlend)))
                 {
                     // Extract first frame via ffmpeg
                     var frameJpg = Path.Combine(dir, name + "_frame1.jpg");
@@ -685,7 +685,7 @@ namespace WhisperUI
                         var t = await ExtractVideoThumbnailAsync(frameJpg);
                         if (t != null) OutputThumbnailPath = t;
                     }
-                    else
+                    else if (vrc != 1)
                     {
                         var err = FaceFusionInterop.GetError();
                         Log("video process failed: " + err);
@@ -764,8 +764,10 @@ namespace WhisperUI
                 return;
 
             var picker = new Windows.Storage.Pickers.FileSavePicker();
-            picker.FileTypeChoices.Add("JPEG image", new List<string> { ".jpg" });
-            picker.FileTypeChoices.Add("PNG image", new List<string> { ".png" });
+            if (IsVideoFile(_outputFilePath))
+                picker.FileTypeChoices.Add("Video", new List<string> { System.IO.Path.GetExtension(_outputFilePath) });
+            else
+                picker.FileTypeChoices.Add("JPEG image", new List<string> { ".jpg" });
             picker.SuggestedFileName = System.IO.Path.GetFileName(_outputFilePath);
 
             var hwnd = WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindow);
@@ -817,7 +819,7 @@ namespace WhisperUI
                 }
                 else
                 {
-                    broadcast?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"unknown mode: {modeName}\"}}");
+                    broadcast?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"unknown mode: {System.Text.Json.JsonEncodedText.Encode(modeName)}\"}}");
                 }
             }
             else if (trimmed.Equals("process", StringComparison.OrdinalIgnoreCase))
@@ -827,13 +829,14 @@ namespace WhisperUI
                 {
                     try
                     {
+                        HasOutput = false;
                         await ProcessAsync();
                         var result = HasOutput ? OutputFilePath : "failed";
                         broadcast?.BroadcastEvent($"{{\"type\":\"done\",\"output\":\"{(result ?? "null").Replace("\\", "\\\\")}\"}}");
                     }
                     catch (Exception ex)
                     {
-                        broadcast?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"{ex.Message}\"}}");
+                        broadcast?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"{System.Text.Json.JsonEncodedText.Encode(ex.Message)}\"}}");
                     }
                 });
             }
