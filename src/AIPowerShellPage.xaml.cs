@@ -41,6 +41,10 @@ namespace WhisperUI
                     dataPackage.SetText(textToCopy);
                     Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(dataPackage);
 
+                    // Checkmark already shown; the pending click restores the original look
+                    if (btn.Content is FontIcon { Glyph: "\uE73E" })
+                        return;
+
                     var originalContent = btn.Content;
                     var originalOpacity = btn.Opacity;
 
