@@ -158,7 +158,7 @@ namespace WhisperUI
             {
                 var exitCode = await Task.Run(() =>
                 {
-                    var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                    using var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                     {
                         FileName = ffmpegPath,
                         ArgumentList = { "-y", "-i", inputPath, tempPng },
@@ -167,7 +167,9 @@ namespace WhisperUI
                         RedirectStandardOutput = true,
                         RedirectStandardError = true
                     });
-                    p!.WaitForExit(30000);
+                    p!.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
+                    p.WaitForExit(30000);
                     return p.ExitCode;
                 });
 
@@ -205,7 +207,8 @@ namespace WhisperUI
             string lastOutput = null;
             ResultFiles.Clear();
 
-            foreach (var inputPath in InputFiles)
+            var batch = new System.Collections.Generic.List<string>(InputFiles);
+            foreach (var inputPath in batch)
             {
                 string name = System.IO.Path.GetFileNameWithoutExtension(inputPath);
                 string dir = System.IO.Path.GetDirectoryName(inputPath);
@@ -258,9 +261,10 @@ namespace WhisperUI
                 ResultsText = processed > 1 ? $"{processed} files saved next to originals" : OutputFileName;
             }
 
-            InputFiles.Clear();
+            foreach (var done in batch)
+                InputFiles.Remove(done);
             ProgressVisibility = Visibility.Collapsed;
-            CanProcess = false;
+            CanProcess = InputFiles.Count > 0;
 
             if (failed == 0)
                 StatusText = $"Done! {processed} image(s) processed. Output saved next to originals.";
