@@ -635,14 +635,16 @@ namespace WhisperUI
             if (_originalMediaPlayer != null)
             {
                 _originalMediaPlayer.Source = null;
-                _originalMediaPlayer = null;
                 SetMediaPlayerCallback?.Invoke(null, true);
+                _originalMediaPlayer.Dispose();
+                _originalMediaPlayer = null;
             }
             if (_enhancedMediaPlayer != null)
             {
                 _enhancedMediaPlayer.Source = null;
-                _enhancedMediaPlayer = null;
                 SetMediaPlayerCallback?.Invoke(null, false);
+                _enhancedMediaPlayer.Dispose();
+                _enhancedMediaPlayer = null;
             }
         }
 
