@@ -432,9 +432,13 @@ namespace WhisperUI
 
                 // CorrectTextAsync returns its input on any failure, and here the input is never
                 // blank, so the assignment below never empties the text.
-                var correctedText = await CorrectTextAsync(TranscribedText);
+                var originalText = TranscribedText;
+                var correctedText = await CorrectTextAsync(originalText);
                 IOC.RunAtUI(() =>
                 {
+                    if (TranscribedText?.StartsWith(originalText, StringComparison.Ordinal) != true)
+                        return;
+                    correctedText += TranscribedText.Substring(originalText.Length);
                     TranscribedText = correctedText;
                     // With auto-copy on, the clipboard receives the result even when the
                     // correction failed and the text is unchanged.
@@ -572,14 +576,13 @@ namespace WhisperUI
             try
             {
                 // A null transcript becomes an empty string. On an exception, the error is tracked
-                // and its message is returned as the transcript, so it passes the caller's
-                // whitespace check and is shown (and corrected, if enabled) like recognised text.
+                // and rethrown, so the caller's error handling shows it.
                 return await listenClient.TranscribeAsync(audioFilePath) ?? string.Empty;
             }
             catch (Exception ex)
             {
                 customEvent.TrackError(ex);
-                return $"Transcription error: {ex.Message}";
+                throw;
             }
         }
 
@@ -732,14 +735,15 @@ namespace WhisperUI
                 // properties.
                 _hotkeyServer.SetCustomConfigs(customConfig);
 
-                // If starting throws, _hotkeyServer stays assigned, so later start calls return
-                // early until StopHotkeyServer clears it.
+                // If starting throws, the catch disposes the server and clears _hotkeyServer, so
+                // a later start call can try again.
                 await _hotkeyServer.StartServerAsync();
                 customEvent.TrackEvent("HotkeyServer_Started", new() { });
             }
             catch (Exception ex)
             {
                 customEvent.TrackError(ex);
+                StopHotkeyServer();
             }
         }
 

@@ -522,6 +522,19 @@ public class AIVoiceTypingTests
         TestAudio.WaitFor(() => vm.TranscribedText != before && !vm.IsProcessing && !vm.IsCorrecting);
     }
 
+    /// <summary>A failed transcription opens the error dialog (asking for its root) and leaves the text as it was.</summary>
+    static void RecordFailing(AIVoiceTypingPageViewModel vm)
+    {
+        var reported = 0;
+        vm.GetXamlRootCallback = () => { Interlocked.Increment(ref reported); return null; };
+        vm.TranscribedText = "Earlier text.";
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.IsRecording);
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => reported > 0 && !vm.IsProcessing);
+        Assert.Equal("Earlier text.", vm.TranscribedText);
+    }
+
     [Fact]
     public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
     {
@@ -581,12 +594,10 @@ public class AIVoiceTypingTests
         File.WriteAllText(text, "not audio");
         var vm = NewViewModel(text);
         vm.ClearOnNewRecording = true;
-        Record(vm);
-        Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
+        RecordFailing(vm);
 
         var remote = NewViewModel(text, IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
-        Record(remote);
-        Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
+        RecordFailing(remote);
 
         // No file named and no capture device on this machine.
         var noMicrophone = NewViewModel(string.Empty);
