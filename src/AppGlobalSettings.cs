@@ -1424,7 +1424,7 @@ public static partial class AppGlobalSettings
             var str = PrimarySubtitleFontSizeStr;
             if (str is not null && str.ToDoubleInvariantCulture() is double doubleValue) return doubleValue;
 
-            return PrimarySubtitleFontSize;
+            return 30.0;
         }
 
     }
@@ -1442,7 +1442,7 @@ public static partial class AppGlobalSettings
             var str = PrimarySubtitlePositionStr;
             if (str is not null && str.ToDoubleInvariantCulture() is double doubleValue) return doubleValue;
 
-            return PrimarySubtitlePosition;
+            return 30.0;
         }
 
     }
@@ -2368,7 +2368,7 @@ public static partial class AppGlobalSettings
     }
     public static bool UseDetectDeviceLost
     {
-        get => CurrentSettingsAccessor.GetBool(nameof(UseFFmpegListDevices), true);
+        get => CurrentSettingsAccessor.GetBool(nameof(UseDetectDeviceLost), true);
     }
     public static bool WhisperDisplayCLI
     {
