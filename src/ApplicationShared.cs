@@ -21,7 +21,7 @@ public static class ApplicationShared
         }
         if (AppGlobalSettings.IsAIPhotoVideoFaceChangerApp)
         {
-            AppName = System.SystemExtension.IfEmptyUse(extensionfeatureflag.GetFeatureFlag("PhotoVideoEnhancerApp"), "AI Photo & Video FaceChanger");
+            AppName = System.SystemExtension.IfEmptyUse(extensionfeatureflag.GetFeatureFlag("PhotoVideoFaceChangerApp"), "AI Photo & Video FaceChanger");
         }
         if (AppGlobalSettings.IsAIFaceStudioApp)
         {
@@ -117,7 +117,7 @@ public static class ApplicationShared
         }
         if (AppGlobalSettings.IsSoftDeckApp)
         {
-            AppName = System.SystemExtension.IfEmptyUse(extensionfeatureflag.GetFeatureFlag("YouTubeNextAppName"), "Soft Deck");
+            AppName = System.SystemExtension.IfEmptyUse(extensionfeatureflag.GetFeatureFlag("SoftDeckAppName"), "Soft Deck");
         }
         if (AppGlobalSettings.IsConvertCaseApp)
         {
