@@ -150,6 +150,12 @@ public class HeicConversionPageViewModel : ViewModelBase {
                                 //合并生成完整地址
                                 var fullNewFileTitleName = Path.Combine(dirPath, fullNewFilename);
 
+                                var i = 1;
+                                while (File.Exists(fullNewFileTitleName)) {
+                                    fullNewFilename = $"{Path.GetFileNameWithoutExtension(item.Path)}.{i++}.{extension.Trim('.')}";
+                                    fullNewFileTitleName = Path.Combine(dirPath, fullNewFilename);
+                                }
+
                                 var stdOutBuffer = new StringBuilder();
                                 var stdErrBuffer = new StringBuilder();
 
@@ -189,8 +195,8 @@ public class HeicConversionPageViewModel : ViewModelBase {
                                 var cToken = CancellationTokenSource.CreateLinkedTokenSource(CancellationToken!.Token);
                                 CancellationToken = cToken;
 
-                                var forceToken = new CancellationTokenSource();
-                                item.CancellationToken!.Token.Register(() => forceToken.CancelAfter(1000));
+                                using var forceToken = new CancellationTokenSource();
+                                using var forceRegistration = item.CancellationToken!.Token.Register(() => forceToken.CancelAfter(1000));
 
                                 await Cli.Wrap(NativeResource.FFmpegExecutable)
                                     .WithArguments(arr)
@@ -243,7 +249,7 @@ public class HeicConversionPageViewModel : ViewModelBase {
                                     fullNewFileTitleName = Path.Combine(dirPath, fullNewFilename);
                                 }
 
-                                op.AddUpdate($"fullNewFileTitleName_{file_count}", item.Path);
+                                op.AddUpdate($"fullNewFileTitleName_{file_count}", fullNewFileTitleName);
 
 
                                 var arr = new List<string>();
@@ -303,10 +309,10 @@ public class HeicConversionPageViewModel : ViewModelBase {
 
                                         while (true) {
                                             var line = reader.ReadLine();
-                                            if (line == null || !line.IsNotEmptyItems()) {
+                                            if (line == null) {
                                                 break;
                                             }
-                                            else {
+                                            else if (line.IsNotEmptyItems()) {
                                                 arr.Add(line);
                                             }
                                         }
@@ -372,7 +378,7 @@ public class HeicConversionPageViewModel : ViewModelBase {
                                     fullNewFileTitleName = Path.Combine(dirPath, fullNewFilename);
                                 }
 
-                                op.AddUpdate($"fullNewFileTitleName_{file_count}", item.Path);
+                                op.AddUpdate($"fullNewFileTitleName_{file_count}", fullNewFileTitleName);
 
                                 var arr = new List<string>();
                                 arr.Add("-i");
@@ -409,10 +415,10 @@ public class HeicConversionPageViewModel : ViewModelBase {
 
                                         while (true) {
                                             var line = reader.ReadLine();
-                                            if (line == null || !line.IsNotEmptyItems()) {
+                                            if (line == null) {
                                                 break;
                                             }
-                                            else {
+                                            else if (line.IsNotEmptyItems()) {
                                                 arr.Add(line);
                                             }
                                         }
@@ -463,6 +469,7 @@ public class HeicConversionPageViewModel : ViewModelBase {
                     op.AddUpdate($"exception_{file_count}", ex.Message);
                     ex.TrackError();
                 }
+                file_count++;
             }
         });
 
