@@ -93,7 +93,7 @@ namespace WhisperUI
                 ThemeColorVM.LightThemeColor = (219, 219, 219);
                 ThemeColorVM.BrushCallback = (c) => {
                     this.Background = c;
-                    if (_cacheBrush != null)
+                    if (c != null)
                     {
                         _cacheBrush = c;
                         if (inputGrid.Background != null)
