@@ -268,7 +268,7 @@ namespace WhisperUI
                     }
                     IOC.RunAtUI(() => {
                         captured.StatusGlyph = g; captured.StatusColorHex = c;
-                        captured.HasGps = newGps;
+                        if (newSummary != null) captured.HasGps = newGps;
                         if (newSummary != null) captured.MetadataSummary = newSummary;
                         ProgressValue = d;
                     });
