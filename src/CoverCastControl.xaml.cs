@@ -193,9 +193,10 @@ public sealed partial class CoverCastControl : UserControl, INotifyPropertyChang
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Debug.WriteLine(ex);
+                await new MessageDialog(ex.Message).ShowAsync();
             }
         }
     }
