@@ -92,6 +92,7 @@ public sealed partial class CoverCastControl : UserControl, INotifyPropertyChang
                 catch (Exception)
                 {
                 }
+                shakeSB.Completed -= ShakeSB_Completed;
                 shakeSB.Completed += ShakeSB_Completed;
                 shakeSB.Begin();
             }

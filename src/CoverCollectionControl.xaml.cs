@@ -121,6 +121,7 @@ namespace WhisperUI
                     {
                     }
 
+                    shakeSB.Completed -= ShakeSB_Completed;
                     shakeSB.Completed += ShakeSB_Completed;
                     shakeSB.Begin();
                 }

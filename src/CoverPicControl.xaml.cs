@@ -95,6 +95,12 @@ namespace WhisperUI
         {
 			this._item = item;
 			_source.ItemUpdated += Service_ItemUpdated;
+			this.Loaded += (s, e) =>
+			{
+				_source.ItemUpdated -= Service_ItemUpdated;
+				_source.ItemUpdated += Service_ItemUpdated;
+			};
+			this.Unloaded += (s, e) => _source.ItemUpdated -= Service_ItemUpdated;
             if (Item?.IMDbId != null)
             {
                 var crusher = _source.TryRequestItem(Item?.IMDbId);
@@ -141,6 +147,7 @@ namespace WhisperUI
 					catch (System.Exception)
 					{
 					}
+					this.shakeSB.Completed -= ShakeSB_Completed;
 					this.shakeSB.Completed += ShakeSB_Completed;
 					this.shakeSB.Begin();
 				}
