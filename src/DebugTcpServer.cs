@@ -97,6 +97,7 @@ namespace WhisperUI
             }
             try { _listener?.Stop(); } catch { }
             _listener = null;
+            lock (_instanceLock) { if (_instance == this) _instance = null; }
             SxDebugLog.Log("TCP", "Debug server stopped");
         }
 
