@@ -41,6 +41,7 @@ namespace WhisperUI
         private System.Threading.Timer _refreshTimer;
         private readonly string _storageFile;
         private ObservableCollection<OTPAccountItem> _allAccounts;
+        private bool _loadFailed;
 
         public DesktopOTPAuthenticatorPageViewModel()
         {
@@ -97,7 +98,13 @@ namespace WhisperUI
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                // An unreadable store is kept aside, so the next save can't overwrite its secrets;
+                // where it can't be kept, nothing is saved over it.
+                try { File.Copy(_storageFile, $"{_storageFile}.{DateTime.Now:yyyyMMddHHmmss}.bak"); }
+                catch { _loadFailed = true; }
+            }
 
             HasAccounts = Accounts.Count > 0;
             UpdateStatus();
@@ -105,9 +112,10 @@ namespace WhisperUI
 
         private void SaveAccounts()
         {
+            if (_loadFailed) return;
             try
             {
-                var json = System.Text.Json.JsonSerializer.Serialize(Accounts.ToArray(), new System.Text.Json.JsonSerializerOptions
+                var json = System.Text.Json.JsonSerializer.Serialize((_allAccounts ?? Accounts).ToArray(), new System.Text.Json.JsonSerializerOptions
                 {
                     WriteIndented = true
                 });
@@ -133,7 +141,7 @@ namespace WhisperUI
                 dp.SetText(item.CurrentCode);
                 Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(dp);
                 item.CopiedText = Extension.Translate("DesktopOTPAuthenticator_Copied");
-                _ = Task.Delay(2000).ContinueWith(_ => item.CopiedText = "");
+                _ = Task.Delay(2000).ContinueWith(_ => IOC.RunAtUI(() => item.CopiedText = ""));
             }
             catch { }
         }
@@ -141,6 +149,7 @@ namespace WhisperUI
         private void DeleteAccount(OTPAccountItem item)
         {
             Accounts.Remove(item);
+            _allAccounts?.Remove(item);
             HasAccounts = Accounts.Count > 0;
             SaveAccounts();
             UpdateStatus();
@@ -190,6 +199,7 @@ namespace WhisperUI
             item.GenerateCode();
             item.UpdateCountdown();
             Accounts.Add(item);
+            _allAccounts?.Add(item);
             HasAccounts = true;
             SaveAccounts();
             UpdateStatus();
@@ -238,7 +248,7 @@ namespace WhisperUI
                             WireCommands(acc);
                             acc.GenerateCode();
                             acc.UpdateCountdown();
-                            IOC.RunAtUI(() => Accounts.Add(acc));
+                            IOC.RunAtUI(() => { Accounts.Add(acc); _allAccounts?.Add(acc); });
                             added++;
                         }
                     }
@@ -256,12 +266,12 @@ namespace WhisperUI
                         WireCommands(acc);
                         acc.GenerateCode();
                         acc.UpdateCountdown();
-                        IOC.RunAtUI(() => Accounts.Add(acc));
+                        IOC.RunAtUI(() => { Accounts.Add(acc); _allAccounts?.Add(acc); });
                         added++;
                     }
                 }
 
-                _allAccounts = null; // re-snapshot on next search
+                if (string.IsNullOrWhiteSpace(SearchText)) _allAccounts = null; // re-snapshot on next search
                 IOC.RunAtUI(() =>
                 {
                     HasAccounts = Accounts.Count > 0;
