@@ -63,7 +63,7 @@ namespace WhisperUI
 
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public bool NeedDispather => !this.Dispatcher.HasThreadAccess;
+        public bool NeedDispather => !this.DispatcherQueue.HasThreadAccess;
 
         public void AddAction<T>(T item, Action<T> action, Func<T, string> labelFunc) where T : class
         {
