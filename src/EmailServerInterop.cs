@@ -45,13 +45,13 @@ namespace WhisperUI
         public static string GetConfig()
         {
             var ptr = email_server_get_config();
-            return Marshal.PtrToStringAnsi(ptr) ?? "";
+            return Marshal.PtrToStringUTF8(ptr) ?? "";
         }
 
         public static string GetInbox(string mailbox, int offset, int limit)
         {
             var ptr = email_server_get_inbox(mailbox, offset, limit);
-            return Marshal.PtrToStringAnsi(ptr) ?? "[]";
+            return Marshal.PtrToStringUTF8(ptr) ?? "[]";
         }
     }
 }
