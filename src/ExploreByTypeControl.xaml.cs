@@ -32,9 +32,15 @@ public sealed partial class ExploreByTypeControl : UserControl, IUIViewLazyer
                 PlaylistPageViewModel VM = IOC.Container.GetInstance<PlaylistPageViewModel>();
                 VM.PlaylistType = type;
                 Indicator?.Start();
-                await VM.LoadAsync();
-                this.GotoPage(VM);
-                Indicator?.Stop();
+                try
+                {
+                    await VM.LoadAsync();
+                    this.GotoPage(VM);
+                }
+                finally
+                {
+                    Indicator?.Stop();
+                }
             }
             return;
         });
