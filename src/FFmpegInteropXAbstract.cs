@@ -24,7 +24,7 @@ namespace WhisperUI
             IRandomAccessStream stream = null;
             try
             {
-                var frameGrabber = await FrameGrabber.CreateFromUriAsync(videoPath);
+                using var frameGrabber = await FrameGrabber.CreateFromUriAsync(videoPath);
                 var videoFrame = await frameGrabber.ExtractVideoFrameAsync(position, true);
                 osFile = SystemExtension.GetTmpFileWithExtension("png");
                 stream = File.OpenWrite(osFile).AsRandomAccessStream();
@@ -75,7 +75,7 @@ namespace WhisperUI
                 }
                 else
                 {
-                    var media = await FFmpegInteropX.FFmpegMediaSource.CreateFromUriAsync(UpscaledVideoPath);
+                    using var media = await FFmpegInteropX.FFmpegMediaSource.CreateFromUriAsync(UpscaledVideoPath);
                     if (media.CurrentVideoStream is not null)
                     {
                         var currentWidth = media.CurrentVideoStream.PixelWidth;
