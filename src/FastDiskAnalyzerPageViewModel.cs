@@ -254,7 +254,7 @@ namespace WhisperUI
                                         var ts = r.TryGetProperty("total_size", out var s) ? s.GetInt64() : 0L;
                                         var tm = r.TryGetProperty("scan_time_ms", out var m) ? m.GetDouble() : 0;
                                         _debugTcpServer?.BroadcastEvent(
-                                            "{\"type\":\"done\",\"total_files\":" + tf + ",\"total_dirs\":" + td + ",\"total_size\":" + ts + ",\"scan_time_ms\":" + tm + "}");
+                                            "{\"type\":\"done\",\"total_files\":" + tf + ",\"total_dirs\":" + td + ",\"total_size\":" + ts + ",\"scan_time_ms\":" + tm.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}");
                                     }
                                     else
                                     {
@@ -567,6 +567,8 @@ namespace WhisperUI
         public void RefreshAfterDelete(string deletedPath)
         {
             Log("RefreshAfterDelete: " + deletedPath);
+            if (_rootScanNode != null)
+                RemoveScanNode(_rootScanNode, deletedPath);
             // Update TopFiles - remove deleted file
             for (int i = TopFiles.Count - 1; i >= 0; i--)
             {
@@ -579,6 +581,28 @@ namespace WhisperUI
                 if (FolderItems[i].FullPath.Equals(deletedPath, StringComparison.OrdinalIgnoreCase))
                     FolderItems.RemoveAt(i);
             }
+        }
+
+        private static long RemoveScanNode(ScanNode parent, string path)
+        {
+            var match = parent.Children.FirstOrDefault(c => string.Equals(c.Path, path, StringComparison.OrdinalIgnoreCase));
+            if (match != null)
+            {
+                parent.Children.Remove(match);
+                parent.Size -= match.Size;
+                return match.Size;
+            }
+            foreach (var child in parent.Children)
+            {
+                if (!child.IsDirectory) continue;
+                var removed = RemoveScanNode(child, path);
+                if (removed >= 0)
+                {
+                    parent.Size -= removed;
+                    return removed;
+                }
+            }
+            return -1;
         }
 
         private ScanNode ParseScanResult(string json, string rootPath)
