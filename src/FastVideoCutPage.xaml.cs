@@ -40,5 +40,7 @@ public sealed partial class FastVideoCutPage : Page
             catch { }
         };
         _posTimer.Start();
+        Loaded += (_, _) => _posTimer.Start();
+        Unloaded += (_, _) => _posTimer.Stop();
     }
 }
