@@ -177,15 +177,15 @@ public class FasterWhisperPageViewModel : ViewModelBase
 
             foreach (string inputFile in InputFiles)
             {
+                var tokenString = Guid.NewGuid().ToString();
+                var token = cancelTokens[tokenString] = new();
                 try
                 {
-                    var tokenString = Guid.NewGuid().ToString();
-                    var token = cancelTokens[tokenString] = new();
                     var location = await AppGlobalSettings.GetDownloadLocationAsync();
                     var execLocation = location;
-                    var forceToken = new CancellationTokenSource();
+                    using var forceToken = new CancellationTokenSource();
                     var cancelToken = token.Token;
-                    cancelToken.Register(() => { forceToken.CancelAfter(1000); });
+                    using var registration = cancelToken.Register(() => { forceToken.CancelAfter(1000); });
                     List<string> args = new ();
                     args.Add(inputFile);
                     
@@ -284,6 +284,16 @@ public class FasterWhisperPageViewModel : ViewModelBase
                     customEvent.TrackError(e);
                     ProcessFfmpegLine(e.Message, null);
                     ProcessFfmpegLine(e.StackTrace, null);
+                }
+                finally
+                {
+                    cancelTokens.TryRemove(tokenString, out var _);
+                    token.Dispose();
+                }
+
+                if (token.IsCancellationRequested)
+                {
+                    break;
                 }
             }
         });
