@@ -81,7 +81,7 @@ public static class GlobalApp
         }
     }
 
-    public static string RpcSecret = SystemExtension.GetStringStableHashCode(Guid.NewGuid().ToString()).ToString();
+    public static string RpcSecret = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
     public static string RpcPort;
 
     public static async Task WriteAllTextAsync(string path, string contents,
