@@ -104,7 +104,7 @@ public class AgenticTerminalHttpStartServer : IHttpStartServer
 
             // Bounds the polling loop; its token also cancels in-flight poll requests and the 500
             // ms delay.
-            using var pollingCts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            var pollingCts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
 
             // Started before the ask POST so replies produced while that POST is still open are
             // picked up early.
