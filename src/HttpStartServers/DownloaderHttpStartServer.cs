@@ -28,8 +28,7 @@ public class DownloaderHttpStartServer : IHttpStartServer
         var port = AppGlobalSettings.HttpStartServerCustomPort;
         if (port != null && int.TryParse(port, out var portValue))
         {
-            var url = $"http://{host}:{portValue}";
-            return new serviceworker(AppGlobalSettings.HttpStartServerServiceName, aria2c, "--urls " + url);            
+            return new serviceworker(AppGlobalSettings.HttpStartServerServiceName, aria2c, $"--conf-path={FileSystemService.Aria2cLocations.ConfFile} --rpc-listen-port={portValue} --rpc-secret={GlobalApp.RpcSecret}");            
         }
       
         return null;
@@ -47,7 +46,11 @@ public class DownloaderHttpStartServer : IHttpStartServer
         {
             if (_process == null || _process.HasExited)
             {
+                if (_task != null) await _task;
+                _process?.Dispose();
                 _process = null;
+                CancellationTokenSource?.Dispose();
+                CancellationTokenSource = null;
                 break;
             }
             await Task.Delay(1000);
@@ -172,11 +175,12 @@ public class DownloaderHttpStartServer : IHttpStartServer
                 
                 CancellationTokenSource = new CancellationTokenSource();
                 var token = CancellationTokenSource.Token;
+                var process = _process;
                 // Checks the token once a second and kills the process after cancellation.
                 _task = Task.Run(async () =>
                 {
                     while (!token.IsCancellationRequested) await Task.Delay(1000);
-                    _process.Kill();
+                    process.Kill();
                 });
                 dics["Start"]=true.ToString();
                 await IOC.Container.GetInstance<IDownloadManager>().InitAsync();
