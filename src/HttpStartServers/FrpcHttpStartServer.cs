@@ -85,7 +85,7 @@ public class FrpcHttpStartServer : IHttpStartServer
     {
         if(AppGlobalSettings.WhisperDebug)
         {
-            GlobalApp.Host =$"http://{host}:{GetPortOrDefault()}";
+            GlobalApp.Host =$"http://{host}:{GetPortOrDefault()}".Replace("0.0.0.0", "localhost");
             return;
         }
         var com = GetCreateNssm();
@@ -153,10 +153,11 @@ public class FrpcHttpStartServer : IHttpStartServer
                 var token = CancellationTokenSource.Token;
                 // Checks the token every second and kills the process once cancellation is
                 // requested.
+                var process = _process;
                 _task = Task.Run(async () =>
                 {
                     while (!token.IsCancellationRequested) await Task.Delay(1000);
-                    _process.Kill();
+                    process.Kill();
                 });
                 dics["Start"]=true.ToString();
             }
