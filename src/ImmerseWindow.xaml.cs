@@ -72,17 +72,7 @@ public sealed partial class ImmerseWindow : Window
 
         // Later changes to these three settings are applied to the open window; other property
         // names are ignored.
-        AppGlobalSettings.PropertyChanged += (_, e) =>
-        {
-            if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowAlwaysOnTop))
-                wm.IsAlwaysOnTop = AppGlobalSettings.FloatWindowAlwaysOnTop;
-
-            if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowIsResize))
-                wm.IsResizable = AppGlobalSettings.FloatWindowIsResize;
-
-            if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowIsTransparent))
-                UpdateCurrentWindowBackground();
-        };
+        AppGlobalSettings.PropertyChanged += AppGlobalSettings_PropertyChanged;
 
         // Every title bar color, caption buttons included, is made transparent so none of the
         // system chrome shows over the content.
@@ -103,6 +93,20 @@ public sealed partial class ImmerseWindow : Window
         this.VisibilityChanged += FloatWindow_VisibilityChanged;
 
         this.Closed += FloatWindow_Closed;
+    }
+
+    private void AppGlobalSettings_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        var wm = WindowManager.Get(this);
+
+        if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowAlwaysOnTop))
+            wm.IsAlwaysOnTop = AppGlobalSettings.FloatWindowAlwaysOnTop;
+
+        if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowIsResize))
+            wm.IsResizable = AppGlobalSettings.FloatWindowIsResize;
+
+        if (e.PropertyName == nameof(AppGlobalSettings.FloatWindowIsTransparent))
+            UpdateCurrentWindowBackground();
     }
 
     private void UpdateCurrentWindowBackground()
@@ -157,6 +161,7 @@ public sealed partial class ImmerseWindow : Window
 
     private void FloatWindow_Closed(object sender, WindowEventArgs args)
     {
+        AppGlobalSettings.PropertyChanged -= AppGlobalSettings_PropertyChanged;
         IsClosed = true;
     }
 
