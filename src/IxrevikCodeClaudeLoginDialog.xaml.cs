@@ -56,6 +56,8 @@ namespace WhisperUI
             // Disabled while the helper runs so a second click cannot start another process; each
             // exit path below enables it again.
             ClaudeSignInButton.IsEnabled = false;
+            ClaudeSubmitButton.IsEnabled = true;
+            ClaudeCodeInput.IsEnabled = true;
             ClaudeProgress.Visibility = Visibility.Visible;
             ClaudeStatusText.Text = "Starting login...";
 
@@ -76,6 +78,7 @@ namespace WhisperUI
                     return;
                 }
 
+                _claudeProcess?.Dispose();
                 _claudeProcess = new Process();
                 _claudeProcess.StartInfo.FileName = loginExe;
                 _claudeProcess.StartInfo.Arguments = "--force";
@@ -88,6 +91,7 @@ namespace WhisperUI
                 _claudeProcess.StartInfo.UseShellExecute = false;
                 _claudeProcess.StartInfo.CreateNoWindow = true;
                 _claudeProcess.Start();
+                Task<string> stderrTask = _claudeProcess.StandardError.ReadToEndAsync();
 
                 // Reading runs off the UI thread so the dialog stays responsive; the await
                 // completes when output ends or a success line is seen.
@@ -149,7 +153,7 @@ namespace WhisperUI
 
                     // Reached only when standard output closes without a success line; the
                     // helper's error text, if any, becomes the status message.
-                    string stderr = await _claudeProcess.StandardError.ReadToEndAsync();
+                    string stderr = await stderrTask;
                     this.DispatcherQueue.TryEnqueue(() =>
                     {
                         ClaudeStatusText.Text = string.IsNullOrEmpty(stderr) ? "Login failed" : stderr.Trim();

@@ -95,12 +95,13 @@ namespace WhisperUI
                 _codexProcess.StartInfo.FileName = loginPath;
                 _codexProcess.StartInfo.Arguments = "--force";
                 // Redirecting both streams requires UseShellExecute to be false. Stdout is read
-                // line by line, and stderr only after stdout closes.
+                // line by line, and stderr is drained meanwhile so the helper never blocks on it.
                 _codexProcess.StartInfo.RedirectStandardOutput = true;
                 _codexProcess.StartInfo.RedirectStandardError = true;
                 _codexProcess.StartInfo.UseShellExecute = false;
                 _codexProcess.StartInfo.CreateNoWindow = true;
                 _codexProcess.Start();
+                Task<string> stderrTask = _codexProcess.StandardError.ReadToEndAsync();
 
                 // Read stdout line by line to capture URL and code
                 await Task.Run(async () =>
@@ -202,7 +203,7 @@ namespace WhisperUI
                     }
 
                     // Read any error
-                    var stderr = await _codexProcess.StandardError.ReadToEndAsync();
+                    var stderr = await stderrTask;
                     DispatcherQueue.TryEnqueue(() =>
                     {
                         // Shows the helper's trimmed stderr, or "Login failed" if stderr was
