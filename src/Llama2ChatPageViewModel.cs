@@ -438,7 +438,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                     }
                 }
             }
-            this.SelectedFiles = Files;
+            this.SelectedFiles = new ObservableCollection<DocumentFileViewModel>(Files);
             await AddAttachmentAsync();
         });
 
@@ -1150,6 +1150,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
             using (customEvent.StartOp("Llama2ChatPageViewModel_LoadAsync"))
             {
                 this._speechClient?.Dispose();
+                this._speechClient = null;
                 if (AppGlobalSettings.XChatGPTSpeechEnabled)
                 {
                     bool created = false;
@@ -1202,6 +1203,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                 if (AppGlobalSettings.XChatGPTListenEnabled)
                 {
                     this._listenClient?.Dispose();
+                    this._listenClient = null;
                     bool created = false;
                     if(created == false)
                     {
@@ -1548,10 +1550,11 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                     }));
                 });
 
+                HubConnection connection = null;
                 try
                 {
                     #region
-                    HubConnection connection = new HubConnectionBuilder()
+                    connection = new HubConnectionBuilder()
                     .WithUrl($"{GlobalApp.Host}/api/chatHub", Microsoft.AspNetCore.Http.Connections.HttpTransportType.WebSockets) // Specify WebSocket transport
                     .Build();
 
@@ -1610,6 +1613,10 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                             session.FinishedCallback?.Invoke(tmsg);
                         }));
                     }
+                    else
+                    {
+                        running?.Dispose();
+                    }
 
                     await connection.StopAsync();
                     await connection.DisposeAsync();
@@ -1619,9 +1626,21 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                 catch (Exception ex)
                 {
                     customEvent.TrackError(ex);
+                    running?.Dispose();
                 }
                 finally
                 {
+                    if (connection != null)
+                    {
+                        try
+                        {
+                            await connection.DisposeAsync();
+                        }
+                        catch (Exception ex)
+                        {
+                            customEvent.TrackError(ex);
+                        }
+                    }
                     IOC.RunAtUI(() =>
                     {
                         this.IsResponding = false;
@@ -1704,12 +1723,17 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                             session.FinishedCallback?.Invoke(tmsg);
                         }));
                     }
+                    else
+                    {
+                        running?.Dispose();
+                    }
 
                     #endregion
                 }
                 catch (Exception ex)
                 {
                     customEvent.TrackError(ex);
+                    running?.Dispose();
                 }
                 finally
                 {
