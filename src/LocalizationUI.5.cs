@@ -110,7 +110,7 @@ namespace WhisperUI
 
         public static ITranslatable FaceBlend_BWPhoto
         {
-            get => new Translatable { Key = "FaceBlend_BWPhoto", DisplayName = "Black &amp; White Photo" };
+            get => new Translatable { Key = "FaceBlend_BWPhoto", DisplayName = "Black & White Photo" };
         }
 
         public static ITranslatable FaceBlend_DropFacePhoto
