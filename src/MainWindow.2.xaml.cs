@@ -34,6 +34,15 @@ namespace WhisperUI
             // Must run after InitializeComponent because it writes to named XAML elements, which
             // are unset before that call.
             CheckCodexCredentials();
+            // Stops a helper that is still running when the dialog closes.
+            this.Closed += (s, args) =>
+            {
+                try
+                {
+                    if (_codexProcess != null && !_codexProcess.HasExited) _codexProcess.Kill();
+                }
+                catch { }
+            };
         }
 
         /// <summary>
@@ -67,6 +76,7 @@ namespace WhisperUI
             CodexProgress.Visibility = Visibility.Visible;
             CodexStatusText.Text = "Requesting device code...";
 
+            Process process = null;
             try
             {
                 // Find the codex login binary
@@ -91,7 +101,7 @@ namespace WhisperUI
                     }
                 }
 
-                _codexProcess = new Process();
+                _codexProcess = process = new Process();
                 _codexProcess.StartInfo.FileName = loginPath;
                 _codexProcess.StartInfo.Arguments = "--force";
                 // Redirecting both streams requires UseShellExecute to be false. Stdout is read
@@ -221,6 +231,15 @@ namespace WhisperUI
                 CodexStatusText.Text = $"Error: {ex.Message}";
                 CodexProgress.Visibility = Visibility.Collapsed;
                 CodexSignInButton.IsEnabled = true;
+            }
+            finally
+            {
+                // Wait for the helper to exit, then release its handles and pipes.
+                if (process != null)
+                {
+                    try { await process.WaitForExitAsync(); } catch (InvalidOperationException) { }
+                    process.Dispose();
+                }
             }
         }
 
