@@ -109,7 +109,6 @@ namespace WhisperUI
                 if (mediaPlayer?.CanPause == true)
                 {
                     mediaPlayer.Pause();
-                    paused = true;
                 }
             }
             catch (Exception)
@@ -180,7 +179,8 @@ namespace WhisperUI
                 multipleMediaPlayer?.Dispose();
                 multipleMediaPlayer = new Windows.Media.Playback.MediaPlayer();
                 var playbackList = new Windows.Media.Playback.MediaPlaybackList();
-                foreach (var file in path.Where(c => c.ActiveFileName.IsNotEmptyItems() && File.Exists(c.ActiveFileName)))
+                var files = path.Where(c => c.ActiveFileName.IsNotEmptyItems() && File.Exists(c.ActiveFileName)).ToList();
+                foreach (var file in files)
                 {
                     var item = new Windows.Media.Playback.MediaPlaybackItem(MediaSource.CreateFromUri(new Uri(file.ActiveFileName)));
                     playbackList.Items.Add(item);
@@ -188,9 +188,9 @@ namespace WhisperUI
                 multipleMediaPlayer.Source = playbackList;
                 multipleMediaPlayer.PlaybackSession.PositionChanged += (a, b) =>
                 {
-                    if (playbackList.CurrentItemIndex < path.Count)
+                    if (playbackList.CurrentItemIndex < files.Count)
                     {
-                        callbackPosition?.Invoke(a.Position, path[(int)playbackList.CurrentItemIndex]);
+                        callbackPosition?.Invoke(a.Position, files[(int)playbackList.CurrentItemIndex]);
                     }
                 };
                 multipleMediaPlayer.PlaybackSession.PlaybackStateChanged += (a, b) =>
@@ -202,7 +202,7 @@ namespace WhisperUI
             if (playbackListSource != null && playbackListSource != null && playbackListSource.Items.Count > 0)
             {
                 var index = -1;
-                foreach (var item in path)
+                foreach (var item in path.Where(c => c.ActiveFileName.IsNotEmptyItems() && File.Exists(c.ActiveFileName)))
                 {
                     index++;
                     if (item.Selected)
