@@ -133,8 +133,8 @@ public class CurrencyRowItem : ViewModelBase
                     return _lastValidValue;
                 }
                 
-                // Any "/0" sequence returns the previous value without computing.
-                if (expression.Contains("/0"))
+                // A literal zero divisor returns the previous value without computing.
+                if (System.Text.RegularExpressions.Regex.IsMatch(expression, @"/0+(\.0*)?(?![\d.])"))
                 {
                     return _lastValidValue;
                 }
