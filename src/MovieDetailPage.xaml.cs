@@ -663,14 +663,7 @@ namespace WhisperUI
                 BottomMargin = XamarinExtension.GetSafeArea().Item2,
                 HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Center
             };
-            if (crews.Length % 2 == 0)
-            {
-                c.Items.AddRange(crews);
-            }
-            else
-            {
-                c.Items.AddRange(crews.Take(crews.Length - 1));
-            }
+            c.Items.AddRange(crews);
             c.InitLoadMore();
             return c;
         }
