@@ -118,6 +118,7 @@ namespace WhisperUI
                 if (keyBytes == null || keyBytes.Length == 0)
                 {
                     CurrentCode = "ERROR";
+                    RaisePropertyChanged(nameof(FormattedCode));
                     return;
                 }
 
@@ -138,6 +139,7 @@ namespace WhisperUI
             catch
             {
                 CurrentCode = "ERROR";
+                RaisePropertyChanged(nameof(FormattedCode));
             }
         }
 
