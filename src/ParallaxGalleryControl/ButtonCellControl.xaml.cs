@@ -48,7 +48,7 @@ namespace ParallaxGalleryControl
                 {
                     // The colour text is read as four underscore-separated fractions in the order
                     // red, green, blue, alpha, each scaled by 255 and truncated.
-                    if (color.Split('_') is string[] clrs and { Length: > 0 })
+                    if (color.Split('_') is string[] clrs and { Length: >= 4 })
                     {
                         byte b = (byte)(double.Parse(clrs[2]) * 255);
                         // A blue part of 1.0 keeps the button's default background.
