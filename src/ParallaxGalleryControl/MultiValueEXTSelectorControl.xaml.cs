@@ -60,7 +60,11 @@ namespace ParallaxGalleryControl
                     var objectToReturn = effectivePolicy.GetValue(settingsGroupItem_Me.Key, settingsGroupItem_Me.DefaultValue);
                     combo.SelectedItems.Clear();
                     foreach (var _i in objectToReturn.Split(","))
-                        combo.SelectedItems.Add((combo.ItemsSource as List<bosxixi.Toolkit14.SetttingsGroup.Item>)?.FirstOrDefault(c => c.Key == _i));
+                    {
+                        var _match = (combo.ItemsSource as List<bosxixi.Toolkit14.SetttingsGroup.Item>)?.FirstOrDefault(c => c.Key == _i);
+                        if (_match != null)
+                            combo.SelectedItems.Add(_match);
+                    }
                 }
             }
         }
