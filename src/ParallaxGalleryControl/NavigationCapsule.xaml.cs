@@ -54,11 +54,12 @@ namespace ParallaxGalleryControl
             {
                 border1.Background = brush;
             }
+            var weakSelf = new WeakReference<NavigationCapsule>(this);
             Initializer.CurrentOption.BrushChanged += (key, newBrush) =>
             {
-                if (key == "NavigationCapsuleBackground" && newBrush != null)
+                if (key == "NavigationCapsuleBackground" && newBrush != null && weakSelf.TryGetTarget(out var self))
                 {
-                    border1.Background = newBrush;
+                    self.border1.Background = newBrush;
                 }
             };
             sb2.Completed += Sb2_Completed;
