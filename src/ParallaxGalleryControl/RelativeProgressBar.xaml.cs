@@ -52,6 +52,8 @@ public sealed partial class RelativeProgressBar : UserControl, WhisperUI.IRelati
     public void Cancel()
     {
         this._timer = null;
+        _timerLoop?.Dispose();
+        _timerLoop = null;
     }
 
     System.Action stopSessionCallback;
