@@ -151,12 +151,17 @@ namespace WhisperUI
 							// "tunnel-start host port token localPort remotePort"
 							if (parts.Length >= 6)
 							{
+								var applied = new System.Threading.ManualResetEventSlim(false);
 								IOC.RunAtUI(() =>
 								{
-									ServerAddr = parts[1]; ServerPort = parts[2]; Token = parts[3];
-									LocalPort = parts[4]; RemotePort = parts[5];
+									try
+									{
+										ServerAddr = parts[1]; ServerPort = parts[2]; Token = parts[3];
+										LocalPort = parts[4]; RemotePort = parts[5];
+									}
+									finally { applied.Set(); }
 								});
-								System.Threading.Thread.Sleep(300);
+								applied.Wait();
 							}
 							int rcS = DoStart();
 							if (rcS == 0) IOC.RunAtUI(() => IsTunnelRunning = true);

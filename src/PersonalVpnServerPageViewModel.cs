@@ -63,7 +63,7 @@ public class PersonalVpnServerPageViewModel : ViewModelBase
     public string PublicAddr
     {
         get => _publicAddr;
-        set { Set(nameof(PublicAddr), ref _publicAddr, value); RaisePropertyChanged(nameof(ClientHintText)); SaveSettings(); }
+        set { Set(nameof(PublicAddr), ref _publicAddr, value); RefreshHint(); SaveSettings(); }
     }
 
     private string _clientHintText = string.Empty;
@@ -307,8 +307,9 @@ public class PersonalVpnServerPageViewModel : ViewModelBase
                     case "vpn-start":
                         if (parts.Length >= 3)
                         {
-                            IOC.RunAtUI(() => { ListenPort = parts[1]; Psk = parts[2]; });
-                            System.Threading.Thread.Sleep(200);
+                            var applied = new System.Threading.ManualResetEventSlim(false);
+                            IOC.RunAtUI(() => { try { ListenPort = parts[1]; Psk = parts[2]; } finally { applied.Set(); } });
+                            applied.Wait();
                         }
                         int rc = DoStart();
                         if (rc == 0) IOC.RunAtUI(() => { IsServerRunning = true; RefreshHint(); });
