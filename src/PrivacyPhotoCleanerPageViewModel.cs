@@ -185,6 +185,14 @@ namespace WhisperUI
                     var err = (ex.ToString() ?? "").Replace("\\", "/").Replace("\"", "'").Replace("\r", " ").Replace("\n", " ");
                     if (err.Length > 500) err = err.Substring(0, 500);
                     _debugTcpServer?.BroadcastEvent("{\"type\":\"scanerror\",\"content\":\"" + err + "\"}");
+                    IOC.RunAtUI(() =>
+                    {
+                        item.RiskSummary = ex.Message;
+                        item.RiskGlyph = "\xE711";
+                        item.RiskColorHex = "#E53935";
+                        item.RiskLabel = LocalizationUI.PrivacyPhotoCleaner_Failed.Translate();
+                        RecomputeReport();
+                    });
                 }
             });
         }
@@ -215,7 +223,7 @@ namespace WhisperUI
             }
             catch
             {
-                summary = LocalizationUI.PrivacyPhotoCleaner_NoRisk.Translate();
+                summary = hasGps ? LocalizationUI.PrivacyPhotoCleaner_LeakGps.Translate() : LocalizationUI.PrivacyPhotoCleaner_NoRisk.Translate();
             }
 
             IOC.RunAtUI(() =>
@@ -250,7 +258,7 @@ namespace WhisperUI
         {
             GpsCount = Photos.Count(p => p.HasGps);
             DeviceCount = Photos.Count(p => !p.HasGps && p.HasDevice);
-            CleanCount = Photos.Count(p => !p.HasGps && !p.HasDevice);
+            CleanCount = Photos.Count(p => !p.HasGps && !p.HasDevice && p.RiskLabel != LocalizationUI.PrivacyPhotoCleaner_Failed.Translate());
             RaisePropertyChanged(nameof(HasPhotos));
             RaisePropertyChanged(nameof(CanClean));
 
