@@ -632,6 +632,14 @@ namespace WhisperUI
                             SxDebugLog.Log("SEND", $"sx_send returned: {rc}");
                         }
                         SxDebugLog.Log("SEND", $"sx_send returned: {rc}");
+                        if (rc != 0)
+                        {
+                            IOC.RunAtUI(() =>
+                            {
+                                AddErrorMessage(string.Format(XamarinExtension.Translate(LocalizationUI.ScorpioxCode_SendFailed), rc));
+                                IsThinking = false;
+                            });
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -1012,12 +1020,13 @@ namespace WhisperUI
             {
                 _instance?._debugTcpServer?.BroadcastEvent(json);
             }
-            _instance._dispatcherQueue?.TryEnqueue(() =>
+            var inst = _instance;
+            inst?._dispatcherQueue?.TryEnqueue(() =>
             {
-                var evt = _instance.ParseEvent(json);
+                var evt = inst.ParseEvent(json);
                 if (evt != null)
                 {
-                    _instance.HandleAgentEvent(evt);
+                    inst.HandleAgentEvent(evt);
                 }
             });
         }

@@ -192,6 +192,12 @@ public class SxEngineViewModel : ViewModelBase {
                     sendResult = ScorpioxInterop.sx_send(text);
                     EngineLog($"[SEND] sx_send returned: {sendResult}");
                 }
+                if (sendResult != 0) {
+                    IOC.RunAtUI(() => {
+                        AddErrorMessage("Send failed: " + sendResult);
+                        IsThinking = false;
+                    });
+                }
             } catch (Exception ex) {
                 EngineLog("[SEND] sx_send exception: " + ex.GetType().Name + ": " + ex.Message);
                 IOC.RunAtUI(() => {
