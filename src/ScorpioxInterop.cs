@@ -25,11 +25,11 @@ namespace WhisperUI
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl,
                    CharSet = CharSet.Ansi)]
-        public static extern int sx_send(string message);
+        public static extern int sx_send([MarshalAs(UnmanagedType.LPUTF8Str)] string message);
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl,
                    CharSet = CharSet.Ansi)]
-        public static extern int sx_send_image(string message, string image_path);
+        public static extern int sx_send_image([MarshalAs(UnmanagedType.LPUTF8Str)] string message, [MarshalAs(UnmanagedType.LPUTF8Str)] string image_path);
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr sx_recv();
@@ -71,7 +71,7 @@ namespace WhisperUI
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl,
             CharSet = CharSet.Ansi)]
-        public static extern int sx_chdir(string path);
+        public static extern int sx_chdir([MarshalAs(UnmanagedType.LPUTF8Str)] string path);
 
         // Settings
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl,
