@@ -109,7 +109,7 @@ public class PersonalWebServerPageViewModel : ViewModelBase
 
     void UpdateScriptCount()
     {
-        int count = Directory.Exists(RootFolder) ? Directory.GetFiles(RootFolder, "*.py", SearchOption.AllDirectories).Length : 0;
+        int count = Directory.Exists(RootFolder) ? Directory.GetFiles(RootFolder, "*.py", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, MatchType = MatchType.Win32, AttributesToSkip = 0 }).Length : 0;
         ScriptCount = $"{count} " + Extension.Translate("PersonalWebServer_Scripts");
     }
 

@@ -49,7 +49,13 @@ namespace WhisperUI.Services
 
             try
             {
-                var files = Directory.GetFiles(folderPath, "*.*", searchOption);
+                var files = Directory.GetFiles(folderPath, "*.*", new EnumerationOptions
+                {
+                    RecurseSubdirectories = searchOption == SearchOption.AllDirectories,
+                    IgnoreInaccessible = true,
+                    MatchType = MatchType.Win32,
+                    AttributesToSkip = 0
+                });
                 foreach (var filePath in files)
                 {
                     try
