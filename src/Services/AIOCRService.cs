@@ -128,7 +128,7 @@ public class AIOCRService : IOCRService, IDisposable
                 "OCR this image",
                 systemMessage,
                 attachments,
-                useStoredConversation: true);
+                useStoredConversation: false);
 
             op.AddUpdate("result_length", response.Length.ToString());
             return response;
