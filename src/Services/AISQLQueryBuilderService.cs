@@ -250,7 +250,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
     /// <summary>
     /// Renders the schema as SQL-like text, grouped as tables, views, procedures, functions, then
     /// unprefixed entries. For example, with bracket quotes, the key TABLE:dbo.Users holding Id int
-    /// and Name nvarchar yields CREATE TABLE [dbo.Users] ( followed by one indented line per
+    /// and Name nvarchar yields CREATE TABLE [dbo].[Users] ( followed by one indented line per
     /// column, each ending in a comma, then );.
     /// </summary>
     private string BuildSchemaDescription(
@@ -286,10 +286,11 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             description.AppendLine("-- TABLES --");
             foreach (var table in tables)
             {
-                // Only the prefix is removed; the rest of the key, including any schema and dot,
-                // is wrapped whole in one pair of quotes.
+                // Only the prefix is removed; each dot-separated part of the rest of the key,
+                // such as schema and table, is wrapped in its own pair of quotes.
                 var tableName = table.Key.Substring("TABLE:".Length);
-                description.AppendLine($"CREATE TABLE {prefix}{tableName}{suffix} (");
+                var quotedTableName = string.Join($"{suffix}.{prefix}", tableName.Split('.'));
+                description.AppendLine($"CREATE TABLE {prefix}{quotedTableName}{suffix} (");
                 foreach (var column in table.Value)
                 {
                     description.AppendLine($"    {column},");
@@ -308,7 +309,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
                 // Views are written entirely as SQL comments, so they read as descriptions rather
                 // than as DDL.
                 var viewName = view.Key.Substring("VIEW:".Length);
-                description.AppendLine($"-- View: {prefix}{viewName}{suffix}");
+                description.AppendLine($"-- View: {prefix}{string.Join($"{suffix}.{prefix}", viewName.Split('.'))}{suffix}");
                 description.AppendLine("-- Columns:");
                 foreach (var column in view.Value)
                 {
@@ -325,7 +326,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             foreach (var proc in procedures)
             {
                 var procName = proc.Key.Substring("PROCEDURE:".Length);
-                description.AppendLine($"-- Stored Procedure: {prefix}{procName}{suffix}");
+                description.AppendLine($"-- Stored Procedure: {prefix}{string.Join($"{suffix}.{prefix}", procName.Split('.'))}{suffix}");
                 // Procedures with an empty list get an explicit No parameters line, so the model
                 // can tell an empty list from missing data.
                 if (proc.Value.Any())
@@ -351,7 +352,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             foreach (var func in functions)
             {
                 var funcName = func.Key.Substring("FUNCTION:".Length);
-                description.AppendLine($"-- Function: {prefix}{funcName}{suffix}");
+                description.AppendLine($"-- Function: {prefix}{string.Join($"{suffix}.{prefix}", funcName.Split('.'))}{suffix}");
                 foreach (var detail in func.Value)
                 {
                     description.AppendLine($"--     {detail}");

@@ -83,6 +83,7 @@ public class SqlQueryResponder : IChatResponder
             if (head.Success && (line.StartsWith("CREATE TABLE ") || line.StartsWith("-- View: ")))
             {
                 var name = head.Groups[1].Value;
+                name = name.Replace(close + "." + open, ".");
                 if (name.StartsWith(open) && name.EndsWith(close)) name = name[open.Length..^close.Length];
                 current = new Table(name, name.Split('.').Last().ToLowerInvariant(), new HashSet<string>());
                 tables.Add(current);
