@@ -177,6 +177,7 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
                             JOIN INFORMATION_SCHEMA.KEY_COLUMN_USAGE pt
                                 ON pk.CONSTRAINT_NAME = pt.CONSTRAINT_NAME
                                 AND pk.TABLE_SCHEMA = pt.TABLE_SCHEMA
+                                AND cu.ORDINAL_POSITION = pt.ORDINAL_POSITION
                         ) fk ON c.TABLE_SCHEMA = fk.TABLE_SCHEMA AND c.TABLE_NAME = fk.TABLE_NAME AND c.COLUMN_NAME = fk.COLUMN_NAME
                         WHERE c.TABLE_SCHEMA = @SchemaName AND c.TABLE_NAME = @TableName
                         ORDER BY c.ORDINAL_POSITION";
@@ -379,12 +380,9 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
                 var sb = new System.Text.StringBuilder(paramName);
                 sb.Append(" ");
                 sb.Append(dataType.ToUpper());
-                // Sizes of -1 (MAX) and of 8000 or more are not printed. For example, a max_length
-                // of 20 prints "(20)", while -1 prints just the type name.
-                if (maxLength > 0 && maxLength < 8000)
-                {
-                    sb.Append($"({maxLength})");
-                }
+                // Sizes of -1 (MAX) and of 8000 or more are not printed. For example, a VARCHAR
+                // max_length of 20 prints "(20)", while -1 prints just the type name.
+                sb.Append(FormatParameterLength(dataType, maxLength));
                 // OUTPUT marks parameters that the procedure can write back to the caller.
                 if (isOutput) sb.Append(" OUTPUT");
 
@@ -462,10 +460,7 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
                 var sb = new System.Text.StringBuilder(paramName);
                 sb.Append(" ");
                 sb.Append(dataType.ToUpper());
-                if (maxLength > 0 && maxLength < 8000)
-                {
-                    sb.Append($"({maxLength})");
-                }
+                sb.Append(FormatParameterLength(dataType, maxLength));
 
                 schema[$"FUNCTION:{schemaName}.{funcName}"].Add(sb.ToString());
             }
@@ -493,6 +488,24 @@ public class MSSQLDatabaseProvider : IDatabaseProvider
                     schema[$"FUNCTION:{schemaName}.{funcName}"].Add($"RETURNS {returnType.ToUpper()}");
                 }
             }
+        }
+    }
+
+    private static string FormatParameterLength(string dataType, short maxLength)
+    {
+        if (maxLength <= 0 || maxLength >= 8000) return string.Empty;
+        switch (dataType.ToLowerInvariant())
+        {
+            case "nchar":
+            case "nvarchar":
+                return $"({maxLength / 2})";
+            case "char":
+            case "varchar":
+            case "binary":
+            case "varbinary":
+                return $"({maxLength})";
+            default:
+                return string.Empty;
         }
     }
 
