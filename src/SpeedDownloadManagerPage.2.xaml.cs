@@ -13,6 +13,7 @@ namespace WhisperUI
         private DispatcherTimer? _statsTimer;
         private Timer? _statsTimerWithoutUI;
         private readonly object _engineLock = new();
+        private readonly object _downloadsLock = new();
         private bool _engineInitialized;
         private bool _engineInitFailed;
         private System.Threading.Tasks.Task? _pumpTask;
@@ -51,12 +52,15 @@ namespace WhisperUI
                                         var sb = new System.Text.StringBuilder();
                                         sb.Append("{\"type\":\"list\",\"downloads\":[");
                                         var first = true;
-                                        foreach (var d in Downloads)
+                                        SpeedDownloadItem[] items;
+                                        lock (_downloadsLock)
+                                            items = Downloads.ToArray();
+                                        foreach (var d in items)
                                         {
                                             if (!first)
                                                 sb.Append(",");
                                             first = false;
-                                            sb.Append($"{{\"file\":\"{(d.FileName ?? "").Replace("\\", "/")}\",\"status\":\"{d.StatusDisplay}\",\"progress\":{d.Progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}");
+                                            sb.Append($"{{\"file\":\"{(d.FileName ?? "").Replace("\\", "/")}\",\"status\":{Newtonsoft.Json.JsonConvert.ToString(d.StatusDisplay)},\"progress\":{d.Progress.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}");
                                         }
                                         sb.Append("]}");
                                         _debugTcpServer?.BroadcastEvent(sb.ToString());
@@ -76,7 +80,7 @@ namespace WhisperUI
                                 catch (Exception ex)
                                 {
                                     Log($"TCP handler error: {ex.Message}");
-                                    _debugTcpServer?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"{ex.Message.Replace("\"", "'")}\"}}");
+                                    _debugTcpServer?.BroadcastEvent($"{{\"type\":\"error\",\"content\":{Newtonsoft.Json.JsonConvert.ToString(ex.Message.Replace("\"", "'"))}}}");
                                 }
                             });
                             return 0;
@@ -275,10 +279,12 @@ namespace WhisperUI
                 while (idleCount < 20)
                 {
                     Aria2Interop.aria2_dl_run(100);
-                    var snapshot = Downloads.Where(d => d.Aria2Id >= 0 &&
-                        (d.Status == SpeedDownloadStatus.Queued ||
-                         d.Status == SpeedDownloadStatus.Downloading ||
-                         d.Status == SpeedDownloadStatus.Merging)).ToList();
+                    System.Collections.Generic.List<SpeedDownloadItem> snapshot;
+                    lock (_downloadsLock)
+                        snapshot = Downloads.Where(d => d.Aria2Id >= 0 &&
+                            (d.Status == SpeedDownloadStatus.Queued ||
+                             d.Status == SpeedDownloadStatus.Downloading ||
+                             d.Status == SpeedDownloadStatus.Merging)).ToList();
 
                     if (snapshot.Count == 0)
                     {
@@ -577,7 +583,8 @@ namespace WhisperUI
 
             IOC.RunAtUI(() =>
             {
-                Downloads.Insert(0, item);
+                lock (_downloadsLock)
+                    Downloads.Insert(0, item);
                 EmptyStateVisibility = Visibility.Collapsed;
             });
 
@@ -697,6 +704,10 @@ namespace WhisperUI
                         {
                             gid = Aria2Interop.aria2_dl_add_magnet(url, DownloadFolder);
                         }
+                        else if (url.EndsWith(".torrent", StringComparison.OrdinalIgnoreCase) && File.Exists(url))
+                        {
+                            gid = Aria2Interop.aria2_dl_add_torrent(url, DownloadFolder);
+                        }
                         else
                         {
                             gid = Aria2Interop.aria2_dl_add_uri(url, DownloadFolder,
@@ -791,7 +802,8 @@ namespace WhisperUI
 
             foreach (var item in toRemove)
             {
-                Downloads.Remove(item);
+                lock (_downloadsLock)
+                    Downloads.Remove(item);
             }
             StatusText = $"Removed {toRemove.Count} items";
         }
