@@ -776,8 +776,12 @@ namespace WhisperUI
             var file = await picker.PickSaveFileAsync();
             if (file != null)
             {
-                await System.Threading.Tasks.Task.Run(() => System.IO.File.Copy(_outputFilePath, file.Path, true));
-                StatusText = string.Format(Extension.Translate("FaceBlend_StatusSavedTo"), file.Path);
+                try
+                {
+                    await System.Threading.Tasks.Task.Run(() => System.IO.File.Copy(_outputFilePath, file.Path, true));
+                    StatusText = string.Format(Extension.Translate("FaceBlend_StatusSavedTo"), file.Path);
+                }
+                catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException) { StatusText = ex.Message; }
             }
         }
 

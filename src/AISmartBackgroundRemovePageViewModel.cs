@@ -288,9 +288,13 @@ namespace WhisperUI
             var file = await picker.PickSaveFileAsync();
             if (file != null)
             {
-                System.IO.File.Copy(_outputFilePath, file.Path, true);
-                StatusText = "Saved to " + file.Path;
-                Log("Saved output to " + file.Path);
+                try
+                {
+                    System.IO.File.Copy(_outputFilePath, file.Path, true);
+                    StatusText = "Saved to " + file.Path;
+                    Log("Saved output to " + file.Path);
+                }
+                catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException) { StatusText = ex.Message; }
             }
         }
     }

@@ -40,8 +40,8 @@ public sealed partial class SwapShotPage : Page
             _ = bitmap.SetSourceAsync(new MemoryStream(File.ReadAllBytes(path)).AsRandomAccessStream());
             return bitmap;
         }
-        // Cache-bust: append a timestamp so the decoder never uses a stale cache.
-        try { return new BitmapImage(new Uri(path + "?t=" + DateTime.Now.Ticks)); }
+        // Cache-bust: ignore the image cache so the decoder never uses a stale cache.
+        try { return new BitmapImage(new Uri(path)) { CreateOptions = BitmapCreateOptions.IgnoreImageCache }; }
         catch { try { return new BitmapImage(new Uri(path)); } catch { return null; } }
     }
 
@@ -109,7 +109,12 @@ public sealed partial class SwapShotPage : Page
         var file = await picker.PickSaveFileAsync();
         if (file != null)
         {
-            await Task.Run(() => File.Copy(VM.ResultPath!, file.Path, true));
+            try
+            {
+                await Task.Run(() => File.Copy(VM.ResultPath!, file.Path, true));
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
     }
 }
