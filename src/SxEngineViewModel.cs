@@ -458,13 +458,15 @@ public class SxEngineViewModel : ViewModelBase {
     // ── Event bridge (callback mode) ──
 
     static void OnNativeEvent(nint jsonPtr) {
-        if (_instance == null || _instance._shuttingDown) return;
+        var inst = _instance;
+        if (inst == null || inst._shuttingDown) return;
         string? json = ScorpioxInterop.PtrToStringUtf8(jsonPtr);
         EngineLog($"[CALLBACK] Event received ({json?.Length ?? 0} chars)");
-        if (json != null) _instance?._debugTcpServer?.BroadcastEvent(json);
-        _instance._dispatcherQueue?.TryEnqueue(() => {
-            var evt = _instance.ParseEvent(json);
-            if (evt != null) _instance.ProcessAgentEvent(evt);
+        if (json != null) inst._debugTcpServer?.BroadcastEvent(json);
+        inst._dispatcherQueue?.TryEnqueue(() => {
+            if (inst._shuttingDown) return;
+            var evt = inst.ParseEvent(json);
+            if (evt != null) inst.ProcessAgentEvent(evt);
         });
     }
 
