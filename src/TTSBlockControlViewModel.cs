@@ -207,6 +207,8 @@ public class TTSBlockControlViewModel : ViewModelBase
 
     bool chatInited = false;
 
+    static bool _tcpHandlerSubscribed = false;
+
     public override async Task LoadAsync()
     {
         using var busy = MakeBusy();
@@ -225,6 +227,9 @@ public class TTSBlockControlViewModel : ViewModelBase
 
         // Start global TCP debug server and auto-reply to eval requests
         DebugTcpServer.StartGlobal();
+        if (!_tcpHandlerSubscribed)
+        {
+        _tcpHandlerSubscribed = true;
         DebugTcpServer.OnMessageReceived += (msg) =>
         {
             Task.Run(async () =>
@@ -232,15 +237,16 @@ public class TTSBlockControlViewModel : ViewModelBase
                 SxDebugLog.Log("TCP", $"TTS request: {msg}");
                 try
                 {
-                    var result = await AskAsync(msg, false);
-                    DebugTcpServer.Instance?.BroadcastEvent($"{{\"type\":\"done\",\"result\":\"{result ?? "null"}\"}}");
+                    var result = await Instance.AskAsync(msg, false);
+                    DebugTcpServer.Instance?.BroadcastEvent($"{{\"type\":\"done\",\"result\":{JsonConvert.ToString(result ?? "null")}}}");
                 }
                 catch (Exception ex)
                 {
-                    DebugTcpServer.Instance?.BroadcastEvent($"{{\"type\":\"error\",\"content\":\"{ex.Message}\"}}");
+                    DebugTcpServer.Instance?.BroadcastEvent($"{{\"type\":\"error\",\"content\":{JsonConvert.ToString(ex.Message)}}}");
                 }
             });
         };
+        }
         DebugTcpServer.GlobalIsBusy = () => IsResponding ? 1 : 0;
         SxDebugLog.Log("TTS", "Subscribed to global TCP debug server");
     }
@@ -297,7 +303,7 @@ public class TTSBlockControlViewModel : ViewModelBase
                     string gptDir = await GPTCommon.GetCurrentModelGPTPathAsync();
                     string jsonFilePath = System.IO.Path.Combine(gptDir, "voices.json");
                     var currentTTSItem = File.ReadAllText(jsonFilePath).FromJObject().Properties().Select(c => c.Value.ToString().FromJSONObject<FastTTSItem>()).ToArray().FirstOrDefault(c => c.key == AppGlobalSettings.TTSFastTTSItem);
-                    if (currentTTSItem.num_speakers > 1 && currentTTSItem.speaker_id_map != null && currentTTSItem.speaker_id_map.Count > 0)
+                    if (currentTTSItem != null && currentTTSItem.num_speakers > 1 && currentTTSItem.speaker_id_map != null && currentTTSItem.speaker_id_map.Count > 0)
                     {
                         var speaker_id = 0;
                         var speakerSuffix = Path.GetFileNameWithoutExtension(AppGlobalSettings.TTSFastTTSItemSpeakerFilePath ?? string.Empty).Split('_').LastOrDefault();
@@ -309,7 +315,7 @@ public class TTSBlockControlViewModel : ViewModelBase
                         alreadyJSON = true;
                     }
 
-                    var modelFullPath = System.IO.Path.Combine(gptDir, currentTTSItem.FileName);
+                    var modelFullPath = System.IO.Path.Combine(gptDir, currentTTSItem?.FileName ?? string.Empty);
                     if(File.Exists(modelFullPath))
                     {
                         modelPath = modelFullPath;
@@ -363,7 +369,7 @@ public class TTSBlockControlViewModel : ViewModelBase
 
             var folder = projectFolder.IfEmptyUse(Path.Combine(Path.GetTempPath(), "ttsapi"));
 
-            var name = $"{body.text}{body.clone}{body.model}{body.emotion}{body.speed}";
+            var name = $"{body.text}{body.clone}{body.model}{body.emotion}{body.speed}{body.lang}";
 
             var wavFileInfo = new FileInfo(Path.Combine(folder, $"{name.GetStringStableHashCode()}.wav"));
 

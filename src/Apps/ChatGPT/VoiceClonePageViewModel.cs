@@ -18,6 +18,7 @@ namespace WhisperUI.Apps.ChatGPT
     public class VoiceClonePageViewModel : ViewModelBase
     {
         public static VoiceClonePageViewModel Instance;
+        static Action<string> _tcpHandler;
         public SimpleCommand PickLocalFileCommand;
         public SimpleCommand ExportCommand;
         public SimpleCommand PlaybackCommand;
@@ -341,7 +342,8 @@ namespace WhisperUI.Apps.ChatGPT
                     SxDebugLog.Log("VoiceClone", "LoadAsync complete, IsReady=true");
                     // Start TCP server for API access
                     DebugTcpServer.StartGlobal();
-                    DebugTcpServer.OnMessageReceived += (msg) => Task.Run(async () =>
+                    DebugTcpServer.OnMessageReceived -= _tcpHandler;
+                    DebugTcpServer.OnMessageReceived += _tcpHandler = (msg) => Task.Run(async () =>
                     {
                         try
                         {
@@ -358,11 +360,11 @@ namespace WhisperUI.Apps.ChatGPT
                             try { this.ReferenceAudioPath = target; } catch { }
                             string result = await AskAsync(src);
                             try { this.ReferenceAudioPath = origLoad; } catch { }
-                            DebugTcpServer.Instance?.BroadcastEvent("{\"type\":\"done\",\"result\":\"" + (result ?? "null") + "\"}");
+                            DebugTcpServer.Instance?.BroadcastEvent("{\"type\":\"done\",\"result\":" + JsonSerializer.Serialize(result ?? "null") + "}");
                         }
                         catch (Exception err)
                         {
-                            DebugTcpServer.Instance?.BroadcastEvent("{\"type\":\"error\",\"content\":\"" + err.Message + "\"}");
+                            DebugTcpServer.Instance?.BroadcastEvent("{\"type\":\"error\",\"content\":" + JsonSerializer.Serialize(err.Message) + "}");
                         }
                     });
                 }
