@@ -31,6 +31,8 @@ namespace WhisperUI
         public void SetData(ScanNode node)
         {
             _rootNode = node;
+            _selectedRect = null;
+            _selectionBorder = null;
             _flatNodes.Clear();
 
             if (node != null)
@@ -66,6 +68,8 @@ namespace WhisperUI
         public void Clear()
         {
             _rootNode = null;
+            _selectedRect = null;
+            _selectionBorder = null;
             _flatNodes.Clear();
             TreemapCanvas.Children.Clear();
             _rects.Clear();
