@@ -8,6 +8,8 @@ namespace WhisperUI
     public sealed partial class LogoLeftTopControl : UserControl
     {
         public SimpleCommand BackCommand;
+        private static readonly List<WeakReference<LogoLeftTopControl>> instances = new List<WeakReference<LogoLeftTopControl>>();
+        private static bool navigateRootSubscribed;
 
         public LogoLeftTopControl()
         {
@@ -22,17 +24,31 @@ namespace WhisperUI
                 AppGlobalSettings.RuntimeIsMegaZoomApp = null;
                 MainWindow.NavigateRootCallback?.Invoke(typeof(AppSelectionPage));
             });
+            instances.RemoveAll(w => !w.TryGetTarget(out _));
+            instances.Add(new WeakReference<LogoLeftTopControl>(this));
+            if (navigateRootSubscribed)
+            {
+                return;
+            }
+            navigateRootSubscribed = true;
             MainWindow.NavigateRootChanged += (a, b) =>
             {
                 if (AppGlobalSettings.IsAIPhotoVideoUpscalerAppForced)
                 {
-                    if (a is AppSelectionPage)
+                    foreach (var w in instances.ToArray())
                     {
-                        backbutton.Visibility = Visibility.Collapsed;
-                    }
-                    else
-                    {
-                        backbutton.Visibility = Visibility.Visible;
+                        if (!w.TryGetTarget(out var control))
+                        {
+                            continue;
+                        }
+                        if (a is AppSelectionPage)
+                        {
+                            control.backbutton.Visibility = Visibility.Collapsed;
+                        }
+                        else
+                        {
+                            control.backbutton.Visibility = Visibility.Visible;
+                        }
                     }
                 }
             };

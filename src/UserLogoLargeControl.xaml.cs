@@ -18,17 +18,18 @@ namespace WhisperUI
                 AppGlobalSettings.RuntimeIsMegaZoomApp = null;
                 MainWindow.NavigateRootCallback?.Invoke(typeof(AppSelectionPage));
             });
+            var weakSelf = new WeakReference<LogoLeftTopLargeControl>(this);
             MainWindow.NavigateRootChanged += (a, b) =>
             {
-                if (AppGlobalSettings.IsAIPhotoVideoUpscalerAppForced)
+                if (AppGlobalSettings.IsAIPhotoVideoUpscalerAppForced && weakSelf.TryGetTarget(out var self))
                 {
                     if (a is AppSelectionPage)
                     {
-                        backbutton.Visibility = Visibility.Collapsed;
+                        self.backbutton.Visibility = Visibility.Collapsed;
                     }
                     else
                     {
-                        backbutton.Visibility = Visibility.Visible;
+                        self.backbutton.Visibility = Visibility.Visible;
                     }
                 }
             };
