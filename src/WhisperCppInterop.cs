@@ -76,7 +76,7 @@ namespace WhisperUI
                     return null;
                 }
 
-                text = Marshal.PtrToStringAnsi(resultPtr);
+                text = Marshal.PtrToStringUTF8(resultPtr);
                 whisper_inf_free(resultPtr);
                 SxDebugLog.Log("WhisperCpp", $"Transcribe: got {text?.Length ?? 0} chars");
                 return text;
