@@ -35,6 +35,7 @@ namespace WhisperUI
         public DropdownControl(string json=null)
         {
             this.InitializeComponent();
+            this.Loaded += DropdownControl_Loaded;
             Apply(json);
         }
 
@@ -84,10 +85,13 @@ namespace WhisperUI
                 {
                     if (Frame.CanGoBack)
                     {
-                        fadeoutsb.Completed += (a, b) =>
+                        EventHandler<object>? onCompleted = null;
+                        onCompleted = (a, b) =>
                         {
+                            fadeoutsb.Completed -= onCompleted;
                             Frame.GoBack(new Microsoft.UI.Xaml.Media.Animation.EntranceNavigationTransitionInfo());
                         };
+                        fadeoutsb.Completed += onCompleted;
                         fadeoutsb.Begin();
                     }
                 }
