@@ -23,7 +23,7 @@ namespace WhisperUI
         [DllImport(DllName, EntryPoint = "jenny_tts_to_file", CallingConvention = CallingConvention.Cdecl,
             CharSet = CharSet.Ansi)]
         public static extern int jenny_tts_to_file(
-            [MarshalAs(UnmanagedType.LPStr)] string text,
+            [MarshalAs(UnmanagedType.LPUTF8Str)] string text,
             [MarshalAs(UnmanagedType.LPStr)] string outputWav,
             float speed);
 

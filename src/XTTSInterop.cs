@@ -24,7 +24,7 @@ namespace WhisperUI
         [DllImport(DllName, EntryPoint = "xtts_tts_to_file", CallingConvention = CallingConvention.Cdecl,
             CharSet = CharSet.Ansi)]
         public static extern int xtts_tts_to_file(
-            [MarshalAs(UnmanagedType.LPStr)] string text,
+            [MarshalAs(UnmanagedType.LPUTF8Str)] string text,
             [MarshalAs(UnmanagedType.LPStr)] string speakerWav,
             [MarshalAs(UnmanagedType.LPStr)] string language,
             [MarshalAs(UnmanagedType.LPStr)] string outputWav,
