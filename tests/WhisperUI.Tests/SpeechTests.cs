@@ -186,8 +186,10 @@ public class FasterWhisperTests
     {
         var dir = TestAudio.NewFolder();
         var input = Path.Combine(dir, "long-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
-        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "120", "whitenoise", "vol", "0.3");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "600", "whitenoise", "vol", "0.3");
+        var queued = TestAudio.Speech(dir, "the weather is nice today", "queued-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
         var vm = NewViewModel(input);
+        vm.InputFiles.Add(queued);
 
         vm.GenerateNowCommand.Execute(null);
         TestAudio.WaitFor(() => vm.Messages.Count > 0);
@@ -197,6 +199,9 @@ public class FasterWhisperTests
 
         Assert.True(Messages(vm).Contains("cancel", StringComparison.OrdinalIgnoreCase), Messages(vm));
         Assert.False(File.Exists(Path.Combine(OutputFolder(input), Path.GetFileNameWithoutExtension(input) + ".txt")));
+        // The file still queued is not started either.
+        Thread.Sleep(3000);
+        Assert.DoesNotContain(queued, Messages(vm));
     }
 }
 
