@@ -188,6 +188,33 @@ public class OtpAuthenticatorTests
             Assert.Equal(new[] { "GitHub", "Bank" }, vm.Accounts.Select(a => a.Issuer));
             IOC.RunAtUI(() => vm.SearchText = "");
             Assert.Equal(3, vm.Accounts.Count);
+
+            // An account added while a search hides others is saved beside them.
+            IOC.RunAtUI(() =>
+            {
+                vm.SearchText = "git";
+                vm.AddAccount("GitLab", "ops", Sha1Secret);
+                vm.SearchText = "";
+            });
+            Assert.Equal(new[] { "GitHub", "Google", "Bank", "GitLab" }, vm.Accounts.Select(a => a.Issuer));
+            Assert.Equal(4, new DesktopOTPAuthenticatorPageViewModel().Accounts.Count);
+            File.Delete(StorageFile);
+        }
+    }
+
+    [Fact]
+    public void UnreadableStoreIsKeptAsideWhenANewAccountIsSaved()
+    {
+        lock (StoreLock)
+        {
+            File.WriteAllText(StorageFile, "not json");
+            var vm = new DesktopOTPAuthenticatorPageViewModel();
+            IOC.RunAtUI(() => vm.AddAccount("ACME", "alice", Sha1Secret));
+
+            var kept = Assert.Single(Directory.GetFiles(Path.GetDirectoryName(StorageFile)!, "otp-accounts.json.*.bak"));
+            Assert.Equal("not json", File.ReadAllText(kept));
+            Assert.Single(new DesktopOTPAuthenticatorPageViewModel().Accounts);
+            File.Delete(kept);
             File.Delete(StorageFile);
         }
     }
@@ -252,6 +279,18 @@ public class FastDiskAnalyzerTests
         Scan(vm, MakeTree());
         vm.SortBySizeCommand.Execute(null);
         Assert.Equal(new[] { "docs", "big.bin" }, vm.FolderItems.Select(f => f.Name));
+    }
+
+    [Fact]
+    public void DeletedFileStaysGoneWhenTheListIsSortedAgain()
+    {
+        var root = MakeTree();
+        var vm = new FastDiskAnalyzerPageViewModel();
+        Scan(vm, root);
+        File.Delete(Path.Combine(root, "big.bin"));
+        vm.RefreshAfterDelete(Path.Combine(root, "big.bin"));
+        vm.SortBySizeCommand.Execute(null);
+        Assert.Equal(new[] { ("docs", 31_760L) }, vm.FolderItems.Select(f => (f.Name, f.Size)));
     }
 
     [Fact]
