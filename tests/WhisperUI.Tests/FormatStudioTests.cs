@@ -135,6 +135,11 @@ public class FormatStudioTests
         Assert.Equal(new[] { "mp3" }, Streams(item.NewPath!));
         Assert.Equal(TimeSpan.FromSeconds(2), item.Duration);
         Assert.True(item.Finished);
+
+        // Converted again, the audio goes under a numbered name beside the first.
+        ConvertAll(vm);
+        Assert.Equal(Path.Combine(dir, "talk.1.mp3"), item.NewPath);
+        Assert.Equal(new[] { "mp3" }, Streams(item.NewPath!));
     }
 
     [Fact]

@@ -101,6 +101,24 @@ public class AIDesktopOrganizerTests(AIToolsStandIn standIn)
     }
 
     [Fact]
+    public void UndoKeepsTheUsersOwnEmptyFolders()
+    {
+        standIn.Use();
+        var dir = AIToolsStandIn.NewFolder();
+        File.WriteAllText(Path.Combine(dir, "notes.txt"), "n");
+        Directory.CreateDirectory(Path.Combine(dir, "Drafts"));
+        var vm = ScannedFolder(dir);
+        GeneratePlan(vm);
+        vm.ExecutePlanCommand.Execute(null);
+        AIToolsStandIn.WaitFor(() => vm.StatusMessage.StartsWith("Organization complete"));
+
+        vm.UndoLastCommand.Execute(null);
+        AIToolsStandIn.WaitFor(() => vm.StatusMessage.StartsWith("Found"));
+        Assert.True(File.Exists(Path.Combine(dir, "notes.txt")));
+        Assert.Equal(new[] { "Drafts" }, Directory.GetDirectories(dir).Select(Path.GetFileName));
+    }
+
+    [Fact]
     public void PlannedFileThatIsNoLongerThereIsLeftOutOfThePlan()
     {
         standIn.Use();

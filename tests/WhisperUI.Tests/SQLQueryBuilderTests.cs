@@ -176,6 +176,27 @@ public class AISQLQueryBuilderTests(AIToolsStandIn standIn, PostgresCluster pg) 
     }
 
     [Fact]
+    public async Task EachColumnOfAMultiColumnForeignKeyNamesItsOwnTarget()
+    {
+        await using (var admin = new NpgsqlConnection(pg.ConnectionString("postgres")))
+        {
+            await admin.OpenAsync();
+            await new NpgsqlCommand("CREATE DATABASE depot", admin).ExecuteNonQueryAsync();
+        }
+        await using (var depot = new NpgsqlConnection(pg.ConnectionString("depot")))
+        {
+            await depot.OpenAsync();
+            await new NpgsqlCommand(@"
+                CREATE TABLE bins (aisle integer, shelf integer, PRIMARY KEY (aisle, shelf));
+                CREATE TABLE parcels (id integer PRIMARY KEY, aisle integer, shelf integer, FOREIGN KEY (aisle, shelf) REFERENCES bins (aisle, shelf));", depot).ExecuteNonQueryAsync();
+        }
+
+        var schema = await new PostgreSQLDatabaseProvider().GetDatabaseSchemaAsync(pg.ConnectionString("depot"));
+
+        Assert.Equal(new[] { "aisle INTEGER [FK -> public.bins.aisle]", "shelf INTEGER [FK -> public.bins.shelf]" }, schema["TABLE:public.parcels"].Skip(1));
+    }
+
+    [Fact]
     public void WrongPasswordFailsTheConnection()
     {
         var vm = NewViewModel(password: "wrong");
