@@ -92,6 +92,7 @@ public sealed partial class CoverCastControl : UserControl, INotifyPropertyChang
                 catch (Exception)
                 {
                 }
+                shakeSB.Completed -= ShakeSB_Completed;
                 shakeSB.Completed += ShakeSB_Completed;
                 shakeSB.Begin();
             }
@@ -193,9 +194,10 @@ public sealed partial class CoverCastControl : UserControl, INotifyPropertyChang
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Debug.WriteLine(ex);
+                await new MessageDialog(ex.Message).ShowAsync();
             }
         }
     }

@@ -34,6 +34,15 @@ namespace WhisperUI
             // Must run after InitializeComponent because it writes to named XAML elements, which
             // are unset before that call.
             CheckCodexCredentials();
+            // Stops a helper that is still running when the dialog closes.
+            this.Closed += (s, args) =>
+            {
+                try
+                {
+                    if (_codexProcess != null && !_codexProcess.HasExited) _codexProcess.Kill();
+                }
+                catch { }
+            };
         }
 
         /// <summary>
@@ -67,6 +76,7 @@ namespace WhisperUI
             CodexProgress.Visibility = Visibility.Visible;
             CodexStatusText.Text = "Requesting device code...";
 
+            Process process = null;
             try
             {
                 // Find the codex login binary
@@ -91,16 +101,17 @@ namespace WhisperUI
                     }
                 }
 
-                _codexProcess = new Process();
+                _codexProcess = process = new Process();
                 _codexProcess.StartInfo.FileName = loginPath;
                 _codexProcess.StartInfo.Arguments = "--force";
                 // Redirecting both streams requires UseShellExecute to be false. Stdout is read
-                // line by line, and stderr only after stdout closes.
+                // line by line, and stderr is drained meanwhile so the helper never blocks on it.
                 _codexProcess.StartInfo.RedirectStandardOutput = true;
                 _codexProcess.StartInfo.RedirectStandardError = true;
                 _codexProcess.StartInfo.UseShellExecute = false;
                 _codexProcess.StartInfo.CreateNoWindow = true;
                 _codexProcess.Start();
+                Task<string> stderrTask = _codexProcess.StandardError.ReadToEndAsync();
 
                 // Read stdout line by line to capture URL and code
                 await Task.Run(async () =>
@@ -202,7 +213,7 @@ namespace WhisperUI
                     }
 
                     // Read any error
-                    var stderr = await _codexProcess.StandardError.ReadToEndAsync();
+                    var stderr = await stderrTask;
                     DispatcherQueue.TryEnqueue(() =>
                     {
                         // Shows the helper's trimmed stderr, or "Login failed" if stderr was
@@ -220,6 +231,15 @@ namespace WhisperUI
                 CodexStatusText.Text = $"Error: {ex.Message}";
                 CodexProgress.Visibility = Visibility.Collapsed;
                 CodexSignInButton.IsEnabled = true;
+            }
+            finally
+            {
+                // Wait for the helper to exit, then release its handles and pipes.
+                if (process != null)
+                {
+                    try { await process.WaitForExitAsync(); } catch (InvalidOperationException) { }
+                    process.Dispose();
+                }
             }
         }
 

@@ -186,8 +186,10 @@ public class FasterWhisperTests
     {
         var dir = TestAudio.NewFolder();
         var input = Path.Combine(dir, "long-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
-        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "120", "whitenoise", "vol", "0.3");
+        TestAudio.Run("sox", "-n", "-r", "16000", "-c", "1", "-b", "16", input, "synth", "600", "whitenoise", "vol", "0.3");
+        var queued = TestAudio.Speech(dir, "the weather is nice today", "queued-" + Guid.NewGuid().ToString("N")[..8] + ".wav");
         var vm = NewViewModel(input);
+        vm.InputFiles.Add(queued);
 
         vm.GenerateNowCommand.Execute(null);
         TestAudio.WaitFor(() => vm.Messages.Count > 0);
@@ -197,6 +199,9 @@ public class FasterWhisperTests
 
         Assert.True(Messages(vm).Contains("cancel", StringComparison.OrdinalIgnoreCase), Messages(vm));
         Assert.False(File.Exists(Path.Combine(OutputFolder(input), Path.GetFileNameWithoutExtension(input) + ".txt")));
+        // The file still queued is not started either.
+        Thread.Sleep(3000);
+        Assert.DoesNotContain(queued, Messages(vm));
     }
 }
 
@@ -522,6 +527,19 @@ public class AIVoiceTypingTests
         TestAudio.WaitFor(() => vm.TranscribedText != before && !vm.IsProcessing && !vm.IsCorrecting);
     }
 
+    /// <summary>A failed transcription opens the error dialog (asking for its root) and leaves the text as it was.</summary>
+    static void RecordFailing(AIVoiceTypingPageViewModel vm)
+    {
+        var reported = 0;
+        vm.GetXamlRootCallback = () => { Interlocked.Increment(ref reported); return null; };
+        vm.TranscribedText = "Earlier text.";
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => vm.IsRecording);
+        vm.ToggleRecordingCommand.Execute(null);
+        TestAudio.WaitFor(() => reported > 0 && !vm.IsProcessing);
+        Assert.Equal("Earlier text.", vm.TranscribedText);
+    }
+
     [Fact]
     public void RecordedSpeechIsTranscribedCorrectedAndAddedToTheText()
     {
@@ -581,12 +599,10 @@ public class AIVoiceTypingTests
         File.WriteAllText(text, "not audio");
         var vm = NewViewModel(text);
         vm.ClearOnNewRecording = true;
-        Record(vm);
-        Assert.Equal("Transcription error: The recording could not be transcribed.", vm.TranscribedText);
+        RecordFailing(vm);
 
         var remote = NewViewModel(text, IOC.Container.GetInstance<global::Apps.ChatGPT.Services.RemoteWhisperListenClient>());
-        Record(remote);
-        Assert.Equal("Transcription error: The remote transcription service is not available.", remote.TranscribedText);
+        RecordFailing(remote);
 
         // No file named and no capture device on this machine.
         var noMicrophone = NewViewModel(string.Empty);
