@@ -11,7 +11,7 @@ using Microsoft.UI.Xaml.Navigation;
 
 namespace ParallaxGalleryControl
 {
-    public sealed partial class DefaultCellControl : global::Microsoft.UI.Xaml.Controls.UserControl, global::System.INotifyPropertyChangedSystem, global::System.ComponentModel.INotifyPropertyChanged, ICellUserControl
+    public sealed partial class DefaultCellControl : global::Microsoft.UI.Xaml.Controls.UserControl, global::System.ComponentModel.INotifyPropertyChanged, ICellUserControl
     {
         public CellViewModel VM;
         public bosxixi.Toolkit14.SetttingsGroup.Item CellItem { get { return VM._item; } }

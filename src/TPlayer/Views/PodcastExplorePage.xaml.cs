@@ -42,7 +42,7 @@ using System.Net.Security;
 
 namespace TPlayer.Views;
 
-public sealed partial class PodcastExplorePage : Page, System.INotifyPropertyChangedSystem, INotifyPropertyChanged
+public sealed partial class PodcastExplorePage : Page, INotifyPropertyChanged
 {
     public PodcastExplorePageViewModel VM = WhisperUI.IOC.Container.GetInstance<PodcastExplorePageViewModel>();
     

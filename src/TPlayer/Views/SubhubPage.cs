@@ -21,7 +21,7 @@ using Microsoft.UI.Xaml.Media;
 
 namespace TPlayer.Views;
 
-public sealed partial class SubhubPage : Page, System.INotifyPropertyChangedSystem, INotifyPropertyChanged
+public sealed partial class SubhubPage : Page, INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler? PropertyChanged;
 

@@ -7,7 +7,7 @@ using WhisperUI;
 
 namespace TPlayer.Views
 {
-    public sealed partial class YtDlpPage : Page, System.INotifyPropertyChangedSystem, INotifyPropertyChanged
+    public sealed partial class YtDlpPage : Page, INotifyPropertyChanged
     {
         public YtDlpPageViewModel VM = IOC.Container.GetInstance<YtDlpPageViewModel>();
         public ThemeColorViewModel ThemeColorVM = IOC.Container.GetInstance<ThemeColorViewModel>();
