@@ -351,8 +351,7 @@ namespace WhisperUI
                         // A row that lacks a header's key gives an empty cell here instead of
                         // throwing, and a null value also becomes empty.
                         if (!row.ContainsKey(h)) return "";
-                        var value = row[h]?.ToString() ?? "";
-                        return value;
+                        return row[h]?.ToString() ?? "";
                     });
                     result.AppendLine(string.Join("\t", values));
                 }
@@ -566,8 +565,7 @@ namespace WhisperUI
         {
             try
             {
-                var result = await sqlQueryBuilderService.GenerateSQLAsync(input, queryType, schema, DatabaseType);
-                return result;
+                return await sqlQueryBuilderService.GenerateSQLAsync(input, queryType, schema, DatabaseType);
             }
             catch (Exception)
             {

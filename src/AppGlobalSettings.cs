@@ -579,16 +579,14 @@ public static partial class AppGlobalSettings
     {
         get
         {
-            var val = CurrentSettingsAccessor.GetValue("VideoFormat").IfEmptyUse(IsAIVideoUpscalerApp ? "mp4" : "mkv");
-            return val;
+            return CurrentSettingsAccessor.GetValue("VideoFormat").IfEmptyUse(IsAIVideoUpscalerApp ? "mp4" : "mkv");
         }
     }
     public static string TranscodeVideoEncoder
     {
         get
         {
-            var val = CurrentSettingsAccessor.GetValue("VideoEncoder").IfEmptyUse(IsAIVideoUpscalerApp ? "libx264" : IsSkiaMacOSApp ? "h264_videotoolbox" : OperatingSystem.IsLinux() ? "libx265" : "hevc_nvenc");
-            return val;
+            return CurrentSettingsAccessor.GetValue("VideoEncoder").IfEmptyUse(IsAIVideoUpscalerApp ? "libx264" : IsSkiaMacOSApp ? "h264_videotoolbox" : OperatingSystem.IsLinux() ? "libx265" : "hevc_nvenc");
         }
     }
 
@@ -1158,10 +1156,9 @@ public static partial class AppGlobalSettings
         get
         {
             var hex = SubtitleCustomFontColorHex;
-            var g = hex[3..5];
-            var b = hex[5..7];
-            var targetColor = hex[7..9] + b + g;
-            return targetColor;
+            var red = hex[3..5];
+            var green = hex[5..7];
+            return hex[7..9] + green + red;
         }
 
     }

@@ -234,8 +234,7 @@ public static class FuncConverterX
             
             if(path != null && File.Exists(path))
             {
-                var fileName = new FileInfo(path).Name;
-                return fileName;
+                return new FileInfo(path).Name;
             }
             
             return string.Empty;

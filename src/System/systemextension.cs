@@ -20,16 +20,15 @@ public static class systemextension
     public static Brush ToBrush(this string p)
     {
         var hex = p.Trim('#');
-        var t = byte.Parse(new string([.. hex.Take(2)]), System.Globalization.NumberStyles.HexNumber);
+        var r = byte.Parse(new string([.. hex.Take(2)]), System.Globalization.NumberStyles.HexNumber);
         var g = byte.Parse(new string([.. hex.Skip(2).Take(2)]), System.Globalization.NumberStyles.HexNumber);
         var b = byte.Parse(new string([.. hex.Skip(4).Take(2)]), System.Globalization.NumberStyles.HexNumber);
-        SolidColorBrush brush = new SolidColorBrush(new()
+        return new SolidColorBrush(new()
         {
-            R = t,
+            R = r,
             B = b,
             G = g,
             A = 200
         });
-        return brush;
     }
 }

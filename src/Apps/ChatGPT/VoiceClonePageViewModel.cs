@@ -76,8 +76,7 @@ namespace WhisperUI.Apps.ChatGPT
             var file = await fileOpenPicker.PickSingleFileAsync();
             if (file != null)
             {
-                var path = file.Path;
-                return path;
+                return file.Path;
             }
             return null;
         }
