@@ -265,6 +265,8 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
         }
 
         var (prefix, suffix) = provider.GetIdentifierQuotes();
+        // Each dot-separated part of a name, such as schema and table, gets its own pair of quotes.
+        string Quoted(string name) => $"{prefix}{string.Join($"{suffix}.{prefix}", name.Split('.'))}{suffix}";
         var description = new System.Text.StringBuilder();
 
         // Separate objects by type
@@ -286,11 +288,9 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             description.AppendLine("-- TABLES --");
             foreach (var table in tables)
             {
-                // Only the prefix is removed; each dot-separated part of the rest of the key,
-                // such as schema and table, is wrapped in its own pair of quotes.
+                // Only the prefix is removed; the rest of the key is quoted part by part.
                 var tableName = table.Key.Substring("TABLE:".Length);
-                var quotedTableName = string.Join($"{suffix}.{prefix}", tableName.Split('.'));
-                description.AppendLine($"CREATE TABLE {prefix}{quotedTableName}{suffix} (");
+                description.AppendLine($"CREATE TABLE {Quoted(tableName)} (");
                 foreach (var column in table.Value)
                 {
                     description.AppendLine($"    {column},");
@@ -309,7 +309,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
                 // Views are written entirely as SQL comments, so they read as descriptions rather
                 // than as DDL.
                 var viewName = view.Key.Substring("VIEW:".Length);
-                description.AppendLine($"-- View: {prefix}{string.Join($"{suffix}.{prefix}", viewName.Split('.'))}{suffix}");
+                description.AppendLine($"-- View: {Quoted(viewName)}");
                 description.AppendLine("-- Columns:");
                 foreach (var column in view.Value)
                 {
@@ -326,7 +326,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             foreach (var proc in procedures)
             {
                 var procName = proc.Key.Substring("PROCEDURE:".Length);
-                description.AppendLine($"-- Stored Procedure: {prefix}{string.Join($"{suffix}.{prefix}", procName.Split('.'))}{suffix}");
+                description.AppendLine($"-- Stored Procedure: {Quoted(procName)}");
                 // Procedures with an empty list get an explicit No parameters line, so the model
                 // can tell an empty list from missing data.
                 if (proc.Value.Any())
@@ -352,7 +352,7 @@ public class AISQLQueryBuilderService : IAISQLQueryBuilderService
             foreach (var func in functions)
             {
                 var funcName = func.Key.Substring("FUNCTION:".Length);
-                description.AppendLine($"-- Function: {prefix}{string.Join($"{suffix}.{prefix}", funcName.Split('.'))}{suffix}");
+                description.AppendLine($"-- Function: {Quoted(funcName)}");
                 foreach (var detail in func.Value)
                 {
                     description.AppendLine($"--     {detail}");
