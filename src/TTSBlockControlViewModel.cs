@@ -207,7 +207,7 @@ public class TTSBlockControlViewModel : ViewModelBase
 
     bool chatInited = false;
 
-    static bool _tcpHandlerSubscribed = false;
+    static Action<string> _tcpHandler;
 
     public override async Task LoadAsync()
     {
@@ -227,10 +227,8 @@ public class TTSBlockControlViewModel : ViewModelBase
 
         // Start global TCP debug server and auto-reply to eval requests
         DebugTcpServer.StartGlobal();
-        if (!_tcpHandlerSubscribed)
-        {
-        _tcpHandlerSubscribed = true;
-        DebugTcpServer.OnMessageReceived += (msg) =>
+        DebugTcpServer.OnMessageReceived -= _tcpHandler;
+        DebugTcpServer.OnMessageReceived += _tcpHandler = (msg) =>
         {
             Task.Run(async () =>
             {
@@ -246,7 +244,6 @@ public class TTSBlockControlViewModel : ViewModelBase
                 }
             });
         };
-        }
         DebugTcpServer.GlobalIsBusy = () => IsResponding ? 1 : 0;
         SxDebugLog.Log("TTS", "Subscribed to global TCP debug server");
     }
