@@ -151,7 +151,7 @@ namespace WhisperUI
 							// "tunnel-start host port token localPort remotePort"
 							if (parts.Length >= 6)
 							{
-								var applied = new System.Threading.ManualResetEventSlim(false);
+								using var applied = new System.Threading.ManualResetEventSlim(false);
 								IOC.RunAtUI(() =>
 								{
 									try

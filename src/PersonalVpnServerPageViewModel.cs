@@ -307,7 +307,7 @@ public class PersonalVpnServerPageViewModel : ViewModelBase
                     case "vpn-start":
                         if (parts.Length >= 3)
                         {
-                            var applied = new System.Threading.ManualResetEventSlim(false);
+                            using var applied = new System.Threading.ManualResetEventSlim(false);
                             IOC.RunAtUI(() => { try { ListenPort = parts[1]; Psk = parts[2]; } finally { applied.Set(); } });
                             applied.Wait();
                         }
