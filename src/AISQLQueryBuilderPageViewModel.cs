@@ -479,7 +479,7 @@ namespace WhisperUI
         /// Progress steps of 25, 50 and 100 mark building the string, awaiting the provider's test,
         /// and finishing. The finally block hides and zeroes the bar whether or not anything threw.
         /// An exception from building the string or from the test sets IsConnectionSuccessful to
-        /// false and shows the exception message.
+        /// false and shows the exception message; a test that returns false also clears it.
         /// </summary>
         private async Task TestConnectionAsync()
         {
@@ -495,8 +495,10 @@ namespace WhisperUI
                 var success = await CurrentDatabaseProvider.TestConnectionAsync(connectionString);
                 ProgressValue = 100;
 
-                IsConnectionSuccessful = true;
-                StatusMessage = $"Connected to {CurrentDatabaseProvider.DisplayName}!";
+                IsConnectionSuccessful = success;
+                StatusMessage = success
+                    ? $"Connected to {CurrentDatabaseProvider.DisplayName}!"
+                    : $"Connection to {CurrentDatabaseProvider.DisplayName} failed";
             }
             catch (Exception ex)
             {

@@ -188,9 +188,11 @@ public sealed partial class SQLConnectionSettingsDialog : ContentDialog
                 UsernameTextBox.Text,
                 PasswordBox.Password);
 
-            // An exception from GetProvider, BuildConnectionString or this test skips the success
-            // lines. The view model then keeps its previous fields and is marked unsuccessful.
-            await provider.TestConnectionAsync(connectionString);
+            // An exception from GetProvider, BuildConnectionString or this test, or a test that
+            // returns false, skips the success lines. The view model then keeps its previous
+            // fields and is marked unsuccessful.
+            if (!await provider.TestConnectionAsync(connectionString))
+                throw new InvalidOperationException($"{provider.DisplayName} did not accept the connection");
             
             ConnectionStatusText.Text = $"Connected to {provider.DisplayName}!";
             ConnectionStatusText.Foreground = new SolidColorBrush(Colors.LimeGreen);
