@@ -667,11 +667,10 @@ namespace WhisperUI
         #region SQL Execution Methods
 
         /// <summary>
-        /// Chooses between the row-returning call and the non-query call by whether the trimmed SQL
-        /// starts with SELECT, ignoring case. So SQL that opens with WITH or a comment line takes
-        /// the non-query path and no rows are shown. The stopwatch starts before the connection
-        /// string is built and is read in finally, so ExecutionTime covers the whole attempt,
-        /// failed ones included.
+        /// Chooses between the row-returning call and the non-query call by whether the SQL, past
+        /// leading comments, starts with SELECT or WITH, ignoring case. The stopwatch starts before
+        /// the connection string is built and is read in finally, so ExecutionTime covers the whole
+        /// attempt, failed ones included.
         /// </summary>
         private async Task ExecuteSQLAsync()
         {
@@ -688,8 +687,9 @@ namespace WhisperUI
                 var connectionString = BuildConnectionString();
                 ProgressValue = 50;
 
-                // Determine if it's a SELECT query
-                if (GeneratedSQL.TrimStart().StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
+                // Determine if it's a SELECT query, or one that opens with WITH, after any leading comments
+                var statement = System.Text.RegularExpressions.Regex.Replace(GeneratedSQL, @"^(\s*(--[^\r\n]*|/\*.*?\*/))*\s*", "", System.Text.RegularExpressions.RegexOptions.Singleline);
+                if (statement.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase) || statement.StartsWith("WITH", StringComparison.OrdinalIgnoreCase))
                 {
                     // The previous grid is cleared only after this call returns, so a query that
                     // throws leaves the earlier rows and headers on screen.

@@ -138,6 +138,12 @@ public class AISQLQueryBuilderTests(AIToolsStandIn standIn, PostgresCluster pg) 
 
         Run(vm, vm.ExecuteSQLCommand, "Executing");
         Assert.Equal(2L, Assert.Single(vm.QueryResults)["count"]);
+
+        // A query past a leading comment, or one that opens with WITH, returns its rows too.
+        vm.GeneratedSQL = "-- orders of the first customer\rWITH firsts AS (SELECT amount FROM orders WHERE customer_id = 1) SELECT COUNT(*) AS count FROM firsts";
+        Run(vm, vm.ExecuteSQLCommand, "Executing");
+        Assert.Equal("1 rows returned", vm.ResultsStatus);
+        Assert.Equal(2L, Assert.Single(vm.QueryResults)["count"]);
     }
 
     [Fact]
