@@ -798,11 +798,11 @@ namespace WhisperUI
                 await EnsureConnectedAsync();
 
                 var fullBody = ComposeBody ?? string.Empty;
-                // The trimmed recipient, subject and body are passed as they are. Only a return
-                // code of 0 closes the compose pane, so after a failure the draft stays open for
-                // another try.
+                // The trimmed recipient, with any CC recipients after it in the same list, subject
+                // and body are passed as they are. Only a return code of 0 closes the compose pane,
+                // so after a failure the draft stays open for another try.
                 var rc = await Task.Run(() => EmailServerInterop.email_server_send(
-                    ComposeTo.Trim(), ComposeSubject ?? "", fullBody));
+                    string.IsNullOrWhiteSpace(ComposeCC) ? ComposeTo.Trim() : $"{ComposeTo.Trim()}, {ComposeCC.Trim()}", ComposeSubject ?? "", fullBody));
 
                 if (rc == 0)
                 {
@@ -996,7 +996,9 @@ namespace WhisperUI
                 // Skipped while another operation is busy, which keeps timer reloads from
                 // overlapping folder or message loads.
                 if (IsBusy || string.IsNullOrEmpty(_currentFolderName)) return;
-                var json = await Task.Run(() => MailReaderInterop.List(MaildirPath, _currentFolderName, 100));
+                // Every message is counted, not only the 100 a load shows, so a folder already at
+                // 100 still sees its count change when a message arrives.
+                var json = await Task.Run(() => MailReaderInterop.List(MaildirPath, _currentFolderName, int.MaxValue));
                 int count = 0;
                 try
                 {
