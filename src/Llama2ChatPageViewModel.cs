@@ -1529,7 +1529,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
             }
 
             this.IsResponding = true;
-            var cancellation = new CancellationTokenSource();
+            var cancellation = _currentMessageCancellationSource ?? new CancellationTokenSource();
             this.RelativeProgress?.Start();
             _ = Task.Run(async () =>
             {
@@ -1600,7 +1600,7 @@ public partial class Llama2ChatPageViewModel : ViewModelBase
                         AppGlobalSettings.XChatGPTChatLLMInferenceParamsAntiPromptsTrim2,
                         AppGlobalSettings.XChatGPTChatLLMInferenceParamsAntiPrompts2,
                         modelParams,
-                        null, false).ToJSONString(), false, TimeSpan.FromSeconds(AppGlobalSettings.XChatGPTChatLLMTimeoutSeconds));
+                        null, false).ToJSONString(), false, TimeSpan.FromSeconds(AppGlobalSettings.XChatGPTChatLLMTimeoutSeconds)).WaitAsync(cancellation.Token);
 
                     if (result.IsNotEmptyItems())
                     {

@@ -127,6 +127,15 @@ public class LocalChatTests
             Assert.Equal(["are you there"], vm.Messages.Select(m => m.Message));
             AppGlobalSettings.ChatbotServiceUrl = app.Address();
 
+            // Stop while the answer comes in: the answer isn't added to the chat.
+            vm.InputMessage = string.Join(" ", Enumerable.Repeat("tides", 60));
+            vm.SendCommand.Execute(null);
+            await WaitUntil(() => vm.Messages.Count == 3);
+            vm.StopRespondingCommand.Execute(null);
+            await Task.Delay(3000);
+            Assert.DoesNotContain(vm.Messages, m => m.IsSystemMessage && m.MessageGenerator == null);
+            Assert.False(vm.IsResponding);
+
             // No model file: the chat isn't ready.
             AppGlobalSettings.ModelFilePathForLLM = string.Empty;
             var noModel = NewViewModel();
