@@ -67,7 +67,6 @@ namespace WhisperUI
                         account.GenerateCode();
                         account.UpdateCountdown();
                     }
-                    UpdateStatus();
                 });
             }, null, 0, 1000);
         }
@@ -440,6 +439,7 @@ namespace WhisperUI
 
             foreach (var item in source)
                 Accounts.Add(item);
+            UpdateStatus();
         }
     }
 }

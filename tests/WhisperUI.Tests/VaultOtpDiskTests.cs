@@ -59,6 +59,10 @@ public class OtpAuthenticatorTests
             File.Delete(StorageFile);
             var vm = new DesktopOTPAuthenticatorPageViewModel();
             Assert.False(vm.HasAccounts);
+            // Export's message stays on screen past the timer's ticks.
+            vm.ExportCommand.Execute(null);
+            Thread.Sleep(1500);
+            Assert.Equal("DesktopOTPAuthenticator_NothingToExport".Translate(), vm.StatusText);
 
             // The page's timer walks the accounts on the UI thread: change them there too.
             IOC.RunAtUI(() => vm.AddAccount("ACME", "alice@example.com", Sha1Secret, 8, 30, "SHA1"));
